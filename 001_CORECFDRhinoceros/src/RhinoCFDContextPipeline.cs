@@ -24,7 +24,6 @@ using RHUTIL = CORE.CFD.RhinoUtil.Utilities;
 using RHCore = CORE.Library.Rhinoceros;
 using RhGeo = CORE.Library.Geometries;
 
-using COREUTIL = CORE.Library.Utilities;
 
 namespace CORE.CFD.Rhinoceros {
     //------------------------------------------------------------
@@ -32,7 +31,7 @@ namespace CORE.CFD.Rhinoceros {
     //------------------------------------------------------------
     public class RhinoCFDContextPipeline : RHCFD.ICFDContextPipeline {
         #region Fields
-        private CORE.CFD.RhinoUtil.CoreCFDDisplayConduit Conduit { get; set; }
+        private CoreCFDDisplayConduit Conduit { get; set; }
         private double
             tol = RHUTIL.tol,
             angTol = RHUTIL.angTol,
@@ -47,7 +46,7 @@ namespace CORE.CFD.Rhinoceros {
 
         #region Constructors
         public RhinoCFDContextPipeline() {
-            Conduit = new CORE.CFD.RhinoUtil.CoreCFDDisplayConduit();
+            Conduit = new CoreCFDDisplayConduit();
         }
         #endregion
 
@@ -139,6 +138,39 @@ namespace CORE.CFD.Rhinoceros {
             return origins;
         }
 
+        // Load geometry from the matching layers...
+        public List<RHCFD.Geometry> GetInputGeometry(List<RHCFD.GeometryAttributes> attributes, List<string> layerNames) {
+            List<RHCFD.Geometry> geometryList = new List<RHCFD.Geometry>();
+            List<string> layerIds = new List<string>();
+            RhinoDoc modelManager = RhinoDoc.ActiveDoc;
+            ObjectTable objectTable = modelManager.Objects;
+            List<Layer> layers = modelManager.Layers.Where(bb => !bb.IsDeleted).OrderBy(aa => aa.Name).ToList();
+
+            // Layers are selected by name as for vegetation...
+            foreach (string name in layerNames) {
+                foreach (Layer layer in layers) {
+                    if (layer.Name.Contains(name)) { layerIds.Add(layer.Name); }
+                }
+            }
+
+            // Each attribute loads its layer once, with its own outlines and merged mesh...
+            bool[] loadedData = new bool[attributes.Count];
+            foreach (string id in layerIds) {
+                for (int j = 0; j < attributes.Count; j++) {
+                    RHCFD.GeometryAttributes attrib = attributes[j];
+                    if (id == attrib.Name && !loadedData[j]) {
+                        List<RhGeo.Polyline> edges = new List<RhGeo.Polyline>();
+                        RhGeo.Mesh merged = new RhGeo.Mesh();
+                        List<RhGeo.Mesh> meshes = RHUTIL.LoadMeshesFromLayer(attrib.Name, attrib.Type, attrib.MeshSize, objectTable, ref edges, ref merged, null);
+                        geometryList.Add(new RHCFD.Geometry(attrib, meshes, edges, merged));
+                        loadedData[j] = true;
+                    }
+                }
+            }
+
+            return geometryList;
+        }
+
         // Load vegetation from the matching layers...
         public List<RHCFD.Vegetation> GetInputVegetation(List<RHCFD.VegetationAttributes> attributes, List<string> layerNames) {
             // Create required List...
@@ -227,7 +259,7 @@ namespace CORE.CFD.Rhinoceros {
             }
 
             string name = "ComfortAnalysisRoofs";
-            RHCFD.Utilities.PostProcessingType type = RHCFD.Utilities.PostProcessingType.Comfort;
+            RHCFD.Utilities.PostProcessingType type = RHCFD.Utilities.PostProcessingType.ComfortRoof;
             double tolerance = 0.5;
             double offSet = 0.001;
             // This local tol shadows the class field tol; the field is still used, through

@@ -274,7 +274,7 @@ namespace CORE.CFD.Kernel
         public bool SetDirectional_z0(double height, List<WindDirection> windDirections, double groundHeight = 0.0, DomainABLGeometry domainGeometry = null, DMesh3 groundMesh = null)
         {
             bool result = false;
-            if (Type == Utilities.BoundaryType.atmBoundaryLayer || Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
+            if (Type == Utilities.BoundaryType.atmBoundaryLayerInlet || Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
             {
                 double[] profile;
                 double vRef, kInlet, eps;

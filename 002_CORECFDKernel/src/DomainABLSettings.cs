@@ -140,7 +140,7 @@ namespace CORE.CFD.Kernel
             _resolution = resolution;
             // Fine and any other resolution keep 25, Coarse uses 40 and Medium uses 30.
             _cellSize = 25;
-            if (resolution == Utilities.Resolution.Coarse)
+            if (resolution == Utilities.Resolution.Low)
             {
                 _cellSize = 40;
             }

@@ -1,7 +1,6 @@
 using System;
 using CORE.Library.Geometries;
 using CORE.Library.Units;
-using geometry3Sharp;
 
 namespace CORE.CFD.Kernel
 {

@@ -19,7 +19,7 @@ using RestSharp;
 
 using SimScale.Sdk.Model;
 using System.Diagnostics;
-using CORE.CFD.Kernel.Utilities;
+using static CORE.CFD.Kernel.Utilities;
 
 namespace CORE.CFD.Simscale
 {
@@ -92,14 +92,14 @@ namespace CORE.CFD.Simscale
             }
 
             // check API token validity from .settings file and config RestSharp client
-            Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, ref message);
+            Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out message);
 
             // Each call adds another handler to the manager. Calling this method repeatedly on one
             // Log makes every configuration change rerun the update once per earlier call.
             manager.ConfigurationChanged += (sender, e) =>
             {
                 string dummy = "";
-                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, ref dummy);
+                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
             };
 
             // A null config means authentication failed. The method then returns false, and the
@@ -462,12 +462,12 @@ namespace CORE.CFD.Simscale
             }
 
             // check API token validity from .settings file and config RestSharp client
-            Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, ref message);
+            Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out message);
 
             manager.ConfigurationChanged += (sender, e) =>
             {
                 string dummy = "";
-                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, ref dummy);
+                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
             };
 
             var config = CheckAuthAndGetConfig(out message, localLogger);
@@ -576,12 +576,12 @@ namespace CORE.CFD.Simscale
             }
 
             // check API token validity from .settings file and config RestSharp client
-            Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, ref message);
+            Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out message);
 
             manager.ConfigurationChanged += (sender, e) =>
             {
                 string dummy = "";
-                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, ref dummy);
+                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
             };
 
             var config = CheckAuthAndGetConfig(out message, localLogger);
@@ -660,7 +660,7 @@ namespace CORE.CFD.Simscale
                 // whole case to one comfort spec per geometry.
                 foreach (PostProcessingGeometry pp in caseCompiled.PostProcessors)
                 {
-                    if (pp.Type == PostProcessingType.PedestrianLevel || pp.Type == PostProcessingType.PedestrianLevelWithMesh)
+                    if (pp.Type == PostProcessingType.ComfortProjected || pp.Type == PostProcessingType.ComfortRoof)
                     {
                         isPedestrianComfort = true;
                     }

@@ -143,7 +143,7 @@ namespace CORE.CFD.Simscale
 
                 if (operationSuccess)
                 {
-                    foreach (Geometry geometry in geometries.Embedded)
+                    foreach (SimScale.Sdk.Model.Geometry geometry in geometries.Embedded)
                     {
                         SimScaleSimulationGeometry newSimulationGeometry = new SimScaleSimulationGeometry(geometry.Name, geometry.GeometryId, project);
                         newSimulationGeometries.Add(newSimulationGeometry);
@@ -826,34 +826,34 @@ namespace CORE.CFD.Simscale
                     {
                         caseDirectory = Path.GetDirectoryName(path);
                         ensightCase = new EnsightGoldCase(path, caseDirectory);
-                        operationSuccess = ensightCase.ReadCase(ref message);
+                        operationSuccess = ensightCase.ReadCase(out message);
                     }
                     else if (path.EndsWith(".vtm", StringComparison.OrdinalIgnoreCase) ) {
                         caseDirectory = Path.GetDirectoryName(path);
                         vtkCase = new VTKCase(path, caseDirectory);
-                        operationSuccess = vtkCase.ReadCase(ref message);
+                        operationSuccess = vtkCase.ReadCase(out message);
                     }
                 }
 
                 // Geometry and variables are read only after the case file has been read
                 // successfully, because they depend on the paths the case file lists.
                 if (operationSuccess && ensightCase != null)
-                    operationSuccess = ensightCase.ReadGeometry(ref message);
+                    operationSuccess = ensightCase.ReadGeometry(out message);
                 
 
                 if (operationSuccess && ensightCase != null) { 
-                    operationSuccess = ensightCase.ReadVariables(ref message);
+                    operationSuccess = ensightCase.ReadVariables(out message);
                 }
 
 
                 // When both formats are present, a VTK failure still makes the whole result false,
                 // even if the EnSight case loaded.
                 if (operationSuccess && vtkCase != null)
-                    operationSuccess = vtkCase.ReadGeometry(ref message);
+                    operationSuccess = vtkCase.ReadGeometry(out message);
 
                 if (operationSuccess && vtkCase != null)
                 {
-                    operationSuccess = vtkCase.ReadVariables(ref message);
+                    operationSuccess = vtkCase.ReadVariables(out message);
                 }
             }
             return operationSuccess;

@@ -119,7 +119,7 @@ namespace CORE.CFD.ViewModels
 
             // This overwrites the earlier result, so the test runs even when the key was rejected
             // above and its outcome alone decides success.
-            success = Utilities.TestAuthentication(ref errorMessage, true, centralLogger);
+            success = Simscale.Utilities.Utilities.TestAuthentication(out errorMessage, true, centralLogger);
 
             IoC.Application.AuthSuccess = success;
             return success;

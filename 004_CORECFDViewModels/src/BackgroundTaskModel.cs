@@ -65,15 +65,14 @@ namespace CORE.CFD.ViewModels
                 var parentId = "";
                 var parentName = "";
                 var location = "";
-                // These start empty and are passed by ref, so DeconstructProject may fill or
-                // replace them.
+                // These start empty and are passed as out, so DeconstructProject replaces them.
                 List<SimScaleSimulationSetup> currentSimulationSetups = new List<SimScaleSimulationSetup>();
                 List<SimScaleSimulationRun> currentSimulationRuns = new List<SimScaleSimulationRun>();
                 List<SimScaleSimulationGeometry> currentSimulationGeometries = new List<SimScaleSimulationGeometry>();
                 Dictionary<Guid?, List<SimScaleResult>> currentSimulationRunResults = new Dictionary<Guid?, List<SimScaleResult>>();
 
                 //get simulations
-                Simscale.Simscale_Projects.DeconstructProject(project, logs.Logger, ref parentId, ref parentName, ref currentSimulationSetups, ref currentSimulationGeometries, ref currentSimulationRuns, ref location);
+                Simscale.Simscale_Projects.DeconstructProject(project, logs.Logger, out parentId, out parentName, out currentSimulationSetups, out currentSimulationGeometries, out currentSimulationRuns, out location);
 
                 // Setups go in first because runs are only attached to setups already in the tree.
                 ProjectTreeViewModel projectTree = new ProjectTreeViewModel(project);
@@ -100,7 +99,7 @@ namespace CORE.CFD.ViewModels
                     string solverStatus = null;
                     // One call per run, so a project with N runs costs N sequential fetches inside
                     // this task.
-                    Simscale.Simscale_Projects.DeconstructRun(run, logs.Logger, ref messagesLocation, ref results, ref solverStatus, ref location);
+                    Simscale.Simscale_Projects.DeconstructRun(run, logs.Logger, out messagesLocation, out results, out solverStatus, out location);
                     foreach (SimScaleResult result in results)
                     {
                         RunResultViewModel vm = new RunResultViewModel();

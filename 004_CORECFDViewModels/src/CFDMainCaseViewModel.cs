@@ -1,6 +1,6 @@
 using CORE.CFD.Kernel;
 using CORE.CFD.Simscale;
-using CORE.CFD.Kernel.Utilities;
+using static CORE.CFD.Kernel.Utilities;
 using CORE.Library.Geometries;
 using CORE.MVVM.Template.ViewModels;
 using SimScale.Sdk.Model;
@@ -958,7 +958,7 @@ namespace CORE.CFD.ViewModels
             centralLogs = new Log();
             // message is passed by reference, so any text set while resolving the log path becomes
             // the initial WarningMessage.
-            Log.SetDefaultLogPath(centralLogs.Logger, centralLogs.Manager, ref message);
+            Log.SetDefaultLogPath(centralLogs.Logger, centralLogs.Manager, out message);
         }
 
         #endregion
@@ -1103,7 +1103,7 @@ namespace CORE.CFD.ViewModels
             {
                 // ExportToDisk reports the files it wrote through exportedFiles, but the list is
                 // not used after this call.
-                exported = c.ExportToDisk(out exportedFiles);
+                exported = c.ExportToDisk(ref exportedFiles);
             }
             if (!exported)
             {
@@ -1459,7 +1459,7 @@ namespace CORE.CFD.ViewModels
             }
             // RegionOfInterest and RelativeHeight default to 300 and 1.5 in the constructor.
             DomainABLSettings domainABLSettings = new
-            DomainABLSettings(pre: preText, resolution: res, taakLeafOn: leafOn, boxRefinementLevel: boxRefinement, boundingBoxModification: bboxOffset, roughness: roughness, directions: directions)
+            DomainABLSettings(preText, res, leafOn, boxRefinement, bboxOffset, roughness, directions)
             { RegionOfInterest = regionOfInterest, RelativeHeight = relativeHeight };
 
             return domainABLSettings;
@@ -1475,13 +1475,13 @@ namespace CORE.CFD.ViewModels
 
             //region around the whole project
             double bboxOffset = 5.0;
-            RefinementMode refinementMode = RefinementMode.BoundingBox;
+            RefinementMode refinementMode = RefinementMode.inside;
             int level = 3;
             int minLevel = 4;
             double distanceMin = 3.0;
             double distanceMax = 1.0;
             RefinementInfo refinementInfo = new RefinementInfo(refinementMode, level, minLevel, distanceMin, distanceMax);
-            RefinementGeometryType regionRefinementGeomType = RefinementGeometryType.GeometryRegion;
+            RefinementGeometryType regionRefinementGeomType = RefinementGeometryType.GeometryBoundingBox;
             RefinementGeometry refinementGeometry =
                 new RefinementGeometry(regionRefinementGeomType, refinementInfo, bboxOffset, 0, 0, 0, null, null, null);
             refinementGeometries.Add(refinementGeometry);
@@ -1507,7 +1507,7 @@ namespace CORE.CFD.ViewModels
             level = 3;
             minLevel = 4;
             refinementInfo = new RefinementInfo(refinementMode, level, minLevel);
-            RefinementGeometryType surfaceRefinementGeomType = RefinementGeometryType.GeometrySurface;
+            RefinementGeometryType surfaceRefinementGeomType = RefinementGeometryType.SurfaceMesh;
             refinementGeometry =
                 new RefinementGeometry(surfaceRefinementGeomType, refinementInfo, bboxOffset, surfacethickness,
                 borderlayerthickness, 0, null, null, layerNames);
@@ -1595,7 +1595,7 @@ namespace CORE.CFD.ViewModels
             double nutRatio = 0.03;
 
             BoundaryCondition bc = new CFD.Kernel.BoundaryCondition
-                    ("Inlet", BoundaryType.Inlet, 0, roughnessValues, kValue, omegaValue, nutRatio, 0);
+                    ("Inlet", BoundaryType.atmBoundaryLayerInlet, 0, roughnessValues, kValue, omegaValue, nutRatio, 0);
 
             boundaryConditions.Add(bc);
             return boundaryConditions;
@@ -1710,7 +1710,7 @@ namespace CORE.CFD.ViewModels
                     if (item.IsSelected)
                     {
                         prefix = "comfortProjected";
-                        type = PostProcessingType.Comfort;
+                        type = PostProcessingType.ComfortProjected;
                         layerName = item.Name;
                         cuttingHeight = relativeHeight;
                         // The normal's z component is set to the cutting height, for example (0,
@@ -1734,7 +1734,7 @@ namespace CORE.CFD.ViewModels
                     if (item.IsSelected)
                     {
                         prefix = "extractSurface";
-                        type = PostProcessingType.Surface;
+                        type = PostProcessingType.SurfaceExtractResults;
                         layerName = item.Name;
                         fieldName = "U";
                         cuttingHeight = 0;
@@ -1753,7 +1753,7 @@ namespace CORE.CFD.ViewModels
                         }
                         if (surfaceResultsTransient)
                         {
-                            resultType = ResultType.Instantaneous;
+                            resultType = ResultType.Transient;
                             postProcessingGeometry =
                                 new PostProcessingGeometry
                                 (prefix, type, layerName, fieldName, cuttingHeight, normalDirection, resultType, resultRes);
@@ -1768,7 +1768,7 @@ namespace CORE.CFD.ViewModels
             List<Double> horizontalHeights = new List<Double>();
 
             prefix = "cuttingPlane";
-            type = PostProcessingType.Cutting;
+            type = PostProcessingType.CuttingPlane;
             fieldName = "U";
             resultType = ResultType.Averaged;
 
@@ -1804,7 +1804,7 @@ namespace CORE.CFD.ViewModels
                 }
                 if (planeResultsTransient)
                 {
-                    resultType = ResultType.Instantaneous;
+                    resultType = ResultType.Transient;
                     postProcessingGeometry =
                         new PostProcessingGeometry
                         (prefix, type, acrossPlane, alongPlane, horizontalHeights, fieldName, resultType, resultRes);

@@ -82,9 +82,9 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         _taskModel = new BackgroundTaskModel();
         _loadingText = string.Empty;
         centralLogs = new Log();
-        // Passes the shared message field by ref so the logger setup can write into the same text
+        // Passes the shared message field as out so the logger setup writes into the same text
         // later used for warnings.
-        Log.SetDefaultLogPath(centralLogs.Logger, centralLogs.Manager, ref message);
+        Log.SetDefaultLogPath(centralLogs.Logger, centralLogs.Manager, out message);
     }
 
     public CFDMainCaseViewModel CFDMainCase
@@ -637,8 +637,8 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         IsLoading = true;
         Progress = 0;
         _taskModel.FetchProjectsRunningTask(
-            increment: () => { Progress++; },
-            showLoadingPage: () => { FetchComplete(gotoPage); },
+            onProgressChanged: () => { Progress++; },
+            onComplete: () => { FetchComplete(gotoPage); },
             centralLogs,
             this.quickTest,
             _pipeline);
@@ -704,8 +704,8 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         IsLoading = true;
         Progress = 0;
         _taskModel.DeconstructProjectRunningTask(
-            increment: () => { Progress++; },
-            showLoadingPage: () => { FetchProjectComplete(); },
+            onProgressChanged: () => { Progress++; },
+            onComplete: () => { FetchProjectComplete(); },
             project, centralLogs);
     }
 

@@ -8,13 +8,13 @@ using System.Linq;
 
 namespace CORE.CFD.ViewModels;
 
-public class Enums
+public static class Enums
 {
     /// <summary>
     /// Returns the first Description attribute on the enum member, else the member name. A value
     /// with no named member, such as combined flags, finds no field and falls back to ToString().
     /// </summary>
-    public static string GetEnumDescription(Enum value)
+    public static string GetEnumDescription(this Enum value)
     {
         if (value.GetType()
                 .GetField(value.ToString())

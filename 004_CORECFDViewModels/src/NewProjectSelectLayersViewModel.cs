@@ -109,7 +109,7 @@ namespace CORE.CFD.ViewModels
             layers = new Dictionary<Guid, string>();
             // The dictionary made on the line above is replaced at once; units is filled by the
             // pipeline through ref.
-            layers = _pipeline.GetRhinoLayers(ref units);
+            layers = _pipeline.GetRhinoLayers(out units);
 
             // An empty unit string keeps the unit system already on the main case.
             if (!string.IsNullOrEmpty(units))

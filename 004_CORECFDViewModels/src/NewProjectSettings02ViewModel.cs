@@ -147,7 +147,7 @@ namespace CORE.CFD.ViewModels
         public void RefreshLayersFromRhino()
         {
             // Fetch new layers from Rhino
-            IoC.Application.CFDMainCase.Layers = _pipeline.GetRhinoLayers(ref units);
+            IoC.Application.CFDMainCase.Layers = _pipeline.GetRhinoLayers(out units);
             // Only a non-empty unit string replaces the case's UnitSystem. UnitSystem is assumed
             // non-null here.
             if (!string.IsNullOrEmpty(units) && !IoC.Application.CFDMainCase.UnitSystem.Equals(units))

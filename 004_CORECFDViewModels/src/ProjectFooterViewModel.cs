@@ -277,7 +277,7 @@ namespace CORE.CFD.ViewModels
       // For a Pedestrian run the wizard skips pages 7 and 8, so numbering runs to 8. Pages up to 7
       // keep their number and later pages drop by 2. For example, page 5 shows "5/8" and page 9
       // shows "7/8".
-      if (IoC.Application.CFDMainCase.SelectedSimulationType == SimulationType.Pedestrian)
+      if (IoC.Application.CFDMainCase.SelectedSimulationType == SimulationType.PedestrianWindComfort)
       {
         // Leave out the pages not used for Pedestrian Comfort
         int totalPageSP = this.TotalPages - 2;
@@ -466,7 +466,7 @@ namespace CORE.CFD.ViewModels
 
           // Pedestrian runs jump from 6 to 9, skipping 7 and 8. This matches the renumbering done
           // in the constructor.
-          if (IoC.Application.CFDMainCase.SelectedSimulationType == SimulationType.Pedestrian)
+          if (IoC.Application.CFDMainCase.SelectedSimulationType == SimulationType.PedestrianWindComfort)
             IoC.Application.GoToPage<NewProjectSettings09ViewModel>();
           else
             IoC.Application.GoToPage<NewProjectSettings07ViewModel>();

@@ -693,12 +693,12 @@ namespace CORE.CFD.ViewModels {
                     SimScaleResult res = IoC.Application.SelectedProjectResults[simulationId].Find(a => a.Id == resId);
 
                     foundRegion = Simscale_Projects.DownloadResults(ref res, centralLogger, Download, res.Type, res.Name, res.Category,
-                        res.Quantity, res.Direction, ref errorLabel, faceVarOut, cellVarOut);
+                        res.Quantity, res.Direction, out errorLabel, faceVarOut, cellVarOut);
 
                     if (foundRegion) {
                         EnsightGoldCase ensight = EnsightCase;
                         VTKCase vtkCase = VTKCase;
-                        foundRegion = Simscale_Projects.DeconstructSolutionField(res, ref ensight, ref vtkCase, ref errorLabel);
+                        foundRegion = Simscale_Projects.DeconstructSolutionField(res, out ensight, out vtkCase, out errorLabel);
 
                         if (foundRegion && ensight != null) {
                             EnsightCase = ensight;

@@ -1,4 +1,3 @@
-using CORE.Library.Common;
 using System;
 using System.ComponentModel;
 using System.Security.Cryptography;

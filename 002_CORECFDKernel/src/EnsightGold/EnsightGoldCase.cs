@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
-using CORE.CFD.Kernel.Services;
 
 namespace CORE.CFD.Kernel.EnsightGold
 {

@@ -1,4 +1,3 @@
-using CORE.CFD.Kernel.StructuredGrids;
 using CORE.Library.Geometries;
 using System;
 using System.Collections.Generic;

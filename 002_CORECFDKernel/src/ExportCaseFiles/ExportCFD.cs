@@ -126,7 +126,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
 
             // for each wind direction present create a sub directory and export an OpenFOAM case
             // if compiling for LBM (indoor) wind directions will be ignored...
-            if (caseCompiled.SolverSettings.Application == Utilities.Solver.Incompressible_CFD)
+            if (caseCompiled.SolverSettings.Application == Utilities.Solver.simpleFoam)
             {
                 for (int i = 0; i < caseCompiled.Domain.Settings.WindDirections.Count; i++)
                 {
@@ -733,7 +733,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
                 // offset.
                 MeshTransforms.Translate(dMesh, offSetVector);
 
-                if (caseCompiled.SolverSettings.Application == Utilities.Solver.Incompressible_CFD)
+                if (caseCompiled.SolverSettings.Application == Utilities.Solver.simpleFoam)
                 {
                     // For CFD each geometry becomes its own STL named after the geometry, and its
                     // name is recorded for copying into every wind direction.
@@ -764,7 +764,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
 
                 MeshTransforms.Translate(dMesh, offSetVector);
 
-                if (caseCompiled.SolverSettings.Application == Utilities.Solver.Incompressible_CFD)
+                if (caseCompiled.SolverSettings.Application == Utilities.Solver.simpleFoam)
                 {
                     // The vegetation type is appended to the file name, so two vegetation items
                     // sharing a name but not a type write separate files.
@@ -821,7 +821,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
 
                     MeshTransforms.Translate(dMesh, offSetVector);
 
-                    if (caseCompiled.SolverSettings.Application == Utilities.Solver.Incompressible_CFD)
+                    if (caseCompiled.SolverSettings.Application == Utilities.Solver.simpleFoam)
                     {
                         fileName = geoName + ".stl";
                         exportFiles.Add(fileName);
@@ -905,7 +905,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
             }
 
             // Simple, just copy, if CFD
-            if (caseCompiled.SolverSettings.Application == Utilities.Solver.Incompressible_CFD)
+            if (caseCompiled.SolverSettings.Application == Utilities.Solver.simpleFoam)
             {
                 // Copy files to case directories...
                 for (int i = 0; i < caseCompiled.Domain.Settings.WindDirections.Count; i++)

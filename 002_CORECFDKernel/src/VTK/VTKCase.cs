@@ -1,6 +1,4 @@
-using CORE.DataIO;
 using CORE.Library.Geometries;
-using CORE.Library.Helpers;
 using Kitware.VTK;
 using System;
 using System.Collections.Generic;
@@ -10,7 +8,6 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
-using geometry3Sharp;
 
 namespace CORE.CFD.Kernel.VTK
 {

@@ -1,16 +1,11 @@
-using CORE.DataIO;
-using CORE.Library.Layout;
 using CORE.Library.Geometries;
-using CORE.Library.Helpers;
 using Kitware.VTK;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Windows.Forms;
-using geometry3Sharp;
 using System.Xml;
-using CORE.Library.Geometries.Surfaces;
 using System.Linq;
 
 namespace CORE.CFD.Kernel.VTK

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using CORE.CFD.Kernel.Utilities;
+using static CORE.CFD.Kernel.Utilities;
 using CORE.CFD.Simscale.SimScale_Project;
 
 namespace CORE.CFD.Simscale.SimScale_Project

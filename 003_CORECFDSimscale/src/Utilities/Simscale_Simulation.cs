@@ -28,7 +28,7 @@ namespace CORE.CFD.Simscale.Utilities
                 // Out parameters must be assigned on every path, so the failure branch sets them
                 // to null before returning.
                 simulationId = null;
-                message = ex.Message.FormatSimscaleError();
+                message = Utilities.FormatSimscaleError(ex.Message);
                 logger.Error(message);
                 return false;
             }
@@ -52,7 +52,7 @@ namespace CORE.CFD.Simscale.Utilities
                 // On failure the spec is null, so callers must check the return value before using
                 // it.
                 simulationSpec = null;
-                message = ex.Message.FormatSimscaleError();
+                message = Utilities.FormatSimscaleError(ex.Message);
                 logger.Error(message);
                 return false;
             }
@@ -95,7 +95,7 @@ namespace CORE.CFD.Simscale.Utilities
             {
                 // If Entries is null, the Where call throws a non-API exception that is not caught
                 // here.
-                message = ex.Message.FormatSimscaleError();
+                message = Utilities.FormatSimscaleError(ex.Message);
                 logger.Error(message);
                 return false;
             }
@@ -145,7 +145,7 @@ namespace CORE.CFD.Simscale.Utilities
                 }
                 else
                 {
-                    message = ex.Message.FormatSimscaleError();
+                    message = Utilities.FormatSimscaleError(ex.Message);
                     logger.Error(message);
                     return false;
                 }
@@ -174,7 +174,7 @@ namespace CORE.CFD.Simscale.Utilities
             }
             catch (ApiException ex)
             {
-                message = ex.Message.FormatSimscaleError();
+                message = Utilities.FormatSimscaleError(ex.Message);
                 logger.Error(message);
                 return false;
             }
@@ -195,7 +195,7 @@ namespace CORE.CFD.Simscale.Utilities
             }
             catch (ApiException ex)
             {
-                message = ex.Message.FormatSimscaleError();
+                message = Utilities.FormatSimscaleError(ex.Message);
                 logger.Error(message);
                 return false;
             }
@@ -241,7 +241,7 @@ namespace CORE.CFD.Simscale.Utilities
             }
             catch (ApiException ex)
             {
-                message = ex.Message.FormatSimscaleError();
+                message = Utilities.FormatSimscaleError(ex.Message);
                 logger.Error(message);
                 return false;
             }

@@ -7,7 +7,7 @@ using SimScale.Sdk.Model;
 using CORE.Library.Geometries;
 using CORE.Library.Units;
 using CORE.CFD.Kernel;
-using CORE.CFD.Kernel.Utilities;
+using static CORE.CFD.Kernel.Utilities;
 using NLog;
 
 namespace CORE.CFD.Simscale.Utilities
@@ -40,7 +40,7 @@ namespace CORE.CFD.Simscale.Utilities
             // this multiplier.
             double tImultiplier = 2.0;
             // Higher resolution
-            if (resolution == Resolution.Moderate || resolution == Resolution.Fine)
+            if (resolution == Resolution.Medium || resolution == Resolution.High)
             {
                 tImultiplier = 3.0;
             }
@@ -119,7 +119,7 @@ namespace CORE.CFD.Simscale.Utilities
             // Parameters for Mesh Region with default settings.
             decimal meshBoxWidth = (decimal)50, meshBoxLength = (decimal)50, meshBoxMaxHeight = (decimal)100;
 
-            // Uses the first CUFFING or STEP refinement geometry for this direction. The 50 x 50 x
+            // Uses the first GeometryBoundingBox or LevelAboveGround refinement geometry for this direction. The 50 x 50 x
             // 100 defaults stay when there is none, and also when the list for this direction is
             // empty.
             if (caseCompiled.Domain.Geometry.RefinementGeometries.Count > 0 && caseCompiled.Domain.Geometry.RefinementGeometries[index].Count > 0)
@@ -128,7 +128,7 @@ namespace CORE.CFD.Simscale.Utilities
                 for (int i=0;i<caseCompiled.Domain.Geometry.RefinementGeometries[index].Count;i++)
                 {
                     RefinementGeometry tmpGeom = caseCompiled.Domain.Geometry.RefinementGeometries[index][i];
-                    if (tmpGeom.Type == RefinementGeometryType.CUFFING || tmpGeom.Type == RefinementGeometryType.STEP)
+                    if (tmpGeom.Type == RefinementGeometryType.GeometryBoundingBox || tmpGeom.Type == RefinementGeometryType.LevelAboveGround)
                     {
                         wtRefGeom = tmpGeom;
                         break;
@@ -179,11 +179,11 @@ namespace CORE.CFD.Simscale.Utilities
             double percentageOfTime = 0.2; 
 
             OneOfProbePointsResultControlWriteControl probePointsResultControlWriteControl = new CoarseResolution("COARSE_RESOLUTION");
-            if (resolution == Resolution.Fine)
+            if (resolution == Resolution.High)
             {
                 probePointsResultControlWriteControl = new HighResolution("HIGH_RESOLUTION");
             }
-            if (resolution == Resolution.Moderate)
+            if (resolution == Resolution.Medium)
             {
                 probePointsResultControlWriteControl = new ModerateResolution("MODERATE_RESOLUTION");
             }
@@ -195,7 +195,7 @@ namespace CORE.CFD.Simscale.Utilities
                     probeName = pair.Key;
                     // Only probe-point post-processors whose name contains the table key get that
                     // table's locations.
-                    postProcessors = caseCompiled.PostProcessors.Where(pp => (pp.Type == PostProcessingType.PROBEPOINTS) 
+                    postProcessors = caseCompiled.PostProcessors.Where(pp => (pp.Type == PostProcessingType.ProbePoints) 
                         && (pp.Name.Contains(probeName))).ToList();
                     for (int i = 0; i < postProcessors.Count; i++)
                     {
@@ -218,18 +218,18 @@ namespace CORE.CFD.Simscale.Utilities
             }
 
             List<OneOfFluidResultControlsForcesMoments> forcesMomentsResultControls = new List<OneOfFluidResultControlsForcesMoments>();
-            postProcessors = caseCompiled.PostProcessors.Where(t => t.Type == PostProcessingType.FORCE).ToList();
+            postProcessors = caseCompiled.PostProcessors.Where(t => t.Type == PostProcessingType.ForcesMoments).ToList();
             if (postProcessors.Count > 0)
             {
                 string postProcessorName = "";
                 string surface = "";
                 DecimalVector centerOfLift = new DecimalVector(default(decimal), default(decimal), default(decimal));
                 OneOfForcesMomentsResultControlWriteControl forcesMomentsWriteControl = new CoarseResolution("COARSE_RESOLUTION");
-                if (resolution == Resolution.Fine)
+                if (resolution == Resolution.High)
                 {
                     forcesMomentsWriteControl = new HighResolution("HIGH_RESOLUTION");
                 }
-                if (resolution == Resolution.Moderate)
+                if (resolution == Resolution.Medium)
                 {
                     forcesMomentsWriteControl = new ModerateResolution("MODERATE_RESOLUTION");
                 }
@@ -270,7 +270,7 @@ namespace CORE.CFD.Simscale.Utilities
             bool snapshotNameFilterScreenshot = false;
             
             // Generate SurfaceResults
-            postProcessors = caseCompiled.PostProcessors.Where(t => t.ResultType == ResultType.SNAPSHOT).ToList();
+            postProcessors = caseCompiled.PostProcessors.Where(t => t.ResultType == ResultType.Transient).ToList();
             // The averaging fraction becomes the largest FractionFromEnd among snapshot
             // post-processors, with a floor of 0.2. generateSurfaceResults always returns true, so
             // every snapshot post-processor takes part.
@@ -311,7 +311,7 @@ namespace CORE.CFD.Simscale.Utilities
             // Default Cutting Plane in external domain.
             if (!isPedestrianComfort && cuttingPlaneUploads.Count == 0)
             {
-                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.XYPLANE).ToList();
+                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.CuttingPlane).ToList();
                 foreach (PostProcessingGeometry postProcessor in postProcessors)
                 {
                     if (postProcessor.PlanesY[index].Count > 0)
@@ -338,11 +338,11 @@ namespace CORE.CFD.Simscale.Utilities
             }
 
             OneOfTransientResultControlWriteControl transientResultControlWriteControl = new CoarseResolution("COARSE_RESOLUTION");
-            if (resolution == Resolution.Fine)
+            if (resolution == Resolution.High)
             {
                 transientResultControlWriteControl = new HighResolution("HIGH_RESOLUTION");
             }
-            if (resolution == Resolution.Moderate)
+            if (resolution == Resolution.Medium)
             {
                 transientResultControlWriteControl = new ModerateResolution("MODERATE_RESOLUTION");
             }
@@ -361,7 +361,7 @@ namespace CORE.CFD.Simscale.Utilities
             snapshotNameFilterCloud = false;
             snapshotNameFilterScreenshot = false;
 
-            postProcessors = caseCompiled.PostProcessors.Where(t => t.ResultType == ResultType.SNAPSHOT_ENSEMBLE).ToList();
+            postProcessors = caseCompiled.PostProcessors.Where(t => t.ResultType == ResultType.Averaged).ToList();
             percentageOfTime = 0.2;
             foreach (PostProcessingGeometry postProcessor in postProcessors)
             {
@@ -399,7 +399,7 @@ namespace CORE.CFD.Simscale.Utilities
             // Default Cutting Plane in external domain.
             if (!isPedestrianComfort && cuttingPlaneUploads.Count == 0)
             {
-                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.XYPLANE).ToList();
+                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.CuttingPlane).ToList();
                 foreach (PostProcessingGeometry postProcessor in postProcessors)
                 {
                     if (postProcessor.PlanesY[index].Count > 0)
@@ -425,11 +425,11 @@ namespace CORE.CFD.Simscale.Utilities
             }
 
             OneOfStatisticalAveragingResultControlV2SamplingInterval statisticalAveragingV2WriteControl = new CoarseResolution("COARSE_RESOLUTION");
-            if (resolution == Resolution.Fine)
+            if (resolution == Resolution.High)
             {
                 statisticalAveragingV2WriteControl = new HighResolution("HIGH_RESOLUTION");
             }
-            if (resolution == Resolution.Moderate)
+            if (resolution == Resolution.Medium)
             {
                 statisticalAveragingV2WriteControl = new ModerateResolution("MODERATE_RESOLUTION");
             }
@@ -450,7 +450,7 @@ namespace CORE.CFD.Simscale.Utilities
             snapshotNameFilterCloud = false;
             snapshotNameFilterScreenshot = false;
             
-            postProcessors = caseCompiled.PostProcessors.Where(t => t.ResultType == ResultType.SNAPSHOT_ENSEMBLE_FULL).ToList();
+            postProcessors = caseCompiled.PostProcessors.Where(t => t.ResultType == ResultType.Snapshot).ToList();
             foreach (PostProcessingGeometry postProcessor in postProcessors)
             {
                 // Generating Geometry: Post Processors like Zone or Volume.
@@ -482,7 +482,7 @@ namespace CORE.CFD.Simscale.Utilities
             // Default Cutting Plane in external domain.
             if (!isPedestrianComfort && cuttingPlaneUploads.Count == 0)
             {
-                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.XYPLANE).ToList();
+                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.CuttingPlane).ToList();
                 foreach (PostProcessingGeometry postProcessor in postProcessors)
                 {
                     if (postProcessor.PlanesY[index].Count > 0)
@@ -527,7 +527,7 @@ namespace CORE.CFD.Simscale.Utilities
                 decimal vRef = (decimal)10.0;
                 foreach (BoundaryCondition bc in caseCompiled.Domain.BoundaryConditions)
                 {
-                    if (bc.Type == BoundaryType.INLET)
+                    if (bc.Type == BoundaryType.atmBoundaryLayerInlet)
                     {
                         vRef = (decimal)bc.Vref;
                     }
@@ -555,12 +555,12 @@ namespace CORE.CFD.Simscale.Utilities
             }
 
             OneOfPacefishAutomeshNewFineness automeshFineness = new PacefishFinenessCoarse("COARSE"); 
-            if (resolution == Resolution.Moderate)
+            if (resolution == Resolution.Medium)
             {
                 automeshFineness =
                     new PacefishFinenessModerate("MODERATE"); 
             }
-            if (resolution == Resolution.Fine)
+            if (resolution == Resolution.High)
             {
                 automeshFineness =
                     new PacefishFinenessFine("FINE");
@@ -735,7 +735,7 @@ namespace CORE.CFD.Simscale.Utilities
 
                 // Only the first INLET condition sets the terrain category, so at least one INLET
                 // must exist in this branch.
-                List<BoundaryCondition> inletBC = caseCompiled.Domain.BoundaryConditions.Where(bc => bc.Type == BoundaryType.INLET).ToList();
+                List<BoundaryCondition> inletBC = caseCompiled.Domain.BoundaryConditions.Where(bc => bc.Type == BoundaryType.atmBoundaryLayerInlet).ToList();
 
                 WindRose.WindEngineeringStandardEnum windEngineeringStandardEnum = WindRose.WindEngineeringStandardEnum.EU;
 
@@ -900,7 +900,7 @@ namespace CORE.CFD.Simscale.Utilities
                 }
 
                 List<PedestrianComfortSurface> comfortSurfaces = new List<PedestrianComfortSurface>();
-                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.EVAL).ToList();
+                postProcessors = caseCompiled.PostProcessors.Where(pp => pp.Type == PostProcessingType.ComfortProjected).ToList();
                 for (i = 0; i < postProcessors.Count; i++)
                 {
                     PostProcessingGeometry postProcessor = postProcessors[i];
@@ -913,7 +913,7 @@ namespace CORE.CFD.Simscale.Utilities
                     comfortSurfaces.Add(new PedestrianComfortSurface(name: postProcessor.Name, height: new DimensionalLength((decimal)postProcessor.Offset),
                         ground: new GroundRelative("GROUND_RELATIVE", new TopologicalReference(entityName))));
                 }
-                // Without EVAL post-processors, a single surface is evaluated at an absolute
+                // Without ComfortProjected post-processors, a single surface is evaluated at an absolute
                 // height of 1.5 m.
                 if (comfortSurfaces.Count == 0)
                 {
@@ -922,11 +922,11 @@ namespace CORE.CFD.Simscale.Utilities
                 }
 
                 OneOfWindComfortMeshWindComfortFineness windComfortFineness = new PacefishFinenessVeryCoarse("VERY_COARSE"); 
-                if (resolution == Resolution.Moderate)
+                if (resolution == Resolution.Medium)
                 {
                    windComfortFineness = new PacefishFinenessModerate("MODERATE"); 
                 }
-                if (resolution == Resolution.Fine)
+                if (resolution == Resolution.High)
                 {
                     windComfortFineness = new PacefishFinenessFine("FINE");
                 }   
@@ -987,7 +987,7 @@ namespace CORE.CFD.Simscale.Utilities
             geometryUuids = new List<Guid?>();
             Guid? geometryUuid = null;
             // Cartesian Bounding Box
-            if (postProcessor.Type == PostProcessingType.BOX)
+            if (postProcessor.Type == PostProcessingType.VolumeBox)
             {
                 decimal boxWidth = (decimal)postProcessor.VolumeWidth;
                 decimal boxDepth = (decimal)postProcessor.VolumeDepth;
@@ -1032,7 +1032,7 @@ namespace CORE.CFD.Simscale.Utilities
             AngularUnit rotate = new AngularUnit("rotate", caseCompiled.Domain.Settings.WindDirections[directionIndex].Angle + 90);
             
             // Cutting planes
-            if (postProcessor.Type == PostProcessingType.XYPLANE)
+            if (postProcessor.Type == PostProcessingType.CuttingPlane)
             {
                 for (int i=0; i<postProcessor.PlanesX[directionIndex].Count; i++)
                 {
@@ -1108,7 +1108,7 @@ namespace CORE.CFD.Simscale.Utilities
             message = "No Surface Results Entities present.";
             // Only SURFACE post-processors contribute entities, and only when their surface name
             // is in the map.
-            if (postProcessor.Type == PostProcessingType.SURFACE)
+            if (postProcessor.Type == PostProcessingType.SurfaceExtractResults)
             {
                 surface = postProcessor.Surface;
                 if (entities.ContainsKey(surface))

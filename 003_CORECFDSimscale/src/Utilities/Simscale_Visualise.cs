@@ -10,7 +10,7 @@ namespace CORE.CFD.Simscale.Utilities
             string overallerrormessage = "";
 
             EnsightGoldCase VisualiseCase = new EnsightGoldCase(file, folder);
-            VisualiseCase.ReadCase(ref overallerrormessage);
+            VisualiseCase.ReadCase(out overallerrormessage);
 
             // Always returns true; the error text filled in by ReadCase is not passed back to the
             // caller.

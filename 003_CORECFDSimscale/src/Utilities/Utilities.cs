@@ -7,7 +7,7 @@ using SimScale.Sdk.Model;
 using RestSharp;
 using System.Net.Sockets;
 
-using CORE.CFD.Kernel.Utilities;
+using static CORE.CFD.Kernel.Utilities;
 
 using CORE.CFD.Simscale.SimScale_Project;
 using NLog;
@@ -25,7 +25,7 @@ namespace CORE.CFD.Simscale.Utilities
 
           // Access counts as confirmed whenever a project list comes back, even an empty one; only
           // a null list means failure.
-          List<SimScaleProject> projects = Simscale_Projects.ListProjects(projectLogger: centralLogger, maxProjectsIn: null, quickStart: quickTest);
+          List<SimScaleProject> projects = Simscale_Projects.ListProjects(centralLogger: centralLogger, filterName: null, quickTest: quickTest);
           
           if (projects != null)
           {

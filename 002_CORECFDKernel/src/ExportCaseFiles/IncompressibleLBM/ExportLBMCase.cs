@@ -20,7 +20,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.IncompressibleLBM
             {
                 inlet = caseCompiled.Domain.BoundaryConditions[i];
 
-                if (inlet.Type == Utilities.BoundaryType.ABL)
+                if (inlet.Type == Utilities.BoundaryType.atmBoundaryLayerInlet)
                 {
                     break;
                 }

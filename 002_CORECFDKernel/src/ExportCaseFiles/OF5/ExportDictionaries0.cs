@@ -215,7 +215,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             // BoundaryCondition is used and its lists may be empty.
             foreach (BoundaryCondition condition in caseCompiled.Domain.BoundaryConditions)
             {
-                if (condition.Type == Utilities.BoundaryType.atmBoundaryLayerInletVelocity)
+                if (condition.Type == Utilities.BoundaryType.atmBoundaryLayerInlet || condition.Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
                 {
                     bc = condition;
                 }
@@ -268,7 +268,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             foreach (BoundaryCondition condition in caseCompiled.Domain.BoundaryConditions)
             {
-                if (condition.Type == Utilities.BoundaryType.atmBoundaryLayerInletVelocity)
+                if (condition.Type == Utilities.BoundaryType.atmBoundaryLayerInlet || condition.Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
                 {
                     bc = condition;
                 }

@@ -353,7 +353,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     ruleOfThreeLevel = 4;
                 }
 
-                if (caseCompiled.Domain.Settings.Resolution == Utilities.ResolutionType.Low)
+                if (caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
                 {
                     ruleOfThreeLevel = 2;
                 }
@@ -513,7 +513,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             //5.  Finally, set surface layers
             int nrLayers = 5;
 
-            if (caseCompiled.Domain.Settings.Resolution == Utilities.ResolutionType.Low)
+            if (caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
             {
                 nrLayers = 3;
             }
@@ -641,7 +641,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             foreach (var pp in caseCompiled.PostProcessors)
             {
-                if (pp.Type == Utilities.PostProcessingType.Comfort || pp.Type == Utilities.PostProcessingType.ComfortRoof)
+                if (pp.Type == Utilities.PostProcessingType.ComfortProjected || pp.Type == Utilities.PostProcessingType.ComfortRoof)
                 {
                     if (pp.AnalysisPoints != null && pp.AnalysisPoints.Count > 0)
                     {

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using CORE.Library.EnvFile;
 using CORE.Library.Geometries;
 
 namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
@@ -283,7 +282,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             BoundaryCondition inlet = new BoundaryCondition();
             foreach (BoundaryCondition bc in caseCompiled.Domain.BoundaryConditions)
             {
-                if (bc.Type == BoundaryConditionType.Inlet)
+                if (bc.Type == Utilities.BoundaryType.atmBoundaryLayerInlet || bc.Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
                 {
                     inlet = bc;
                 }
@@ -331,7 +330,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             BoundaryCondition inlet = new BoundaryCondition();
             foreach (BoundaryCondition bc in caseCompiled.Domain.BoundaryConditions)
             {
-                if (bc.Type == BoundaryConditionType.Inlet)
+                if (bc.Type == Utilities.BoundaryType.atmBoundaryLayerInlet || bc.Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
                 {
                     inlet = bc;
                 }

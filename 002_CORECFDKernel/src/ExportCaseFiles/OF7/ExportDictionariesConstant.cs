@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text;
-using CORE.Library.EnvFile;
 using CORE.Library.Geometries;
 
 namespace CORE.CFD.Kernel.ExportCaseFiles.OF7

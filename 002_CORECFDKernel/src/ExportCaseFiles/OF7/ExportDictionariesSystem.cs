@@ -301,14 +301,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
                 if (!name1.Contains(exiPropExclude))
                 {
-                    if (geometry.Attributes.Type.Contains(Utilities.AttributesTypes.Existing.ToString()) ||
-                    geometry.Attributes.Type.Contains(Utilities.AttributesTypes.Proposed.ToString()) ||
-                    geometry.Attributes.Type.Contains(Utilities.AttributesTypes.Context.ToString()))
+                    if (geometry.Attributes.Type.Contains(Utilities.TypeNames[0]) ||
+                    geometry.Attributes.Type.Contains(Utilities.TypeNames[1]) ||
+                    geometry.Attributes.Type.Contains(Utilities.TypeNames[2]))
                     {
                         level = 4;
                     }
 
-                    if (caseCompiled.Domain.Settings.Resolution == Utilities.MeshResolution.Preview)
+                    if (caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
                     {
                         level = 2;
                     }
@@ -456,7 +456,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             // Insert SurfaceLayers
             int nrLayers = 5;
-            if (caseCompiled.Domain.Settings.Resolution == Utilities.MeshResolution.Preview)
+            if (caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
             {
                 nrLayers = 3;
             }
@@ -579,7 +579,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (PostProcessingGeometry postProcessingGeometry in caseCompiled.PostProcessors)
             {
-                if (postProcessingGeometry.Type == Utilities.PostProcessingType.ComfortCloudHeigth || postProcessingGeometry.Type == Utilities.PostProcessingType.ComfortRoof)
+                if (postProcessingGeometry.Type == Utilities.PostProcessingType.ComfortProjected || postProcessingGeometry.Type == Utilities.PostProcessingType.ComfortRoof)
                 {
                     if (postProcessingGeometry.AnalysisPoints != null && postProcessingGeometry.AnalysisPoints.Count > 0)
                     {

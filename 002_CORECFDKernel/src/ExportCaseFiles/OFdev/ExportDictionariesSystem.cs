@@ -1,11 +1,9 @@
-using CORE.CFD.Kernel.IO.Import;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System;
 using CORE.Library.Geometries;
 using System.IO;
-using CORE.CFD.Kernel.OpenFoam;
 
 namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 {
@@ -522,7 +520,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         refinementLevel = 5;
                     }
 
-                    if (caseCompiled.Domain.Settings.Resolution == CFDResolution.Low)
+                    if (caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
                     {
                         refinementLevel = 2;
                     }
@@ -724,7 +722,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             // The layer count is 5, or 3 at low resolution. Every included surface and the Bottom
             // patch get the same count.
             refinementLevel = 5;
-            if(caseCompiled.Domain.Settings.Resolution == CFDResolution.Low)
+            if(caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
             {
                 refinementLevel = 3;
             }
@@ -866,7 +864,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             {
                 // Comfort points and roof points become point sets. Each one is named after its
                 // post-processor, so these names must be unique.
-                if (geo.Type == Utilities.PostProcessingType.ComfortPoints || geo.Type == Utilities.PostProcessingType.ComfortRoof)
+                if (geo.Type == Utilities.PostProcessingType.ComfortProjected || geo.Type == Utilities.PostProcessingType.ComfortRoof)
                 {
                     if (geo.AnalysisPoints != null && geo.AnalysisPoints.Count > 0)
                     {

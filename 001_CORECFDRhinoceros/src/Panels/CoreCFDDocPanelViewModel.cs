@@ -1,0 +1,39 @@
+using Castle.MicroKernel.Registration;
+using CORE.CFD.Kernel;
+using CORE.CFD.Rhinoceros;
+using CORE.MVVM.Template.ViewModels;
+
+namespace CORE.CFD.ViewModels.Panels
+{
+    /// <summary>
+    /// The panel's view model and the start of the app: on first use it registers the Rhino
+    /// pipeline, the main view model (one instance) and the page view models (a new instance per
+    /// resolve, as several pages do their work in their constructors) in IoC.Container, then shows
+    /// the login page.
+    /// </summary>
+    public class CoreCFDDocPanelViewModel : BaseViewModel
+    {
+        /// <summary>
+        /// Creates the panel's view model for the Rhino document with the given serial number. The
+        /// pipeline works on the active document.
+        /// </summary>
+        public CoreCFDDocPanelViewModel(uint documentSerialNumber)
+        {
+            if (!IoC.Container.Kernel.HasComponent(typeof(ICFDMainViewModel)))
+            {
+                IoC.Container.Register(
+                    Component.For<ICFDContextPipeline>().Instance(new RhinoCFDContextPipeline()),
+                    Component.For<ICFDMainViewModel>().ImplementedBy<CFDMainViewModel>().LifestyleSingleton(),
+                    Classes.FromAssemblyContaining<CFDMainViewModel>().BasedOn<BaseViewModel>()
+                        .Unless(type => typeof(ICFDMainViewModel).IsAssignableFrom(type)).LifestyleTransient());
+            }
+            MainViewModel = IoC.Application;
+            MainViewModel.GoToPage<LoginPageViewModel>();
+        }
+
+        /// <summary>
+        /// The main view model that the panel shows: current page, header and footer.
+        /// </summary>
+        public ICFDMainViewModel MainViewModel { get; }
+    }
+}
