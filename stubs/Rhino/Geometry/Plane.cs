@@ -148,13 +148,13 @@ namespace Rhino.Geometry
         /// <summary>Number of straight pieces used when the circle is turned into a curve.</summary>
         private const int Segments = 128;
 
-        public Plane Plane { get; }
-        public double Radius { get; }
+        private readonly Plane plane;
+        private readonly double radius;
 
         public Circle(Plane plane, double radius)
         {
-            Plane = plane;
-            Radius = radius;
+            this.plane = plane;
+            this.radius = radius;
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Rhino.Geometry
             for (int i = 0; i <= Segments; i++)
             {
                 double angle = 2.0 * Math.PI * i / Segments;
-                points.Add(i == Segments ? points[0] : Plane.PointAt(Radius * Math.Cos(angle), Radius * Math.Sin(angle)));
+                points.Add(i == Segments ? points[0] : plane.PointAt(radius * Math.Cos(angle), radius * Math.Sin(angle)));
                 parameters.Add(angle);
             }
             return new NurbsCurve(points, parameters);
