@@ -1,4 +1,7 @@
+using System;
+using Castle.MicroKernel;
 using Castle.MicroKernel.Registration;
+using Castle.MicroKernel.Resolvers;
 using CORE.CFD.Kernel;
 using CORE.CFD.Rhinoceros;
 using CORE.MVVM.Template.ViewModels;
@@ -9,7 +12,8 @@ namespace CORE.CFD.ViewModels.Panels
     /// The panel's view model and the start of the app: on first use it registers the Rhino
     /// pipeline, the main view model (one instance) and the page view models (a new instance per
     /// resolve, as several pages do their work in their constructors) in IoC.Container, then shows
-    /// the login page.
+    /// the login page. Pages are registered when first resolved, so a page whose types cannot load
+    /// on this platform (the results page holds a WPF image) fails only when it is opened.
     /// </summary>
     public class CoreCFDDocPanelViewModel : BaseViewModel
     {
@@ -24,8 +28,7 @@ namespace CORE.CFD.ViewModels.Panels
                 IoC.Container.Register(
                     Component.For<ICFDContextPipeline>().Instance(new RhinoCFDContextPipeline()),
                     Component.For<ICFDMainViewModel>().ImplementedBy<CFDMainViewModel>().LifestyleSingleton(),
-                    Classes.FromAssemblyContaining<CFDMainViewModel>().BasedOn<BaseViewModel>()
-                        .Unless(type => typeof(ICFDMainViewModel).IsAssignableFrom(type)).LifestyleTransient());
+                    Component.For<ILazyComponentLoader>().Instance(new PageLoader()));
             }
             MainViewModel = IoC.Application;
             MainViewModel.GoToPage<LoginPageViewModel>();
@@ -35,5 +38,20 @@ namespace CORE.CFD.ViewModels.Panels
         /// The main view model that the panel shows: current page, header and footer.
         /// </summary>
         public ICFDMainViewModel MainViewModel { get; }
+
+        /// <summary>
+        /// Registers a page view model when it is first resolved, with a new instance per resolve.
+        /// </summary>
+        private class PageLoader : ILazyComponentLoader
+        {
+            public IRegistration Load(string name, Type service, Arguments arguments)
+            {
+                if (service == null || service.IsAbstract || !typeof(BaseViewModel).IsAssignableFrom(service))
+                {
+                    return null;
+                }
+                return Component.For(service).LifestyleTransient();
+            }
+        }
     }
 }
