@@ -1481,7 +1481,7 @@ namespace CORE.CFD.ViewModels
             double distanceMin = 3.0;
             double distanceMax = 1.0;
             RefinementInfo refinementInfo = new RefinementInfo(refinementMode, level, minLevel, distanceMin, distanceMax);
-            RefinementGeometryType regionRefinementGeomType = RefinementGeometryType.GeometryBoundingBox;
+            RefinementGeometryType regionRefinementGeomType = RefinementGeometryType.LevelAboveGround;
             RefinementGeometry refinementGeometry =
                 new RefinementGeometry(regionRefinementGeomType, refinementInfo, bboxOffset, 0, 0, 0, null, null, null);
             refinementGeometries.Add(refinementGeometry);
@@ -1507,7 +1507,7 @@ namespace CORE.CFD.ViewModels
             level = 3;
             minLevel = 4;
             refinementInfo = new RefinementInfo(refinementMode, level, minLevel);
-            RefinementGeometryType surfaceRefinementGeomType = RefinementGeometryType.SurfaceMesh;
+            RefinementGeometryType surfaceRefinementGeomType = RefinementGeometryType.GeometryBoundingBox;
             refinementGeometry =
                 new RefinementGeometry(surfaceRefinementGeomType, refinementInfo, bboxOffset, surfacethickness,
                 borderlayerthickness, 0, null, null, layerNames);
