@@ -614,10 +614,10 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
             AuthState = AuthSuccess;
         }
 
-        // Any one of these conditions sends the user to the setup page; AuthSuccess is still
-        // written afterwards either way.
-        if (AuthState == false || HasUserAcceptedEULA == false || !string.IsNullOrEmpty(environVar)
-            || !string.IsNullOrEmpty(environVar1))
+        // Any one of these conditions (no projects, no licence acceptance, a missing key or URL)
+        // sends the user to the setup page; AuthSuccess is still written afterwards either way.
+        if (AuthState == false || HasUserAcceptedEULA == false || string.IsNullOrEmpty(environVar)
+            || string.IsNullOrEmpty(environVar1))
         {
             message = "No API Key or URL available - Ensure you have access to run simulations on Simscale!";
             centralLogs.Logger.Warn(message);

@@ -510,9 +510,14 @@ namespace SimScale.Sdk.Api
 
         public static void Serve(string basePath, string method)
         {
-            if (!Uri.TryCreate(basePath, UriKind.Absolute, out Uri uri) || uri.Scheme != Uri.UriSchemeHttp)
+            if (!Uri.TryCreate(basePath, UriKind.Absolute, out Uri uri))
             {
-                throw Store.Fail(0, method, "invalid-base-path", "BasePath must be an absolute http URL");
+                throw Store.Fail(0, method, "invalid-base-path", "BasePath must be an absolute URL");
+            }
+            if (uri.Scheme != Uri.UriSchemeHttp)
+            {
+                // Calls are answered in memory; transfers are only served on a local http address.
+                return;
             }
             string prefix = "http://" + uri.Authority + "/";
             if (prefixes.Contains(prefix))
