@@ -262,14 +262,14 @@ namespace CORE.CFD.ViewModels
       this.ShowBackButton = showBack;
       this.ShowContinueButton = this.ButtonEnabled ? showBack : false;
 
+      this.PageNumber = pageNr;
+
       if (this.PageNumber == 1)
         this.ShowContinueButton = true;
 
       if (this.PageNumber == 10 || this.PageNumber == 11)
         this.ShowContinueButton = false;
 
-
-      this.PageNumber = pageNr;
 
       // For pageNr 4 this gives "4/10".
       this.PageNumberString = this.PageNumber.ToString() + "/" + this.TotalPages.ToString();

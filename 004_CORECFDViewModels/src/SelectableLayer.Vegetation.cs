@@ -180,11 +180,10 @@ public class SelectableVegetationLayer : SelectableLayer
     }
 
     /// <summary>
-    /// Copies only name, id, selection and group; tree type, height, LAI and drag return to their
-    /// defaults.
+    /// Copies name, id, selection and group with the tree type, height, LAI and drag.
     /// </summary>
     public SelectableVegetationLayer(SelectableVegetationLayer layer)
-        : this(layer.Name, layer.Id, layer.IsSelected, layer.Group)
+        : this(layer.Name, layer.Id, layer.IsSelected, layer.Group, layer.TreeType, layer.TreeHeight, layer.LeafAreaIndex, layer.DragCoefficient)
     {
     }
 }

@@ -9,6 +9,10 @@ using CORE.CFD.Rhinoceros;
 using CORE.CFD.ViewModels;
 using CORE.CFD.ViewModels.Panels;
 using Rhino;
+using Rhino.DocObjects;
+using Rhino.Geometry;
+using System.Collections.Generic;
+using System.Drawing;
 using SimScale.Sdk.Api;
 using SimScale.Sdk.Client;
 using SimScale.Sdk.Model;
@@ -113,6 +117,144 @@ namespace CORE.CFD.Tests
             Assert.Equal(key, Environment.GetEnvironmentVariable("SIMSCALE_API_KEY"));
             Assert.Equal(setup.APIUrl, Environment.GetEnvironmentVariable("SIMSCALE_API_URL"));
             Assert.True(main.AuthSuccess);
+        }
+    
+        /// <summary>Puts the model on layers into the document, as the user would have it.</summary>
+        private static void Model()
+        {
+            RhinoDoc doc = RhinoDoc.ActiveDoc;
+            Dictionary<string, int> indices = new Dictionary<string, int>();
+            void Box(string layer, double x0, double y0, double z0, double x1, double y1, double z1)
+            {
+                if (!indices.TryGetValue(layer, out int index)) indices[layer] = index = doc.Layers.Add(layer, Color.Gray);
+                doc.Objects.AddBrep(Brep.CreateFromBox(new BoundingBox(new Point3d(x0, y0, z0), new Point3d(x1, y1, z1))),
+                    new ObjectAttributes { LayerIndex = index });
+            }
+            Box("Buildings", 0, 0, 0, 20, 20, 30);
+            Box("Buildings", 40, 0, 0, 55, 25, 18);
+            Box("Context", -60, -40, 0, -40, -10, 12);
+            Box("Trees", 25, 30, 3, 31, 36, 9);
+            Box("Tower", 60, 40, 0, 70, 50, 45);
+            doc.Objects.AddBrep(Brep.CreateFromCornerPoints(new Point3d(-150, -150, 0), new Point3d(200, -150, 0),
+                new Point3d(200, 200, 0), new Point3d(-150, 200, 0), 0.001), new ObjectAttributes { LayerIndex = doc.Layers.Add("Ground", Color.Green) });
+        }
+
+        /// <summary>Picks the named layers on a layer tile's selection page and confirms them.</summary>
+        private static void PickLayers(ICFDMainViewModel main, System.Windows.Input.ICommand loadLayers, params string[] names)
+        {
+            loadLayers.Execute(null);
+            NewProjectSelectLayersViewModel page = Assert.IsType<NewProjectSelectLayersViewModel>(main.CurrentPage);
+            foreach (SelectableLayer layer in page.Layers.Where(l => names.Contains(l.Name)))
+            {
+                layer.IsSelected = true;
+            }
+            foreach (SelectableVegetationLayer layer in page.VegetationLayers.Where(l => names.Contains(l.Name)))
+            {
+                layer.IsSelected = true;
+                layer.TreeHeight = 12;
+            }
+            page.ProjectFooterControl.ContinueCommand.Execute(null);
+        }
+
+        /// <summary>
+        /// Walks the new-project wizard as the user does, from the header's New Project to the
+        /// summary (page 10): names, layers with a scenario, quality, wind data from a file, terrain,
+        /// comfort layer and result planes.
+        /// </summary>
+        private static NewProjectSettings10ViewModel Wizard(ICFDMainViewModel main)
+        {
+            Model();
+            ((CFDMainViewModel)main).HeaderControl.NewProjectCommand.Execute(null);
+            NewProjectViewModel names = Assert.IsType<NewProjectViewModel>(main.CurrentPage);
+            names.NewProjectCommand.Execute(null);
+            Assert.Equal("Please provide a valid input for: Project Name, Project Number, Description, Location.", names.WarningMessage);
+            names.ProjectName = "Harbour";
+            names.ProjectNr = "2003";
+            names.Description = "wizard";
+            names.Location = "Rotterdam";
+            names.NewProjectCommand.Execute(null);
+
+            NewProjectSettings01ViewModel layers = Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
+            PickLayers(main, layers.DefaultLayers[0].LoadLayersCommand, "Buildings");
+            PickLayers(main, layers.DefaultLayers[1].LoadLayersCommand, "Context");
+            PickLayers(main, layers.DefaultLayers[2].LoadLayersCommand, "Ground");
+            PickLayers(main, layers.DefaultVegetationLayers[0].LoadLayersCommand, "Trees");
+            layers.AddScenarioCommand.Execute(null);
+            PickLayers(main, layers.AdditionalScenarios[0].LoadLayersCommand, "Tower");
+            layers = Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
+            layers.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings03ViewModel quality = Assert.IsType<NewProjectSettings03ViewModel>(main.CurrentPage);
+            Assert.Equal(string.Empty, quality.ProjectFooterControl.WarningMessage);
+            string wind = Path.Combine(Path.GetTempPath(), "wind16.csv");
+            File.WriteAllLines(wind, new[] { " - Wind Frequency (m/s)", "<=2,<=4,<=6,>6" }
+                .Concat(Enumerable.Range(0, 16).Select(d => "D" + d + ",2,3,1," + (d % 4) * 0.25)));
+            main.CFDMainCase.WindDataPaths = new List<string> { wind };
+            quality.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings04ViewModel windPage = Assert.IsType<NewProjectSettings04ViewModel>(main.CurrentPage);
+            Assert.True(windPage.WindUpload, windPage.ProjectFooterControl.WarningMessage);
+            windPage.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings05ViewModel terrain = Assert.IsType<NewProjectSettings05ViewModel>(main.CurrentPage);
+            terrain.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings06ViewModel comfort = Assert.IsType<NewProjectSettings06ViewModel>(main.CurrentPage);
+            comfort.ComfortLayers.First(l => l.Name == "Ground").IsSelected = true;
+            comfort.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings09ViewModel planes = Assert.IsType<NewProjectSettings09ViewModel>(main.CurrentPage);
+            planes.ProjectFooterControl.ContinueCommand.Execute(null);
+            return Assert.IsType<NewProjectSettings10ViewModel>(main.CurrentPage);
+        }
+
+        [Fact]
+        public void NewProjectWizardCollectsTheChoicesAndPreviewsThem()
+        {
+            ICFDMainViewModel main = Start();
+            NewProjectSettings10ViewModel summary = Wizard(main);
+
+            Assert.Equal(new[] { "Buildings", "Context", "Ground" }, main.CFDMainCase.SelectedLayers.Select(l => l.Name));
+            Assert.Equal(12, Assert.Single(main.CFDMainCase.SelectedLayersVegetation).TreeHeight);
+            Assert.Equal("Tower", Assert.Single(main.CFDMainCase.SelectedScenarios["Additional Scenario 1"]).Name);
+            Assert.Equal(4, main.CFDMainCase.WindspeedBuckets.Count);
+            Assert.Equal(0.02, main.CFDMainCase.WindspeedBuckets[Tuple.Create(0.0, 2.0)][5], 10);
+            Assert.Equal(0.0075, main.CFDMainCase.WindspeedBuckets[Tuple.Create(6.001, 21.0)][3], 10);
+            Assert.Equal(new[] { "16 directions" }, summary.SummaryText.Single(item => item.Name == "Directions to run:").Content);
+
+            RhinoDoc.ActiveDoc.Views.Redraw();
+            List<string> drawn = RhinoDoc.ActiveDoc.Views.ActiveView.DisplayPipeline.Calls.Select(call => call.Method).ToList();
+            Assert.Contains("DrawMeshShaded", drawn);
+            Assert.Contains("DrawCurve", drawn);
+        }
+    
+        [Fact]
+        public void NewProjectIsExportedEstimatedAndRun()
+        {
+            ICFDMainViewModel main = Start();
+            Wizard(main).ProjectFooterControl.ContinueCommand.Execute(null);
+            Assert.IsType<NewProjectSimulationStartViewModel>(main.CurrentPage);
+
+            NewProjectSummaryViewModel estimate = WaitForPage<NewProjectSummaryViewModel>(main);
+            Assert.True(estimate.IsLaunchSuccessfull);
+            Assert.Matches(@"^[0-9.]+ GPU Hours \([0-9.]+ - [0-9.]+\)$", estimate.EstimatedCost);
+            Assert.Matches(@"^[0-9.]+ Min\. \([0-9.]+ - [0-9.]+\)$", estimate.EstimatedRuntime);
+            Project project = new ProjectsApi(Service()).GetProjects(100, 1).Embedded.Single(p => p.Name == "2003-Harbour");
+            Assert.Equal(2, new SimulationsApi(Service()).GetSimulations(project.ProjectId, 100, 1).Embedded.Count);
+
+            estimate.ProjectFooterControl.ContinueCommand.Execute(null);
+            Assert.IsType<NewProjectRunningViewModel>(main.CurrentPage);
+            Stopwatch watch = Stopwatch.StartNew();
+            List<SimScale.Sdk.Model.SimulationRun> runs;
+            do
+            {
+                Thread.Sleep(100);
+                runs = new SimulationsApi(Service()).GetSimulations(project.ProjectId, 100, 1).Embedded
+                    .SelectMany(simulation => new SimulationRunsApi(Service()).GetSimulationRuns(project.ProjectId, simulation.SimulationId, 100, 1).Embedded)
+                    .ToList();
+            }
+            while ((runs.Count < 2 || runs.Any(run => run.Status != Status.FINISHED)) && watch.Elapsed < TimeSpan.FromSeconds(60));
+            Assert.Equal(new Status?[] { Status.FINISHED, Status.FINISHED }, runs.Select(run => run.Status));
         }
     }
 }
