@@ -277,10 +277,8 @@ namespace CORE.CFD.Rhinoceros {
             double v = 0.0;
             double t = 0.0;
 
-            // samplePoints is declared outside the brep loop and never cleared, so each later
-            // brep's mesh also contains all points from the breps before it.
-            List<Point3d> samplePoints = new List<Point3d>();
             foreach (Brep brep in breps) {
+                List<Point3d> samplePoints = new List<Point3d>();
                 BrepEdgeList edges = brep.Edges;
                 List<RhGeo.Polyline> boundaries = new List<RhGeo.Polyline>();
                 foreach (BrepEdge edge in edges) {
@@ -488,8 +486,9 @@ namespace CORE.CFD.Rhinoceros {
                         vertexElementSize = egPart.ElementCount[vertexElementType];
                         vertexElement = egPart.Elements[vertexElementType];
                         // The element type name is parsed into an enum whose integer value is the
-                        // number of nodes per element, and only 3 or 4 become faces; other types
-                        // are skipped, while their node stride is still honoured.
+                        // number of nodes per element, used as the stride; only tria3 and quad4
+                        // become faces (bar3 and tetra4 share their node counts), other types are
+                        // skipped.
                         numberOfVertexNodes = (int)(RHCFDENUM.ElementType)Enum.Parse(typeof(RHCFDENUM.ElementType), vertexElementType);
 
                         /* Tri's and Quad's, create borders of mesh */
@@ -498,12 +497,12 @@ namespace CORE.CFD.Rhinoceros {
                             // starts at j times the node count; for triangles element 5 starts at
                             // index 15.
                             startPoint = j * numberOfVertexNodes;
-                            if (numberOfVertexNodes == 3) {
+                            if (vertexElementType == "tria3") {
                                 // EnsightGold node indices are 1-based, so 1 is subtracted; VTK
                                 // cells below are already 0-based and are used as they are.
                                 meshFace = new MeshFace(vertexElement[startPoint] - 1, vertexElement[startPoint + 1] - 1, vertexElement[startPoint + 2] - 1);
                                 mesh.Faces.AddFace(meshFace);
-                            } else if (numberOfVertexNodes == 4) {
+                            } else if (vertexElementType == "quad4") {
                                 meshFace = new MeshFace(vertexElement[startPoint] - 1, vertexElement[startPoint + 1] - 1, vertexElement[startPoint + 2] - 1, vertexElement[startPoint + 3] - 1);
                                 mesh.Faces.AddFace(meshFace);
                             }
@@ -608,15 +607,20 @@ namespace CORE.CFD.Rhinoceros {
                 MaxValue = Variable.Max;
             }
 
-            // The chosen range, name and units go to the conduit so the legend matches the colours
-            // below.
+            // The chosen range, name, units and gradient go to the conduit so the legend matches
+            // the colours below.
             Conduit.MinValue = MinValue;
             Conduit.MaxValue = MaxValue;
             Conduit.Variable = Variable.Name;
             Conduit.Units = Variable.Units;
+            Conduit.m_Gradient = gradient;
 
             /* Time */
             int Time = Variable.CurrentTime;
+            // CurrentTime counts the steps from 0, while EnsightGold values are keyed by the files'
+            // step numbers, so the key is the step number at that position.
+            Dictionary<int, List<float>> steps = isEnsightGold ? egVariable.Scalar.Concat(egVariable.VectorX).Where(a => a.Key == Part.PartNumber).SelectMany(a => a.Value.Values).FirstOrDefault() : null;
+            if (steps != null && Time < steps.Count) { Time = steps.Keys.OrderBy(k => k).ElementAt(Time); }
 
             /* Node values for scalar & vector fields. */
             double[] vector;
@@ -984,8 +988,9 @@ namespace CORE.CFD.Rhinoceros {
             Mesh current = new Mesh();
             foreach (RHCFD.PostProcessingGeometry probes in postProcessing) {
                 // Only probe and comfort meshes are shown, all in one pink colour, without field
-                // values.
-                if (probes.Type.Equals(RHUTIL.PostProcessingType.Probes) || probes.Type.Equals(RHUTIL.PostProcessingType.Comfort)) {
+                // values; items without a mesh (projected comfort and probes before Calculate)
+                // show nothing.
+                if ((probes.Type.Equals(RHCFD.Utilities.PostProcessingType.ProbePoints) || probes.Type.Equals(RHCFD.Utilities.PostProcessingType.ComfortRoof) || probes.Type.Equals(RHCFD.Utilities.PostProcessingType.ComfortProjected)) && probes.Mesh != null) {
                     current = RHCore.MeshToRh.ToRhMesh(probes.Mesh);
                     Color color = Color.DeepPink;
                     current.VertexColors.CreateMonotoneMesh(color);
@@ -997,7 +1002,8 @@ namespace CORE.CFD.Rhinoceros {
             int tmpIndex = 0;
             List<RhGeo.Plane> profilePls = new List<RhGeo.Plane>();
             foreach (RHCFD.PostProcessingGeometry probes in postProcessing) {
-                if (probes.Type.Equals(RHUTIL.PostProcessingType.Profiles)) {
+                // The planes exist only after Calculate; before it there is nothing to collect.
+                if (probes.Type.Equals(RHCFD.Utilities.PostProcessingType.CuttingPlane) && probes.PlanesX.Count > tmpIndex && probes.PlanesY.Count > tmpIndex) {
                     // Only slice 0 of the X and Y profile planes is collected; the plane origins
                     // are gathered below but never added to the preview.
                     profilePls.AddRange(probes.PlanesX[tmpIndex]);

@@ -46,14 +46,6 @@ namespace CORE.CFD.RhinoUtil
             { "Dash", "1,-0.5" }
         };
 
-        /// <summary>Kinds of result geometry shown in the preview.</summary>
-        public enum PostProcessingType
-        {
-            Probes,
-            Comfort,
-            Profiles
-        }
-
         /// <summary>
         /// The objects on the named layer as CORE meshes, one per object: meshes as they are, breps
         /// and extrusions meshed with edges no longer than meshSize (or by meshingParameters when
