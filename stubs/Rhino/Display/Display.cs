@@ -279,6 +279,9 @@ namespace Rhino.Display
             this.bitmap = bitmap;
         }
 
+        /// <summary>The image as given (not in RhinoCommon: kept so that a recorded frame can be looked at).</summary>
+        public Bitmap Bitmap => bitmap;
+
         public override string ToString()
         {
             return "DisplayBitmap " + bitmap.Width + "x" + bitmap.Height;
