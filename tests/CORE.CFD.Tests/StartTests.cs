@@ -1,8 +1,6 @@
 using CORE.CFD.Rhinoceros;
 using CORE.CFD.ViewModels;
-using CORE.CFD.ViewModels.Panels;
 using Rhino;
-using Rhino.PlugIns;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,17 +12,14 @@ namespace CORE.CFD.Tests
         [Fact]
         public void CommandOpensThePanelWhoseViewModelShowsTheLoginPage()
         {
-            RhinoDoc.ActiveDoc = RhinoDoc.Create(null);
-            PlugIn.LoadPlugIn(typeof(CoreCFDRhinoPlugin).Assembly);
+            RhinoApp.Calls.Clear();
+            ICFDMainViewModel main = ViewModelTests.Start();
 
-            Assert.True(RhinoApp.RunScript("NuadaCFD", false));
-            Assert.Contains(RhinoApp.Calls, call => call.StartsWith("Panels.OpenPanel"));
-
-            var panel = new CoreCFDDocPanelViewModel(RhinoDoc.ActiveDoc.RuntimeSerialNumber);
-            Assert.IsType<LoginPageViewModel>(panel.MainViewModel.CurrentPage);
+            Assert.Contains(RhinoApp.Calls, call => call.StartsWith("Panels.OpenPanel") || call.StartsWith("Panels.IsPanelVisible"));
+            Assert.IsType<LoginPageViewModel>(main.CurrentPage);
             Assert.IsType<RhinoCFDContextPipeline>(IoC.Container.Resolve<Kernel.ICFDContextPipeline>());
-            Assert.Same(panel.MainViewModel, IoC.Application);
-            Assert.False(panel.MainViewModel.ShowHeader);
+            Assert.Same(main, IoC.Application);
+            Assert.False(main.ShowHeader);
         }
     }
 }

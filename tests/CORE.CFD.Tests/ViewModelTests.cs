@@ -9,6 +9,7 @@ using CORE.CFD.Rhinoceros;
 using CORE.CFD.ViewModels;
 using CORE.CFD.ViewModels.Panels;
 using Rhino;
+using Rhino.PlugIns;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using System.Collections.Generic;
@@ -40,17 +41,25 @@ namespace CORE.CFD.Tests
         }
 
         /// <summary>
-        /// Starts the panel on a new document with the service configured and the licence not yet
-        /// accepted; the login page shows.
+        /// The document the panel works on: the pipeline that the first panel registers draws its
+        /// previews there, so every panel test uses it, with the model put in once.
         /// </summary>
-        private static ICFDMainViewModel Start(bool configured = true)
+        private static readonly RhinoDoc document = Model();
+
+        /// <summary>
+        /// Starts the panel as Rhino does (plug-in loaded, NuadaCFD command run, panel view model
+        /// created) with the service configured or not and the licence not yet accepted; the login
+        /// page shows.
+        /// </summary>
+        internal static ICFDMainViewModel Start(bool configured = true)
         {
             Environment.SetEnvironmentVariable("SIMSCALE_API_KEY", configured ? key : null);
             Environment.SetEnvironmentVariable("SIMSCALE_API_URL", configured ? url : null);
-            string cookie = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuadalorZennovan", "Nuada.CFD");
-            File.Delete(cookie);
-            RhinoDoc.ActiveDoc = RhinoDoc.Create(null);
-            ICFDMainViewModel main = new CoreCFDDocPanelViewModel(RhinoDoc.ActiveDoc.RuntimeSerialNumber).MainViewModel;
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuadalorZennovan", "Nuada.CFD"));
+            RhinoDoc.ActiveDoc = document;
+            PlugIn.LoadPlugIn(typeof(CoreCFDRhinoPlugin).Assembly);
+            Assert.True(RhinoApp.RunScript("NuadaCFD", false));
+            ICFDMainViewModel main = new CoreCFDDocPanelViewModel(document.RuntimeSerialNumber).MainViewModel;
             main.HasUserAcceptedEULA = false;
             main.IsUserLoggedIn = false;
             main.AuthSuccess = false;
@@ -70,6 +79,7 @@ namespace CORE.CFD.Tests
             {
                 Thread.Sleep(50);
             }
+            Assert.True(main.CurrentPage is T, (main.CurrentPage as NewProjectSimulationStartViewModel)?.WarningMessage);
             return Assert.IsType<T>(main.CurrentPage);
         }
 
@@ -119,10 +129,10 @@ namespace CORE.CFD.Tests
             Assert.True(main.AuthSuccess);
         }
     
-        /// <summary>Puts the model on layers into the document, as the user would have it.</summary>
-        private static void Model()
+        /// <summary>A document with the model on layers, as the user would have it.</summary>
+        private static RhinoDoc Model()
         {
-            RhinoDoc doc = RhinoDoc.ActiveDoc;
+            RhinoDoc doc = RhinoDoc.Create(null);
             Dictionary<string, int> indices = new Dictionary<string, int>();
             void Box(string layer, double x0, double y0, double z0, double x1, double y1, double z1)
             {
@@ -137,6 +147,7 @@ namespace CORE.CFD.Tests
             Box("Tower", 60, 40, 0, 70, 50, 45);
             doc.Objects.AddBrep(Brep.CreateFromCornerPoints(new Point3d(-150, -150, 0), new Point3d(200, -150, 0),
                 new Point3d(200, 200, 0), new Point3d(-150, 200, 0), 0.001), new ObjectAttributes { LayerIndex = doc.Layers.Add("Ground", Color.Green) });
+            return doc;
         }
 
         /// <summary>Picks the named layers on a layer tile's selection page and confirms them.</summary>
@@ -163,7 +174,6 @@ namespace CORE.CFD.Tests
         /// </summary>
         private static NewProjectSettings10ViewModel Wizard(ICFDMainViewModel main)
         {
-            Model();
             ((CFDMainViewModel)main).HeaderControl.NewProjectCommand.Execute(null);
             NewProjectViewModel names = Assert.IsType<NewProjectViewModel>(main.CurrentPage);
             names.NewProjectCommand.Execute(null);
@@ -222,8 +232,8 @@ namespace CORE.CFD.Tests
             Assert.Equal(0.0075, main.CFDMainCase.WindspeedBuckets[Tuple.Create(6.001, 21.0)][3], 10);
             Assert.Equal(new[] { "16 directions" }, summary.SummaryText.Single(item => item.Name == "Directions to run:").Content);
 
-            RhinoDoc.ActiveDoc.Views.Redraw();
-            List<string> drawn = RhinoDoc.ActiveDoc.Views.ActiveView.DisplayPipeline.Calls.Select(call => call.Method).ToList();
+            document.Views.Redraw();
+            List<string> drawn = document.Views.ActiveView.DisplayPipeline.Calls.Select(call => call.Method).ToList();
             Assert.Contains("DrawMeshShaded", drawn);
             Assert.Contains("DrawCurve", drawn);
         }
