@@ -1727,6 +1727,12 @@ namespace CORE.CFD.ViewModels
                 }
             }
 
+            // Roof surfaces picked on the comfort page become roof comfort post-processors.
+            if (selectedRoofComfortIDs != null && selectedRoofComfortIDs.Count > 0)
+            {
+                postProcessing.AddRange(_pipeline.GetComfortRoofSurfaces(selectedRoofComfortIDs));
+            }
+
             if (SurfaceResultLayers != null)
             {
                 foreach (SelectableLayer item in SurfaceResultLayers)

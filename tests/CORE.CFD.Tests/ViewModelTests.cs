@@ -10,10 +10,13 @@ using CORE.CFD.ViewModels;
 using CORE.CFD.ViewModels.Panels;
 using Rhino;
 using Rhino.PlugIns;
+using Rhino.Input;
 using Rhino.DocObjects;
 using Rhino.Geometry;
 using System.Collections.Generic;
 using System.Drawing;
+using CORE.CFD.Kernel;
+using CORE.CFD.Simscale;
 using SimScale.Sdk.Api;
 using SimScale.Sdk.Client;
 using SimScale.Sdk.Model;
@@ -44,6 +47,7 @@ namespace CORE.CFD.Tests
         /// The document the panel works on: the pipeline that the first panel registers draws its
         /// previews there, so every panel test uses it, with the model put in once.
         /// </summary>
+        private static Guid roof;
         private static readonly RhinoDoc document = Model();
 
         /// <summary>
@@ -53,8 +57,7 @@ namespace CORE.CFD.Tests
         /// </summary>
         internal static ICFDMainViewModel Start(bool configured = true)
         {
-            Environment.SetEnvironmentVariable("SIMSCALE_API_KEY", configured ? key : null);
-            Environment.SetEnvironmentVariable("SIMSCALE_API_URL", configured ? url : null);
+            Configure(configured);
             File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuadalorZennovan", "Nuada.CFD"));
             RhinoDoc.ActiveDoc = document;
             PlugIn.LoadPlugIn(typeof(CoreCFDRhinoPlugin).Assembly);
@@ -64,6 +67,12 @@ namespace CORE.CFD.Tests
             main.IsUserLoggedIn = false;
             main.AuthSuccess = false;
             return main;
+        }
+
+        private static void Configure(bool configured = true)
+        {
+            Environment.SetEnvironmentVariable("SIMSCALE_API_KEY", configured ? key : null);
+            Environment.SetEnvironmentVariable("SIMSCALE_API_URL", configured ? url : null);
         }
 
         private static Configuration Service()
@@ -147,6 +156,8 @@ namespace CORE.CFD.Tests
             Box("Tower", 60, 40, 0, 70, 50, 45);
             doc.Objects.AddBrep(Brep.CreateFromCornerPoints(new Point3d(-150, -150, 0), new Point3d(200, -150, 0),
                 new Point3d(200, 200, 0), new Point3d(-150, 200, 0), 0.001), new ObjectAttributes { LayerIndex = doc.Layers.Add("Ground", Color.Green) });
+            roof = doc.Objects.AddBrep(Brep.CreateFromCornerPoints(new Point3d(0, 0, 30), new Point3d(20, 0, 30),
+                new Point3d(20, 20, 30), new Point3d(0, 20, 30), 0.001), new ObjectAttributes { LayerIndex = doc.Layers.Add("Roofs", Color.Red) });
             return doc;
         }
 
@@ -211,6 +222,8 @@ namespace CORE.CFD.Tests
 
             NewProjectSettings06ViewModel comfort = Assert.IsType<NewProjectSettings06ViewModel>(main.CurrentPage);
             comfort.ComfortLayers.First(l => l.Name == "Ground").IsSelected = true;
+            RhinoGet.QueueObjects(roof);
+            comfort.SelectRoofSurfacesCommand.Execute(null);
             comfort.ProjectFooterControl.ContinueCommand.Execute(null);
 
             NewProjectSettings09ViewModel planes = Assert.IsType<NewProjectSettings09ViewModel>(main.CurrentPage);
@@ -235,6 +248,8 @@ namespace CORE.CFD.Tests
             document.Views.Redraw();
             List<string> drawn = document.Views.ActiveView.DisplayPipeline.Calls.Select(call => call.Method).ToList();
             Assert.Contains("DrawMeshShaded", drawn);
+            Assert.Contains(document.Views.ActiveView.DisplayPipeline.Calls, call => call.Method == "DrawMeshFalseColors"
+                && ((Mesh)call.Arguments[0]).VertexColors.Count > 0 && ((Mesh)call.Arguments[0]).VertexColors[0].ToArgb() == Color.DeepPink.ToArgb());
             Assert.Contains("DrawCurve", drawn);
         }
     
@@ -265,6 +280,93 @@ namespace CORE.CFD.Tests
             }
             while ((runs.Count < 2 || runs.Any(run => run.Status != Status.FINISHED)) && watch.Elapsed < TimeSpan.FromSeconds(60));
             Assert.Equal(new Status?[] { Status.FINISHED, Status.FINISHED }, runs.Select(run => run.Status));
+        }
+    
+        /// <summary>Signs in with the licence accepted; the projects page shows.</summary>
+        private static ICFDMainViewModel SignIn()
+        {
+            ICFDMainViewModel main = Start();
+            LoginPageViewModel login = Assert.IsType<LoginPageViewModel>(main.CurrentPage);
+            login.EULA_Agreed = true;
+            login.LogInCommand.Execute(null);
+            WaitForPage<ProjectsCentralViewModel>(main);
+            return main;
+        }
+
+        [Fact]
+        public void ProjectsPageListsTheServicesProjectsNewestFirst()
+        {
+            new ProjectsApi(Service()).CreateProject(new Project(null, null, "2004 - Older", "older"));
+            ICFDMainViewModel main = SignIn();
+            new ProjectsApi(Service()).CreateProject(new Project(null, null, "2005 - Newer", "newer"));
+
+            ((CFDMainViewModel)main).HeaderControl.GoToProjectsCommand.Execute(null);
+            WaitForPage<ProjectsCentralViewModel>(main);
+            List<string> names = main.Projects.Select(tile => tile.Name).ToList();
+            Assert.True(names.IndexOf("2005 - Newer") < names.IndexOf("2004 - Older"));
+            ProjectTileViewModel newer = main.Projects.Single(tile => tile.Name == "2005 - Newer");
+            Assert.Equal("2005", newer.ProjectNr);
+            Assert.Equal("0 hours ago", main.CalculateTimeSinceCreated(newer.Project));
+        }
+
+        /// <summary>
+        /// Stands in for the panel's UI thread: runs what background work posts back and keeps
+        /// what it throws.
+        /// </summary>
+        private class UiContext : SynchronizationContext
+        {
+            public Exception Error { get; private set; }
+
+            public override void Post(SendOrPostCallback callback, object state)
+            {
+                try
+                {
+                    callback(state);
+                }
+                catch (Exception e)
+                {
+                    Error = e;
+                }
+            }
+        }
+
+        [Fact]
+        public void OpeningAProjectStoresItsSetupsRunsAndResults()
+        {
+            Configure();
+            CaseCompiled launched = TestModel.Case();
+            TestModel.Export(launched);
+            Log logs = new Log();
+            Log.SetDefaultLogPath(logs.Logger, logs.Manager, out _);
+            Assert.True(Simscale_Launch.LaunchEstimate(launched, true, logs, logs, out var specs, out string projectId,
+                out var simulations, out var runtimes, out string message), message);
+            Assert.True(Simscale_Launch.RunSimulation(launched, specs, projectId, simulations, runtimes, logs, logs, out _, out message), message);
+            ICFDMainViewModel main = SignIn();
+
+            UiContext ui = new UiContext();
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                main.Projects.Single(tile => tile.Project.Id == projectId).GoToProjectCommand.Execute(null);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+            }
+            Stopwatch watch = Stopwatch.StartNew();
+            while (main.IsLoading && watch.Elapsed < TimeSpan.FromSeconds(30))
+            {
+                Thread.Sleep(50);
+            }
+
+            // The results page itself holds a WPF image, which does not load under Mono.
+            Assert.Contains("PresentationCore", ui.Error?.ToString() ?? "");
+            Assert.Equal(new[] { "PedestrianComfort", "Scenario1-PedestrianComfort" },
+                main.SelectedProjectTree.SimulationSetups.Select(setup => setup.SetupName).OrderBy(name => name));
+            SimulationRunViewModel run = main.SelectedProjectTree.SimulationSetups.SelectMany(setup => setup.SimulationRuns).First();
+            Assert.NotEmpty(run.Results);
+            Assert.Equal(2, main.SelectedProjectRuns.Count);
+            Assert.Equal(run.Results.Count, main.SelectedProjectResults[run.RunId].Count);
         }
     }
 }
