@@ -771,12 +771,13 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// Removes every scenario with that exact, case-sensitive name. The matches are copied to a
-    /// list first so the collection is not changed while it is being enumerated; no match does
-    /// nothing.
+    /// Removes every scenario with that exact, case-sensitive name, with its collected layers. The
+    /// matches are copied to a list first so the collection is not changed while it is being
+    /// enumerated; no match does nothing.
     /// </summary>
     public void DeleteScenario(string name)
     {
+        IoC.Application.CFDMainCase.SelectedScenarios.Remove(name);
         var toDelete = IoC.Application.CFDMainCase.AdditionalScenarios.Where(a => a.Name == name).ToList();
         if (toDelete.Count > 0)
         {

@@ -149,9 +149,11 @@ namespace CORE.CFD.ViewModels
         public void AddScenario()
         {
             // The name counts from the current collection size, e.g. with two scenarios the new
-            // one is "Additional Scenario 3". The same string is used as both the key and the
-            // display name.
-            string layerName = $"Additional Scenario {AdditionalScenarios.Count + 1}";
+            // one is "Additional Scenario 3", skipping a number still in use after a removal. The
+            // same string is used as both the key and the display name.
+            int number = AdditionalScenarios.Count + 1;
+            while (AdditionalScenarios.Any(a => a.Name == $"Additional Scenario {number}")) number++;
+            string layerName = $"Additional Scenario {number}";
             var newAdditionalScenario = new SelectLayerTileViewModel(_pipeline, layerName, layerName, LayerGroup.AdditionalScenario);
             AdditionalScenarios.Add(newAdditionalScenario);
         }

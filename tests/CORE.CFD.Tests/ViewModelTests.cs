@@ -161,6 +161,21 @@ namespace CORE.CFD.Tests
             return doc;
         }
 
+        /// <summary>Starts a new project from the header; the form first refuses its placeholders.</summary>
+        private static NewProjectSettings01ViewModel NameNewProject(ICFDMainViewModel main)
+        {
+            ((CFDMainViewModel)main).HeaderControl.NewProjectCommand.Execute(null);
+            NewProjectViewModel names = Assert.IsType<NewProjectViewModel>(main.CurrentPage);
+            names.NewProjectCommand.Execute(null);
+            Assert.Equal("Please provide a valid input for: Project Name, Project Number, Description, Location.", names.WarningMessage);
+            names.ProjectName = "Harbour";
+            names.ProjectNr = "2003";
+            names.Description = "wizard";
+            names.Location = "Rotterdam";
+            names.NewProjectCommand.Execute(null);
+            return Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
+        }
+
         /// <summary>Picks the named layers on a layer tile's selection page and confirms them.</summary>
         private static void PickLayers(ICFDMainViewModel main, System.Windows.Input.ICommand loadLayers, params string[] names)
         {
@@ -185,17 +200,7 @@ namespace CORE.CFD.Tests
         /// </summary>
         private static NewProjectSettings10ViewModel Wizard(ICFDMainViewModel main)
         {
-            ((CFDMainViewModel)main).HeaderControl.NewProjectCommand.Execute(null);
-            NewProjectViewModel names = Assert.IsType<NewProjectViewModel>(main.CurrentPage);
-            names.NewProjectCommand.Execute(null);
-            Assert.Equal("Please provide a valid input for: Project Name, Project Number, Description, Location.", names.WarningMessage);
-            names.ProjectName = "Harbour";
-            names.ProjectNr = "2003";
-            names.Description = "wizard";
-            names.Location = "Rotterdam";
-            names.NewProjectCommand.Execute(null);
-
-            NewProjectSettings01ViewModel layers = Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
+            NewProjectSettings01ViewModel layers = NameNewProject(main);
             PickLayers(main, layers.DefaultLayers[0].LoadLayersCommand, "Buildings");
             PickLayers(main, layers.DefaultLayers[1].LoadLayersCommand, "Context");
             PickLayers(main, layers.DefaultLayers[2].LoadLayersCommand, "Ground");
@@ -367,6 +372,27 @@ namespace CORE.CFD.Tests
             Assert.NotEmpty(run.Results);
             Assert.Equal(2, main.SelectedProjectRuns.Count);
             Assert.Equal(run.Results.Count, main.SelectedProjectResults[run.RunId].Count);
+        }
+    
+        [Fact]
+        public void RemovedScenarioLeavesTheCaseAndNewScenariosKeepDistinctNames()
+        {
+            ICFDMainViewModel main = Start();
+            NewProjectSettings01ViewModel layers = NameNewProject(main);
+            PickLayers(main, layers.DefaultLayers[0].LoadLayersCommand, "Buildings");
+            layers.AddScenarioCommand.Execute(null);
+            layers.AddScenarioCommand.Execute(null);
+            PickLayers(main, layers.AdditionalScenarios[0].LoadLayersCommand, "Tower");
+            layers = Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
+            layers.ProjectFooterControl.ContinueCommand.Execute(null);
+            Assert.IsType<NewProjectSettings03ViewModel>(main.CurrentPage);
+            Assert.True(main.CFDMainCase.SelectedScenarios.ContainsKey("Additional Scenario 1"));
+
+            main.GoBackOnePage();
+            layers.AdditionalScenarios[0].RemoveScenarioCommand.Execute(null);
+            layers.AddScenarioCommand.Execute(null);
+            Assert.False(main.CFDMainCase.SelectedScenarios.ContainsKey("Additional Scenario 1"));
+            Assert.Equal(new[] { "Additional Scenario 2", "Additional Scenario 3" }, layers.AdditionalScenarios.Select(tile => tile.Name));
         }
     }
 }
