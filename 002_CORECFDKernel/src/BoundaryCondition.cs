@@ -310,10 +310,9 @@ namespace CORE.CFD.Kernel
                     for (int x0 = 0; x0 < windDirections.Count; x0++) //for all wind directions
                     {
                         inletDirectional = new List<Dictionary<Vertex, double[]>>(); //new dict for all the different scenario
-                        // With terrain, and one z0 per direction, each direction after the first
-                        // switches to its own roughness; the first direction keeps the z0 read
-                        // before the loop.
-                        if (Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain && x0 > 0 && _z0.Count == windDirections.Count)
+                        // With one z0 per direction, each direction after the first switches to
+                        // its own roughness; the first direction keeps the z0 read before the loop.
+                        if (x0 > 0 && _z0.Count == windDirections.Count)
                         {
                             //for z0 profiles terrain (otherwise it doesn't like it later on)
                             z0Other = _z0[x0];

@@ -93,6 +93,7 @@ namespace CORE.CFD.Kernel
         public DomainABLSettings Settings
         {
             get { return _settings; }
+            set { _settings = value; }
         }
         /// <summary>
         /// ABL Domain geometry containing information required for creation of ABL Domain.
@@ -373,9 +374,8 @@ namespace CORE.CFD.Kernel
             combinedMTree.Build();
 
 
-            // MaxValue means "no intersection found". If the meshes do not touch, it stays
-            // MaxValue and the height formula below becomes negative, so the earlier height is
-            // kept.
+            // MaxValue means "no intersection found". If the meshes do not touch, the ground under
+            // the building's centre stands in for it below, for the height and the inlet profile.
             double intersctnZ = Double.MaxValue;
 
             if (contextMTree.Mesh.TriangleCount > 0)
@@ -409,6 +409,8 @@ namespace CORE.CFD.Kernel
             // below the ray hit.
             if (intersctnZ < centerPoint.z)
                 centerPoint.z = intersctnZ;
+            if (intersctnZ == Double.MaxValue)
+                intersctnZ = centerPoint.z;
 
 
             if (centerPoint.z < contextMeshMinBounds.z)

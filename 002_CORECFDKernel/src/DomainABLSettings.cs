@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace CORE.CFD.Kernel
 {
@@ -119,10 +120,22 @@ namespace CORE.CFD.Kernel
             }
         }
 
+        [Newtonsoft.Json.JsonIgnore]
         public Dictionary<Tuple<double, double>, List<double>> WindSpeedBuckets
         {
             get { return windspeedBuckets; }
             set { windspeedBuckets = value; }
+        }
+
+        /// <summary>
+        /// The buckets as the case JSON holds them: a tuple key has no text form that reads back as
+        /// a dictionary key, so they are written as key-value pairs.
+        /// </summary>
+        [Newtonsoft.Json.JsonProperty("WindSpeedBuckets")]
+        private KeyValuePair<Tuple<double, double>, List<double>>[] WindSpeedBucketPairs
+        {
+            get { return windspeedBuckets.ToArray(); }
+            set { windspeedBuckets = value.ToDictionary(p => p.Key, p => p.Value); }
         }
         #endregion
 

@@ -45,6 +45,7 @@ namespace CORE.CFD.Kernel
         {
 
         }
+        [Newtonsoft.Json.JsonConstructor]
         public GeometryAttributes(string name, string type, double wallRoughness, int refinementLevel,
             int edgeThickness, System.Drawing.Color surfaceColour, System.Drawing.Color edgeColour, 
             double meshSize)

@@ -19,7 +19,8 @@ namespace CORE.CFD.Kernel
 
         private string _type;
         /// <summary>
-        /// Read-only with no setter, so a serialiser that fills properties cannot restore it.
+        /// Read-only with no setter; the case JSON restores it through the constructor marked for
+        /// JSON.
         /// </summary>
         public string Type { get => _type; }
 
@@ -123,6 +124,7 @@ namespace CORE.CFD.Kernel
         /// <param name="surfaceColour"></param>
         /// <param name="edgeColour"></param>
         /// <param name="meshSize"></param>
+        [Newtonsoft.Json.JsonConstructor]
         public VegetationAttributes(string name, string vegType, double summerLAD, double winterLAD, string treeType,
                 double height, double drag, int edgeThickness, Color surfaceColour, Color edgeColour, double meshSize)
                     : this(name, vegType, summerLAD, winterLAD, edgeThickness, surfaceColour, edgeColour, meshSize)

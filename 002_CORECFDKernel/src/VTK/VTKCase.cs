@@ -214,8 +214,8 @@ namespace CORE.CFD.Kernel.VTK
                 //scalar cell data case
                 foreach (var s in part.CellDataScalars)
                 {
-                    // Min and max restart for each array, so they cover only the current part
-                    // before being written over the stored variable.
+                    // Min and max restart for each new variable; a variable already met in an
+                    // earlier part starts from its stored range below.
                     minValue = double.MaxValue;
                     maxValue = double.MinValue;
                     string a = s.Key;
@@ -228,6 +228,8 @@ namespace CORE.CFD.Kernel.VTK
                     if (index != -1)
                     {
                         var = (VTKVariable)scalarPerElement[index];
+                        minValue = var.Min;
+                        maxValue = var.Max;
                     }
                     else
                     {
@@ -244,8 +246,7 @@ namespace CORE.CFD.Kernel.VTK
                         if (v > maxValue)
                             maxValue = v;
                     }
-                    // These overwrite the range of any earlier part rather than widening it, so
-                    // the stored range reflects the last part read.
+                    // The stored range covers every part read so far.
                     var.Min = minValue;
                     var.Max = maxValue;
                     if (index == -1)
@@ -272,6 +273,8 @@ namespace CORE.CFD.Kernel.VTK
                     if (index != -1)
                     {
                         var = (VTKVariable)vectorPerElement[index];
+                        minValue = var.Min;
+                        maxValue = var.Max;
                     }
                     else
                     {
@@ -319,6 +322,8 @@ namespace CORE.CFD.Kernel.VTK
                     if (index != -1)
                     {
                         var = (VTKVariable)scalarPerNode[index];
+                        minValue = var.Min;
+                        maxValue = var.Max;
                     }
                     else
                     {
@@ -359,6 +364,8 @@ namespace CORE.CFD.Kernel.VTK
                     if (index != -1)
                     {
                         var = (VTKVariable)vectorPerNode[index];
+                        minValue = var.Min;
+                        maxValue = var.Max;
                     }
                     else
                     {
