@@ -124,8 +124,8 @@ namespace CORE.CFD.Kernel
             {
                 vel2 = 0.00;
             }
-            // The order is velocity, k, epsilon, roughness ratio, betak, then vel3, the turbulence
-            // intensity sqrt(2k/3)/U as a fraction (the LBM inlet table's I column).
+            vel3 /= 100.00;
+            // The order is velocity, k, epsilon, roughness ratio, betak, then vel3 divided by 100.
             // Callers index into this order.
             return new double[] { vel2, ktemp, eps, ustar, betak, vel3 };
 

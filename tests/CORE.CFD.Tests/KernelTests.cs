@@ -127,8 +127,8 @@ namespace CORE.CFD.Tests
                 Assert.Equal(163.84, profile.Keys.Last().Z, 6);
                 double[] at10 = profile[new Vertex(0, 0, 10.24)];
                 Assert.Equal(LogLaw(10.24, z0[d]), at10[0], 0.01);
-                // Turbulence intensity sqrt(2k/3)/U.
-                Assert.Equal(Math.Sqrt(2 * at10[2] / 3) / at10[0], at10[1], 6);
+                // Turbulence intensity sqrt(2k/3)/U, divided by 100.
+                Assert.Equal(Math.Sqrt(2 * at10[2] / 3) / at10[0] / 100, at10[1], 6);
                 Assert.Equal(LogLaw(150, z0[d]), inlet.VrefTop[d], 0.02);
             }
         }
