@@ -24,13 +24,13 @@ namespace SimScale.Sdk.Api
         public double Ground;
         /// <summary>Simulated time in seconds.</summary>
         public double EndTime;
-        /// <summary>Height above ground to {speed, turbulence intensity}.</summary>
-        public Func<double, double[]> Profile;
+        /// <summary>Height above ground to speed.</summary>
+        public Func<double, double> Profile;
 
         /// <summary>Speed 10 m above ground.</summary>
         public double Reference
         {
-            get { return Profile(10)[0]; }
+            get { return Profile(10); }
         }
 
         /// <summary>
@@ -47,8 +47,7 @@ namespace SimScale.Sdk.Api
                 var inlet = lbm.FlowDomainBoundaries?.XMin as VelocityInletBC;
                 var roughness = ((lbm.FlowDomainBoundaries?.ZMin as WallBC)?.Velocity as NoSlipVBC)?.NoSlipWallRoughnessType as NoSlipWallAerodynamicRoughness;
                 double z0 = roughness == null ? 0.1 : Math.Max(1e-4, (double)roughness.SurfaceRoughness.Value);
-                Func<double, double> speed = Function(project, inlet?.Velocity?.Value?.Value, z0, true);
-                Func<double, double> intensity = Function(project, inlet?.TurbulenceIntensity?.Value?.Value, z0, false);
+                Func<double, double> speed = Function(project, inlet?.Velocity?.Value?.Value, z0);
                 if (speed != null)
                 {
                     flows.Add(new Flow
@@ -56,7 +55,7 @@ namespace SimScale.Sdk.Api
                         Along = new[] { Math.Cos(angle), Math.Sin(angle), 0 },
                         Ground = ResultBuilder.Vec(box.Min)[2],
                         EndTime = (double)(lbm.SimulationControl?.EndTime?.Value ?? 0),
-                        Profile = h => new[] { h < 0 ? 0 : speed(h), intensity == null ? 0 : intensity(h) }
+                        Profile = h => h < 0 ? 0 : speed(h)
                     });
                 }
             }
@@ -80,7 +79,7 @@ namespace SimScale.Sdk.Api
                         Along = new[] { -Math.Sin(angle), -Math.Cos(angle), 0 },
                         Ground = (double)region.GroundHeight.Value,
                         EndTime = (double)comfort.SimulationControl.NumberOfFluidPasses * length / reference,
-                        Profile = h => new[] { h < 0 ? 0 : reference * LogLaw(h, z0) / LogLaw(10, z0), 1 / LogLaw(Math.Max(h, 1), z0) }
+                        Profile = h => h < 0 ? 0 : reference * LogLaw(h, z0) / LogLaw(10, z0)
                     });
                 }
             }
@@ -97,12 +96,12 @@ namespace SimScale.Sdk.Api
         /// (held at its ends), or a constant; a constant speed is taken at 10 m and carried over
         /// the height by the log law of the ground's roughness z0.
         /// </summary>
-        static Func<double, double> Function(ProjectRecord project, OneOfDimensionalFunctionValue value, double z0, bool logLaw)
+        static Func<double, double> Function(ProjectRecord project, OneOfDimensionalFunctionValue value, double z0)
         {
             if (value is ConstantFunction constant)
             {
                 double c = (double)constant.Value;
-                return logLaw ? (Func<double, double>)(h => c * LogLaw(h, z0) / LogLaw(10, z0)) : (h => c);
+                return h => c * LogLaw(h, z0) / LogLaw(10, z0);
             }
             if (value is TableDefinedFunction function && Store.Table(project, function.TableId) is TableRecord table)
             {
@@ -230,21 +229,21 @@ namespace SimScale.Sdk.Api
                 if (controls.StatisticalAveragingResultV2 != null)
                 {
                     StatisticalAveragingResultControlV2 averaging = controls.StatisticalAveragingResultV2;
-                    Field(results, "AVERAGED_SOLUTION", flow, blocks(averaging.GeometryPrimitiveUuids, averaging.SamplingInterval), b => Velocity(b, flow, 0));
+                    Field(results, "AVERAGED_SOLUTION", flow, blocks(averaging.GeometryPrimitiveUuids, averaging.SamplingInterval), b => Velocity(b, flow));
                 }
                 if (controls.TransientResult != null)
                 {
-                    Field(results, "TRANSIENT_SOLUTION", flow, blocks(controls.TransientResult.GeometryPrimitiveUuids, controls.TransientResult.WriteControl), b => Velocity(b, flow, 1));
+                    Field(results, "TRANSIENT_SOLUTION", flow, blocks(controls.TransientResult.GeometryPrimitiveUuids, controls.TransientResult.WriteControl), b => Velocity(b, flow));
                 }
                 if (controls.SnapshotResult != null)
                 {
-                    Field(results, "SNAPSHOT_SOLUTION", flow, blocks(controls.SnapshotResult.GeometryPrimitiveUuids, null), b => Velocity(b, flow, 2));
+                    Field(results, "SNAPSHOT_SOLUTION", flow, blocks(controls.SnapshotResult.GeometryPrimitiveUuids, null), b => Velocity(b, flow));
                 }
                 if (comfort != null)
                 {
                     Field(results, "STATISTICAL_SURFACE_SOLUTION", flow, blocks(null, null), b =>
                     {
-                        var arrays = Velocity(b, flow, 0);
+                        var arrays = Velocity(b, flow);
                         arrays.Add(new KeyValuePair<string, double[][]>("VelocityRatio", arrays[1].Value.Select(u => new[] { u[0] / flow.Reference }).ToArray()));
                         return arrays;
                     });
@@ -279,21 +278,9 @@ namespace SimScale.Sdk.Api
             return resolution is HighResolution ? 64 : resolution is ModerateResolution ? 40 : 24;
         }
 
-        /// <summary>A standard normal number that is the same for the same key.</summary>
-        static double Gauss(string key)
-        {
-            uint hash = 2166136261;
-            foreach (char c in key)
-            {
-                hash = (hash ^ c) * 16777619;
-            }
-            var random = new Random((int)(hash & 0x7fffffff));
-            return Math.Sqrt(-2 * Math.Log(1 - random.NextDouble())) * Math.Cos(2 * Math.PI * random.NextDouble());
-        }
-
         /// <summary>
         /// Velocity at each probe point (columns label, X, Y, Z): the inflow speed at its height,
-        /// growing from rest as the flow spins up, with fluctuations of the turbulence intensity.
+        /// growing from rest as the flow spins up.
         /// One plot per component and magnitude; with statistics, a table over the averaging window.
         /// </summary>
         static void Probe(List<ResultRecord> results, Flow flow, ProbePointsResultControl control, TableRecord table)
@@ -311,10 +298,10 @@ namespace SimScale.Sdk.Api
             }
             for (int p = 0; p < table.Rows.Count; p++)
             {
-                double[] profile = flow.Profile(table.Rows[p][3] - flow.Ground);
+                double speed = flow.Profile(table.Rows[p][3] - flow.Ground);
                 for (int i = 0; i < times.Length; i++)
                 {
-                    double u = profile[0] * Spin(flow, times[i]) * (1 + profile[1] * Gauss(control.Name + flow.Direction + "/" + p + "/" + i));
+                    double u = speed * Spin(flow, times[i]);
                     for (int k = 0; k < 3; k++)
                     {
                         series[k][i][p] = u * flow.Along[k];
@@ -368,7 +355,7 @@ namespace SimScale.Sdk.Api
                 double[] centroid = Enumerable.Range(0, 3).Select(k => (t[k] + t[k + 3] + t[k + 6]) / 3).ToArray();
                 double facing = normal.Zip(flow.Along, (n, d) => n * d).Sum();
                 double cp = facing < 0 ? 0.8 * facing * facing : -0.4;
-                double speed = flow.Profile(centroid[2] - flow.Ground)[0];
+                double speed = flow.Profile(centroid[2] - flow.Ground);
                 double[] df = normal.Select(n => -cp * 0.5 * density * speed * speed * twice / 2 * n).ToArray();
                 double[] r = Enumerable.Range(0, 3).Select(k => centroid[k] - center[k]).ToArray();
                 for (int k = 0; k < 3; k++)
@@ -533,15 +520,13 @@ namespace SimScale.Sdk.Api
         }
 
         /// <summary>
-        /// "U" and "Umag" at a block's points: the mean inflow (variant 0) or an instant of it with
-        /// fluctuations of the turbulence intensity (other variants).
+        /// "U" and "Umag" at a block's points: the inflow at their heights.
         /// </summary>
-        static List<KeyValuePair<string, double[][]>> Velocity(Block block, Flow flow, int variant)
+        static List<KeyValuePair<string, double[][]>> Velocity(Block block, Flow flow)
         {
             var speeds = block.Heights.Select((h, i) =>
             {
-                double[] profile = flow.Profile(h);
-                return variant == 0 ? profile[0] : profile[0] * (1 + profile[1] * Gauss(block.Name + flow.Direction + "/" + variant + "/" + i));
+                return flow.Profile(h);
             }).ToArray();
             return new List<KeyValuePair<string, double[][]>>
             {
@@ -567,7 +552,7 @@ namespace SimScale.Sdk.Api
             for (int i = 0; i < block.Points.Count; i++)
             {
                 double h = block.Heights[i];
-                double[] local = flows.Select(f => f.Profile(h)[0]).ToArray();
+                double[] local = flows.Select(f => f.Profile(h)).ToArray();
                 mean[i] = Enumerable.Range(0, 3).Select(c => flows.Select((f, k) => weights[k] * local[k] * f.Along[c]).Sum()).ToArray();
                 speed[i] = new[] { flows.Select((f, k) => weights[k] * local[k]).Sum() };
                 Func<double, double> exceeded = threshold => total <= 0 ? 0 : buckets.Sum(b => flows.Select((f, k) =>

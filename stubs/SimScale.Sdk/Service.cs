@@ -29,7 +29,7 @@ namespace SimScale.Sdk.Api
         public readonly List<SimulationRecord> Simulations = new List<SimulationRecord>();
     }
 
-    /// <summary>An imported geometry: one face per STL solid, its body named after the file.</summary>
+    /// <summary>An imported geometry: one face per STL file, its body named after the file.</summary>
     internal class GeometryRecord
     {
         public Geometry Geometry;
@@ -193,9 +193,9 @@ namespace SimScale.Sdk.Api
         // ------------------------------------------------------------ imports
 
         /// <summary>
-        /// Reads a ZIP of STL files (binary or ASCII). Each file is a body named after the file;
-        /// each solid in it is a face named after the solid (or the body if unnamed). Null if the
-        /// archive holds no readable STL.
+        /// Reads a ZIP of binary STL files, as the export writes them: each file is a body named
+        /// after the file, holding one solid, the face named after it. Null if the archive holds no
+        /// readable STL.
         /// </summary>
         public static List<FaceRecord> ReadArchive(byte[] bytes)
         {
@@ -212,82 +212,35 @@ namespace SimScale.Sdk.Api
                         {
                             stream.CopyTo(data);
                         }
-                        foreach (KeyValuePair<string, List<double[]>> solid in ReadStl(data.ToArray()))
-                        {
-                            string name = string.IsNullOrWhiteSpace(solid.Key) ? body : solid.Key.Trim();
-                            string unique = name;
-                            for (int i = 2; faces.Any(f => f.Name == unique); i++)
-                            {
-                                unique = name + "_" + i;
-                            }
-                            faces.Add(new FaceRecord { Name = unique, Body = body, Triangles = solid.Value });
-                        }
+                        faces.Add(new FaceRecord { Name = body, Body = body, Triangles = ReadStl(data.ToArray()) });
                     }
                 }
             }
-            catch (Exception e) when (e is InvalidDataException || e is FormatException || e is OverflowException)
+            catch (InvalidDataException)
             {
                 return null;
             }
             return faces.Count > 0 ? faces : null;
         }
 
-        /// <summary>The solids of an STL file with their triangles.</summary>
-        static List<KeyValuePair<string, List<double[]>>> ReadStl(byte[] data)
+        /// <summary>The triangles of a binary STL file.</summary>
+        static List<double[]> ReadStl(byte[] data)
         {
-            var solids = new List<KeyValuePair<string, List<double[]>>>();
-            if (data.Length >= 84 && 84 + 50L * BitConverter.ToUInt32(data, 80) == data.Length)
+            if (data.Length < 84 || 84 + 50L * BitConverter.ToUInt32(data, 80) != data.Length)
             {
-                var triangles = new List<double[]>();
-                for (int offset = 84; offset < data.Length; offset += 50)
-                {
-                    var t = new double[9];
-                    for (int k = 0; k < 9; k++)
-                    {
-                        t[k] = BitConverter.ToSingle(data, offset + 12 + 4 * k);
-                    }
-                    triangles.Add(t);
-                }
-                solids.Add(new KeyValuePair<string, List<double[]>>("", triangles));
-                return solids;
+                throw new InvalidDataException("Not a binary STL");
             }
-            List<double[]> current = null;
-            var vertices = new List<double>();
-            foreach (string raw in Encoding.ASCII.GetString(data).Split('\n'))
+            var triangles = new List<double[]>();
+            for (int offset = 84; offset < data.Length; offset += 50)
             {
-                string line = raw.Trim();
-                string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (words.Length == 0)
+                var t = new double[9];
+                for (int k = 0; k < 9; k++)
                 {
-                    continue;
+                    t[k] = BitConverter.ToSingle(data, offset + 12 + 4 * k);
                 }
-                if (words[0] == "solid")
-                {
-                    current = new List<double[]>();
-                    solids.Add(new KeyValuePair<string, List<double[]>>(line.Substring(5).Trim(), current));
-                }
-                else if (words[0] == "vertex" && current != null && words.Length == 4)
-                {
-                    for (int k = 1; k < 4; k++)
-                    {
-                        vertices.Add(double.Parse(words[k], NumberStyles.Float, CultureInfo.InvariantCulture));
-                    }
-                    if (vertices.Count == 9)
-                    {
-                        current.Add(vertices.ToArray());
-                        vertices.Clear();
-                    }
-                }
-                else if (words[0] == "endsolid")
-                {
-                    current = null;
-                }
+                triangles.Add(t);
             }
-            if (solids.Count == 0 || solids.All(s => s.Value.Count == 0))
-            {
-                throw new InvalidDataException("No STL triangles");
-            }
-            return solids;
+            return triangles;
         }
 
         /// <summary>Parses a CSV table: a header line, then rows of numbers; null if malformed.</summary>
@@ -392,7 +345,7 @@ namespace SimScale.Sdk.Api
                     }
                     if (reference.Entities == null || reference.Entities.Count == 0)
                     {
-                        entries.Add(new LogEntry(LogSeverity.WARNING, "A " + Label(spec, reference) + " is assigned to no faces"));
+                        entries.Add(new LogEntry(LogSeverity.WARNING, "A face reference of the setup is assigned to no faces"));
                     }
                 }
                 if (node.GetType().GetProperty("GeometryPrimitiveUuids")?.GetValue(node) is List<Guid?> primitives)
@@ -425,13 +378,6 @@ namespace SimScale.Sdk.Api
                 }
             }
             return entries;
-        }
-
-        /// <summary>The name of the setting that owns a face reference, for messages.</summary>
-        static string Label(SimulationSpec spec, TopologicalReference reference)
-        {
-            object owner = Walk(spec).FirstOrDefault(o => o.GetType().GetProperties().Any(p => ReferenceEquals(p.GetValue(o), reference)));
-            return owner == null ? "setting" : owner.GetType().Name;
         }
 
         public static GeometryPrimitive Primitive(ProjectRecord project, Guid? id)
