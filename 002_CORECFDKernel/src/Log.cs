@@ -103,12 +103,20 @@ namespace CORE.CFD.Kernel
             //  Add text to file name of log txt
             string defaultLogFileExtended = logPath + "\\" + "GarvelioCFD_Simulation_" + caseName + ".log";
 
+            // A logger that already writes to this case log is left as it is: the file would be
+            // copied onto itself, and reassigning the configuration would rerun the handlers that
+            // call this method.
+            if (logFile == defaultLogFileExtended)
+            {
+                message = $"Log path set to: {logPath}";
+                return;
+            }
+
             // Check if directory exists, otherwise create it
             if (!Directory.Exists(logPath))
             {
                 // The directory has to exist before the copy that follows. File.Copy does not
-                // overwrite, so calling this twice with the same logPath and caseName throws at
-                // the copy.
+                // overwrite, so a new Log pointed at a case log that exists throws at the copy.
                 Directory.CreateDirectory(logPath);
             }
 

@@ -99,7 +99,9 @@ namespace CORE.CFD.Simscale
             manager.ConfigurationChanged += (sender, e) =>
             {
                 string dummy = "";
-                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
+                // Shutdown() clears the configuration; there is no file target left to point.
+                if (e.ActivatedConfiguration != null)
+                    Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
             };
 
             // A null config means authentication failed. The method then returns false, and the
@@ -227,7 +229,7 @@ namespace CORE.CFD.Simscale
                             nameSpec = $"{key}-{caseCompiled.Domain.Settings.WindDirections[i].Name}";
                             // ret is overwritten on each call, so only the last spec definition
                             // decides whether the parallel stage runs at all.
-                            ret = DefineSimulationSpec(caseCompiled, isPedestrianComfort, true, nameSpec, i, simulationApi, projectId, importID, importableIDs, entityIDs, importableIDsABL, logger, out simSpec, out message);
+                            ret = DefineSimulationSpec(caseCompiled, isPedestrianComfort, true, nameSpec, i, simulationApi, projectId, additionalGeoID, importableIDs, additionalEntities, importableIDsABL, logger, out simSpec, out message);
                             simSpecs[nameSpec] = simSpec;
                         }
                     }
@@ -270,10 +272,13 @@ namespace CORE.CFD.Simscale
                         }
 
                         // An entry is written even when creation failed, so a name can map to a
-                        // null ID.
-                        simulationIDs[name] = simulationID;
+                        // null ID. The workers write the shared dictionaries one at a time.
+                        lock (simulationIDs)
+                        {
+                            simulationIDs[name] = simulationID;
 
-                        maxRuntimeSims[name] = new ValueTuple<double, double[]>(maxRunTime, simCosting);
+                            maxRuntimeSims[name] = new ValueTuple<double, double[]>(maxRunTime, simCosting);
+                        }
 
                     });
                 } catch (Exception ex)
@@ -406,7 +411,10 @@ namespace CORE.CFD.Simscale
                     }
 
                     // Recorded even when the run was not created, in which case the ID is null.
-                    runIDs[name] = simulationRunID;
+                    lock (runIDs)
+                    {
+                        runIDs[name] = simulationRunID;
+                    }
                 });
 
 
@@ -467,7 +475,9 @@ namespace CORE.CFD.Simscale
             manager.ConfigurationChanged += (sender, e) =>
             {
                 string dummy = "";
-                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
+                // Shutdown() clears the configuration; there is no file target left to point.
+                if (e.ActivatedConfiguration != null)
+                    Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
             };
 
             var config = CheckAuthAndGetConfig(out message, localLogger);
@@ -581,7 +591,9 @@ namespace CORE.CFD.Simscale
             manager.ConfigurationChanged += (sender, e) =>
             {
                 string dummy = "";
-                Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
+                // Shutdown() clears the configuration; there is no file target left to point.
+                if (e.ActivatedConfiguration != null)
+                    Log.UpdateLogConfig(logger, manager, baseUploadFolder, caseName, out dummy);
             };
 
             var config = CheckAuthAndGetConfig(out message, localLogger);
@@ -703,7 +715,7 @@ namespace CORE.CFD.Simscale
                         for (int i = 0; i < caseCompiled.Domain.Settings.WindDirections.Count; i++)
                         {
                             nameSpec = $"{key}-{caseCompiled.Domain.Settings.WindDirections[i].Name}";
-                            ret = DefineSimulationSpec(caseCompiled, isPedestrianComfort, true, nameSpec, i, simulationApi, projectId, importID, importableIDs, entityIDs, importableIDsABL, logger, out simSpec, out message);
+                            ret = DefineSimulationSpec(caseCompiled, isPedestrianComfort, true, nameSpec, i, simulationApi, projectId, additionalGeoID, importableIDs, additionalEntities, importableIDsABL, logger, out simSpec, out message);
                             simSpecs[nameSpec] = simSpec;
                         }
                     }
