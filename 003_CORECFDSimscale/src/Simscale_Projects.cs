@@ -568,7 +568,7 @@ namespace CORE.CFD.Simscale
                                                         // If ModifiedAt is null, GetValueOrDefault gives
                                                         // DateTimeOffset.MinValue, so any existing file
                                                         // counts as current.
-                                                        if (File.GetCreationTime(filePath) > modifiedAt.GetValueOrDefault().DateTime)
+                                                        if (File.GetCreationTimeUtc(filePath) > modifiedAt.GetValueOrDefault().UtcDateTime)
                                                         {
                                                             message = string.Format("Downloaded file already exists - No updates - {0}", filePath);
                                                             Result.DownloadPath = filePath;
@@ -630,7 +630,7 @@ namespace CORE.CFD.Simscale
                                                         // The creation time of the local file is compared
                                                         // with the server's ModifiedAt. When ModifiedAt is
                                                         // null, any existing file is kept.
-                                                        if (File.GetCreationTime(filePath) > modifiedAt.GetValueOrDefault().DateTime)
+                                                        if (File.GetCreationTimeUtc(filePath) > modifiedAt.GetValueOrDefault().UtcDateTime)
                                                         {
                                                             message = string.Format("Downloaded file already exists - No updates - {0}", filePath);
                                                             Result.DownloadPath = filePath;
@@ -676,7 +676,7 @@ namespace CORE.CFD.Simscale
                                                         // The creation time of the local file is compared
                                                         // with the server's ModifiedAt. When ModifiedAt is
                                                         // null, any existing file is kept.
-                                                        if (File.GetCreationTime(filePath) > modifiedAt.GetValueOrDefault().DateTime)
+                                                        if (File.GetCreationTimeUtc(filePath) > modifiedAt.GetValueOrDefault().UtcDateTime)
                                                         {
                                                             message = string.Format("Downloaded file already exists - No updates - {0}", filePath);
                                                             Result.DownloadPath = filePath;
@@ -720,7 +720,7 @@ namespace CORE.CFD.Simscale
                                                         // The creation time of the local file is compared
                                                         // with the server's ModifiedAt. When ModifiedAt is
                                                         // null, any existing file is kept.
-                                                        if (File.GetCreationTime(filePath) > modifiedAt.GetValueOrDefault().DateTime)
+                                                        if (File.GetCreationTimeUtc(filePath) > modifiedAt.GetValueOrDefault().UtcDateTime)
                                                         {
                                                             message = string.Format("Downloaded file already exists - No updates - {0}", filePath);
                                                             Result.DownloadPath = filePath;

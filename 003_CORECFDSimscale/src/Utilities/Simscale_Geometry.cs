@@ -392,7 +392,9 @@ namespace CORE.CFD.Simscale.Utilities
                 {
                     foreach (var geomItemName in scenarioCombinedGeometries)
                     {
-                        List<string> geomsToGet = new List<string> { geomItemName };
+                        // The export names the scenario's own bodies "<scenario>-<name>", the
+                        // shared ones "<name>"; the entity stays keyed by the case name.
+                        List<string> geomsToGet = new List<string> { geomItemName, scenarioName + "-" + geomItemName };
 
                         scenarioSimscaleGeometries = (geometryApi.GetGeometryMappings(projectId, scenarioGeometryId, 100, 1, "face", geomsToGet))
                             .Embedded.Select(mapping => mapping.Name).ToList();

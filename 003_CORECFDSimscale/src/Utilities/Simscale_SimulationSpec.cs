@@ -40,7 +40,7 @@ namespace CORE.CFD.Simscale.Utilities
             // this multiplier.
             double tImultiplier = 2.0;
             // Higher resolution
-            if (resolution == Resolution.Medium || resolution == Resolution.High)
+            if (resolution == Resolution.Medium || resolution == Resolution.High || resolution == Resolution.VeryHigh)
             {
                 tImultiplier = 3.0;
             }
@@ -179,7 +179,7 @@ namespace CORE.CFD.Simscale.Utilities
             double percentageOfTime = 0.2; 
 
             OneOfProbePointsResultControlWriteControl probePointsResultControlWriteControl = new CoarseResolution("COARSE_RESOLUTION");
-            if (resolution == Resolution.High)
+            if (resolution == Resolution.High || resolution == Resolution.VeryHigh)
             {
                 probePointsResultControlWriteControl = new HighResolution("HIGH_RESOLUTION");
             }
@@ -225,7 +225,7 @@ namespace CORE.CFD.Simscale.Utilities
                 string surface = "";
                 DecimalVector centerOfLift = new DecimalVector(default(decimal), default(decimal), default(decimal));
                 OneOfForcesMomentsResultControlWriteControl forcesMomentsWriteControl = new CoarseResolution("COARSE_RESOLUTION");
-                if (resolution == Resolution.High)
+                if (resolution == Resolution.High || resolution == Resolution.VeryHigh)
                 {
                     forcesMomentsWriteControl = new HighResolution("HIGH_RESOLUTION");
                 }
@@ -338,7 +338,7 @@ namespace CORE.CFD.Simscale.Utilities
             }
 
             OneOfTransientResultControlWriteControl transientResultControlWriteControl = new CoarseResolution("COARSE_RESOLUTION");
-            if (resolution == Resolution.High)
+            if (resolution == Resolution.High || resolution == Resolution.VeryHigh)
             {
                 transientResultControlWriteControl = new HighResolution("HIGH_RESOLUTION");
             }
@@ -425,7 +425,7 @@ namespace CORE.CFD.Simscale.Utilities
             }
 
             OneOfStatisticalAveragingResultControlV2SamplingInterval statisticalAveragingV2WriteControl = new CoarseResolution("COARSE_RESOLUTION");
-            if (resolution == Resolution.High)
+            if (resolution == Resolution.High || resolution == Resolution.VeryHigh)
             {
                 statisticalAveragingV2WriteControl = new HighResolution("HIGH_RESOLUTION");
             }
@@ -560,7 +560,7 @@ namespace CORE.CFD.Simscale.Utilities
                 automeshFineness =
                     new PacefishFinenessModerate("MODERATE"); 
             }
-            if (resolution == Resolution.High)
+            if (resolution == Resolution.High || resolution == Resolution.VeryHigh)
             {
                 automeshFineness =
                     new PacefishFinenessFine("FINE");
@@ -926,7 +926,7 @@ namespace CORE.CFD.Simscale.Utilities
                 {
                    windComfortFineness = new PacefishFinenessModerate("MODERATE"); 
                 }
-                if (resolution == Resolution.High)
+                if (resolution == Resolution.High || resolution == Resolution.VeryHigh)
                 {
                     windComfortFineness = new PacefishFinenessFine("FINE");
                 }   
