@@ -343,7 +343,7 @@ namespace CORE.CFD.Tests
             TestModel.Export(launched);
             Log logs = new Log();
             Log.SetDefaultLogPath(logs.Logger, logs.Manager, out _);
-            Assert.True(Simscale_Launch.LaunchEstimate(launched, true, logs, logs, out var specs, out string projectId,
+            Assert.True(Simscale_Launch.LaunchEstimate(launched, false, logs, logs, out var specs, out string projectId,
                 out var simulations, out var runtimes, out string message), message);
             Assert.True(Simscale_Launch.RunSimulation(launched, specs, projectId, simulations, runtimes, logs, logs, out _, out message), message);
             ICFDMainViewModel main = SignIn();
@@ -366,11 +366,11 @@ namespace CORE.CFD.Tests
 
             // The results page itself holds a WPF image, which does not load under Mono.
             Assert.Contains("PresentationCore", ui.Error?.ToString() ?? "");
-            Assert.Equal(new[] { "PedestrianComfort", "Scenario1-PedestrianComfort" },
-                main.SelectedProjectTree.SimulationSetups.Select(setup => setup.SetupName).OrderBy(name => name));
+            Assert.Equal(new[] { "000", "090", "Scenario1-000", "Scenario1-090" },
+                main.SelectedProjectTree.SimulationSetups.Select(setup => setup.SetupName.Split(' ')[0]).OrderBy(name => name));
             SimulationRunViewModel run = main.SelectedProjectTree.SimulationSetups.SelectMany(setup => setup.SimulationRuns).First();
             Assert.NotEmpty(run.Results);
-            Assert.Equal(2, main.SelectedProjectRuns.Count);
+            Assert.Equal(4, main.SelectedProjectRuns.Count);
             Assert.Equal(run.Results.Count, main.SelectedProjectResults[run.RunId].Count);
         }
     
