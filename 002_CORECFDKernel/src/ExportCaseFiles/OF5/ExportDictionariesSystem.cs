@@ -275,7 +275,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                         continue;
                     }
 
-                    enu += "    " + name + ".stl" + "\n";
+                    // The STL export names a vegetation file <name>_<type>.stl.
+                    enu += "    " + name + "_" + vegetation.Attributes.Type + ".stl" + "\n";
                     enu += "    {" + "\n";
                     enu += "        type triSurfaceMesh;" + "\n";
                     enu += "        name " + name + ";" + "\n";
@@ -1007,7 +1008,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     enu += "        source  surfaceToCell;" + "\n";
                     enu += "        sourceInfo" + "\n";
                     enu += "        {" + "\n";
-                    enu += "            file                   \"constant/triSurface/" + name + ".stl\";" + "\n";
+                    enu += "            file                   \"constant/triSurface/" + name + "_" + vegetation.Attributes.Type + ".stl\";" + "\n";
                     enu += "            useSurfaceOrientation  false;" + "\n";
                     enu += "            outsidePoints          ((" + pointInside.X.ToString() + " " + pointInside.Y.ToString() + " " + pointInside.Z.ToString() + "));" + "\n";
                     enu += "            includeCut             true;" + "\n";
