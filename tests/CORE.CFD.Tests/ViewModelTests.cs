@@ -47,7 +47,7 @@ namespace CORE.CFD.Tests
         /// The document the panel works on: the pipeline that the first panel registers draws its
         /// previews there, so every panel test uses it, with the model put in once.
         /// </summary>
-        private static Guid roof;
+        private static Guid roof, probes, planeOrigin;
         private static readonly RhinoDoc document = Model();
 
         /// <summary>
@@ -156,6 +156,13 @@ namespace CORE.CFD.Tests
             Box("Tower", 60, 40, 0, 70, 50, 45);
             doc.Objects.AddBrep(Brep.CreateFromCornerPoints(new Point3d(-150, -150, 0), new Point3d(200, -150, 0),
                 new Point3d(200, 200, 0), new Point3d(-150, 200, 0), 0.001), new ObjectAttributes { LayerIndex = doc.Layers.Add("Ground", Color.Green) });
+            Mesh probeMesh = new Mesh();
+            probeMesh.Vertices.Add(30, 10, 1.5);
+            probeMesh.Vertices.Add(32, 10, 1.5);
+            probeMesh.Vertices.Add(32, 12, 1.5);
+            probeMesh.Faces.AddFace(0, 1, 2);
+            probes = doc.Objects.AddMesh(probeMesh, new ObjectAttributes { LayerIndex = doc.Layers.Add("Probes", Color.Blue) });
+            planeOrigin = doc.Objects.AddPoint(new Point3d(5, 5, 0), new ObjectAttributes { LayerIndex = doc.Layers.Add("Origins", Color.Black) });
             roof = doc.Objects.AddBrep(Brep.CreateFromCornerPoints(new Point3d(0, 0, 30), new Point3d(20, 0, 30),
                 new Point3d(20, 20, 30), new Point3d(0, 20, 30), 0.001), new ObjectAttributes { LayerIndex = doc.Layers.Add("Roofs", Color.Red) });
             return doc;
@@ -249,6 +256,7 @@ namespace CORE.CFD.Tests
             Assert.Equal(0.02, main.CFDMainCase.WindspeedBuckets[Tuple.Create(0.0, 2.0)][5], 10);
             Assert.Equal(0.0075, main.CFDMainCase.WindspeedBuckets[Tuple.Create(6.001, 21.0)][3], 10);
             Assert.Equal(new[] { "16 directions" }, summary.SummaryText.Single(item => item.Name == "Directions to run:").Content);
+            Assert.False(summary.ProjectFooterControl.ShowContinueButton);
 
             document.Views.Redraw();
             List<string> drawn = document.Views.ActiveView.DisplayPipeline.Calls.Select(call => call.Method).ToList();
@@ -393,6 +401,55 @@ namespace CORE.CFD.Tests
             layers.AddScenarioCommand.Execute(null);
             Assert.False(main.CFDMainCase.SelectedScenarios.ContainsKey("Additional Scenario 1"));
             Assert.Equal(new[] { "Additional Scenario 2", "Additional Scenario 3" }, layers.AdditionalScenarios.Select(tile => tile.Name));
+        }
+    
+        [Fact]
+        public void StructuralStudyTakesChosenDirectionsForcesOriginProbesAndPlaneOrigins()
+        {
+            ICFDMainViewModel main = Start();
+            NewProjectSettings01ViewModel layers = NameNewProject(main);
+            PickLayers(main, layers.DefaultLayers[0].LoadLayersCommand, "Buildings");
+            PickLayers(main, layers.DefaultLayers[2].LoadLayersCommand, "Ground");
+            layers = Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
+            Assert.True(layers.ProjectFooterControl.ShowContinueButton);
+            layers.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings03ViewModel quality = Assert.IsType<NewProjectSettings03ViewModel>(main.CurrentPage);
+            quality.SelectedSimulationType = SimulationType.StructuralLoading;
+            quality.SelectedCFDQuality = CFDQualityResolution.High;
+            quality.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings04ViewModel directions = Assert.IsType<NewProjectSettings04ViewModel>(main.CurrentPage);
+            Assert.True(directions.ShowDirectionControl);
+            directions.Directions[0].IsSelected = true;
+            directions.Directions[2].IsSelected = true;
+            directions.ProjectFooterControl.ContinueCommand.Execute(null);
+            Assert.IsType<NewProjectSettings05ViewModel>(main.CurrentPage).ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings07ViewModel forces = Assert.IsType<NewProjectSettings07ViewModel>(main.CurrentPage);
+            forces.ForcesMomentsLayers.Single(l => l.Name == "Buildings").IsSelected = true;
+            RhinoGet.QueuePoint(new Point3d(10, 10.12345, 0));
+            forces.SelectForcesOriginCommand.Execute(null);
+            Assert.Equal("Origin: 10, 10.123, 0", forces.SelectedOriginString);
+            forces.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings08ViewModel results = Assert.IsType<NewProjectSettings08ViewModel>(main.CurrentPage);
+            RhinoGet.QueueObjects(probes);
+            results.LoadProbesCommand.Execute(null);
+            Assert.Equal("1 Additional Meshes selected", results.SelectedProbesString);
+            results.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings09ViewModel planes = Assert.IsType<NewProjectSettings09ViewModel>(main.CurrentPage);
+            RhinoGet.QueueObjects(planeOrigin);
+            planes.SelectPlanesOriginCommand.Execute(null);
+            Assert.Equal("1 Origin points selected", planes.SelectedOriginString);
+            planes.ProjectFooterControl.ContinueCommand.Execute(null);
+
+            NewProjectSettings10ViewModel summary = Assert.IsType<NewProjectSettings10ViewModel>(main.CurrentPage);
+            string Summary(string heading) => string.Join("|", summary.SummaryText.Single(item => item.Name == heading).Content);
+            Assert.Equal("High Resolution", Summary("Simulation Fineness:"));
+            Assert.Equal(directions.Directions[0].Name + "°|" + directions.Directions[2].Name + "°", Summary("Directions to run:"));
+            Assert.Equal("1 Probe sets selected", Summary("Probe sets:"));
         }
     }
 }
