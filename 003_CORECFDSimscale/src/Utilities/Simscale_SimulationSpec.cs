@@ -119,9 +119,9 @@ namespace CORE.CFD.Simscale.Utilities
             // Parameters for Mesh Region with default settings.
             decimal meshBoxWidth = (decimal)50, meshBoxLength = (decimal)50, meshBoxMaxHeight = (decimal)100;
 
-            // Uses the first GeometryBoundingBox or LevelAboveGround refinement geometry for this direction. The 50 x 50 x
-            // 100 defaults stay when there is none, and also when the list for this direction is
-            // empty.
+            // Uses the first GeometryBoundingBox or LevelAboveGround refinement geometry for this
+            // direction. The 50 x 50 x 100 defaults stay when there is none, and also when the list
+            // for this direction is empty.
             if (caseCompiled.Domain.Geometry.RefinementGeometries.Count > 0 && caseCompiled.Domain.Geometry.RefinementGeometries[index].Count > 0)
             {
                 RefinementGeometry wtRefGeom = null;
@@ -913,8 +913,8 @@ namespace CORE.CFD.Simscale.Utilities
                     comfortSurfaces.Add(new PedestrianComfortSurface(name: postProcessor.Name, height: new DimensionalLength((decimal)postProcessor.Offset),
                         ground: new GroundRelative("GROUND_RELATIVE", new TopologicalReference(entityName))));
                 }
-                // Without ComfortProjected post-processors, a single surface is evaluated at an absolute
-                // height of 1.5 m.
+                // Without ComfortProjected post-processors, a single surface is evaluated at an
+                // absolute height of 1.5 m.
                 if (comfortSurfaces.Count == 0)
                 {
                     comfortSurfaces.Add(new PedestrianComfortSurface(name: "Ground Absolute", height: new DimensionalLength((decimal)1.5),
