@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using CORE.CFD.Kernel;
 using CORE.CFD.Kernel.EnsightGold;
 using CORE.CFD.Kernel.VTK;
@@ -16,6 +14,7 @@ using SimScale.Sdk.Client;
 using SimScale.Sdk.Model;
 using Xunit;
 using static CORE.CFD.Kernel.Utilities;
+using static CORE.CFD.Tests.TestService;
 using SimscaleUtilities = CORE.CFD.Simscale.Utilities.Utilities;
 
 namespace CORE.CFD.Tests
@@ -26,58 +25,7 @@ namespace CORE.CFD.Tests
     /// </summary>
     public class SimscaleTests
     {
-        static readonly string Url = "http://127.0.0.1:" + FreePort();
         static readonly Logger Central = NewLog().Logger;
-        static readonly Lazy<Launched> Launch = new Lazy<Launched>(LaunchCase);
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        static void SignIn(string key = "test-key", bool withUrl = true)
-        {
-            Environment.SetEnvironmentVariable("SIMSCALE_API_KEY", key);
-            Environment.SetEnvironmentVariable("SIMSCALE_API_URL", withUrl ? Url : null);
-        }
-
-        /// <summary>A Log as 004 makes its central one: default path set (which logs a line).</summary>
-        static Log NewLog()
-        {
-            Log log = new Log();
-            Log.SetDefaultLogPath(log.Logger, log.Manager, out string _);
-            return log;
-        }
-
-        /// <summary>The outputs of LaunchEstimate and RunSimulation, called as 004 calls them.</summary>
-        class Launched
-        {
-            public CaseCompiled Case;
-            public Log Logs = new Log(), CentralLogs = NewLog();
-            public bool Estimated, Ran;
-            public string ProjectId, EstimateMessage, RunMessage;
-            public Dictionary<string, SimulationSpec> Specs;
-            public Dictionary<string, Guid?> SimIds, RunIds;
-            public Dictionary<string, (double, double[])> MaxRunTimes;
-        }
-
-        /// <summary>The test model plus forces on the scenario's tower, estimated per direction, then run.</summary>
-        static Launched LaunchCase()
-        {
-            SignIn();
-            var l = new Launched { Case = TestModel.Case() };
-            l.Case.PostProcessors.Add(new PostProcessingGeometry("extractForcesMoments_Tower", PostProcessingType.ForcesMoments, "Tower", 0.2, new Vertex(65, 45, 0)));
-            TestModel.Export(l.Case);
-            l.Estimated = Simscale_Launch.LaunchEstimate(l.Case, false, l.Logs, l.CentralLogs, out l.Specs, out l.ProjectId, out l.SimIds,
-                out l.MaxRunTimes, out l.EstimateMessage);
-            l.Ran = l.Estimated && Simscale_Launch.RunSimulation(l.Case, l.Specs, l.ProjectId, l.SimIds, l.MaxRunTimes, l.Logs, l.CentralLogs,
-                out l.RunIds, out l.RunMessage);
-            return l;
-        }
 
         /// <summary>The launched project's run as 004 opens it: list, deconstruct project, deconstruct run.</summary>
         static List<SimScaleResult> RunResults(string runName, out string spec)

@@ -1,22 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using CORE.CFD.Rhinoceros;
 using CORE.CFD.ViewModels;
 using CORE.CFD.ViewModels.Panels;
 using Rhino;
-using Rhino.PlugIns;
-using Rhino.Input;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using System.Collections.Generic;
-using System.Drawing;
-using CORE.CFD.Kernel;
-using CORE.CFD.Simscale;
+using Rhino.Input;
+using Rhino.PlugIns;
 using SimScale.Sdk.Api;
 using SimScale.Sdk.Client;
 using SimScale.Sdk.Model;
@@ -31,18 +27,6 @@ namespace CORE.CFD.Tests
     /// </summary>
     public class ViewModelTests
     {
-        private static readonly string url = "http://127.0.0.1:" + FreePort();
-        private const string key = "test-key";
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         /// <summary>
         /// The document the panel works on: the pipeline that the first panel registers draws its
         /// previews there, so every panel test uses it, with the model put in once.
@@ -57,7 +41,7 @@ namespace CORE.CFD.Tests
         /// </summary>
         internal static ICFDMainViewModel Start(bool configured = true)
         {
-            Configure(configured);
+            TestService.SignIn(configured ? TestService.Key : null, configured);
             File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuadalorZennovan", "Nuada.CFD"));
             RhinoDoc.ActiveDoc = document;
             PlugIn.LoadPlugIn(typeof(CoreCFDRhinoPlugin).Assembly);
@@ -69,15 +53,9 @@ namespace CORE.CFD.Tests
             return main;
         }
 
-        private static void Configure(bool configured = true)
-        {
-            Environment.SetEnvironmentVariable("SIMSCALE_API_KEY", configured ? key : null);
-            Environment.SetEnvironmentVariable("SIMSCALE_API_URL", configured ? url : null);
-        }
-
         private static Configuration Service()
         {
-            return new Configuration { BasePath = url + "/v0", ApiKey = { { "X-API-KEY", key } } };
+            return new Configuration { BasePath = TestService.Url + "/v0", ApiKey = { { "X-API-KEY", TestService.Key } } };
         }
 
         /// <summary>Waits for a page that background work navigates to.</summary>
@@ -130,10 +108,10 @@ namespace CORE.CFD.Tests
             AppSetupViewModel setup = Assert.IsType<AppSetupViewModel>(main.CurrentPage);
             Assert.False(main.IsUserLoggedIn);
 
-            setup.APIKey = key;
+            setup.APIKey = TestService.Key;
             setup.AppSetupCommand.Execute(null);
             WaitForPage<ProjectsCentralViewModel>(main);
-            Assert.Equal(key, Environment.GetEnvironmentVariable("SIMSCALE_API_KEY"));
+            Assert.Equal(TestService.Key, Environment.GetEnvironmentVariable("SIMSCALE_API_KEY"));
             Assert.Equal(setup.APIUrl, Environment.GetEnvironmentVariable("SIMSCALE_API_URL"));
             Assert.True(main.AuthSuccess);
         }
@@ -346,14 +324,9 @@ namespace CORE.CFD.Tests
         [Fact]
         public void OpeningAProjectStoresItsSetupsRunsAndResults()
         {
-            Configure();
-            CaseCompiled launched = TestModel.Case();
-            TestModel.Export(launched);
-            Log logs = new Log();
-            Log.SetDefaultLogPath(logs.Logger, logs.Manager, out _);
-            Assert.True(Simscale_Launch.LaunchEstimate(launched, false, logs, logs, out var specs, out string projectId,
-                out var simulations, out var runtimes, out string message), message);
-            Assert.True(Simscale_Launch.RunSimulation(launched, specs, projectId, simulations, runtimes, logs, logs, out _, out message), message);
+            TestService.Launched launched = TestService.Launch.Value;
+            Assert.True(launched.Ran, launched.EstimateMessage + launched.RunMessage);
+            string projectId = launched.ProjectId;
             ICFDMainViewModel main = SignIn();
 
             UiContext ui = new UiContext();
