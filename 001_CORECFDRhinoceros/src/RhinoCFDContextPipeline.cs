@@ -92,10 +92,20 @@ namespace CORE.CFD.Rhinoceros {
             // null.
             if (RhinoGet.GetMultipleObjects("Select Meshes, location of vertices will be used as probe locations", false, ObjectType.Mesh, out ObjRef[] probeMeshes) != Result.Success) { return null; }
             if (probeMeshes == null || probeMeshes.Length < 1) { return null; }
-            for (int i = 0; i < probeMeshes.Length; i++) { meshGUIDs.Add(probeMeshes[i].ObjectId.ToString()); }
+            // One "x,y,z,description" string per vertex, the description being the id of the mesh
+            // it came from, so that each mesh stays one probe set.
+            List<string> probeLocations = new List<string>();
+            for (int i = 0; i < probeMeshes.Length; i++) {
+                meshGUIDs.Add(probeMeshes[i].ObjectId.ToString());
+                Mesh probeMesh = probeMeshes[i].Mesh();
+                for (int j = 0; j < probeMesh.Vertices.Count; j++) {
+                    Point3d vertex = probeMesh.Vertices.Point3dAt(j);
+                    probeLocations.Add(string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", vertex.X, vertex.Y, vertex.Z, meshGUIDs[i]));
+                }
+            }
             if (meshGUIDs.Count > 0) { RhinoApp.WriteLine("Successfully selected " + meshGUIDs.Count + " meshes."); }
             else { RhinoApp.WriteLine("No meshes selected!"); }
-            return meshGUIDs;
+            return probeLocations;
         }
 
         public List<string> GetWindDataFromFile() {

@@ -738,7 +738,8 @@ namespace CORE.CFD.Kernel
             List<WindDirection> wds = caseCompiled.Domain.Settings.WindDirections;
             double angleDeg=0; //it should get overwritten
 
-            Vertex o = caseCompiled.Domain.Geometry.Origin;
+            // The vertical planes pass through the centre point when one is set.
+            Vertex o = _center ?? caseCompiled.Domain.Geometry.Origin;
             g3.Vector3d gO = new g3.Vector3d(o.X, o.Y, o.Z);
             for (int i = 1; i < _noX+1; i++)
             {
@@ -746,7 +747,7 @@ namespace CORE.CFD.Kernel
                 //([0,1,0]) but on the plane of wind directions- so dot products equal to 0 
                 direction = new g3.Vector3d(0, 1, 0);
                 zeroV = gO;
-                // With one plane it passes through the geometry origin. With more, they start at
+                // With one plane it passes through that point. With more, they start at
                 // the upstream edge and divide the domain length into _noX+1 equal gaps. For
                 // example, with _noX = 3 they sit at 1/4, 2/4 and 3/4 of the length from that
                 // edge.
@@ -769,7 +770,7 @@ namespace CORE.CFD.Kernel
                 for (int i = 0; i < targetX.Count; i++)
                 {
                     f = targetX[i];
-                    // Rotation is about the vertical axis through the geometry origin by the
+                    // Rotation is about the vertical axis through that point by the
                     // negative wind angle, giving one rotated copy of every plane per wind
                     // direction.
                     f = g3.MeshTransforms.Rotate(f, gO, g3.Quaterniond.AxisAngleD(new g3.Vector3d(0, 0, 1), -angleDeg));
@@ -787,7 +788,7 @@ namespace CORE.CFD.Kernel
                 direction = new g3.Vector3d(1, 0, 0);
                 zeroV = gO;
                 // Multiple Y planes start at -Width/2 and step by Width/(_noY+1). For example,
-                // with Width 300 and _noY = 2 they are at -50 and +50 relative to the origin.
+                // with Width 300 and _noY = 2 they are at -50 and +50 relative to that point.
                 if (_noY > 1)
                 {
                     zeroV += new g3.Vector3d(-caseCompiled.Domain.Width/2, 0, 0);

@@ -1797,24 +1797,51 @@ namespace CORE.CFD.ViewModels
                 horizontalHeights = new List<double>();
             }
 
+            // The vertical planes pass through each origin picked on page 9, one post-processor
+            // per origin, or through the geometry's origin when none was picked; the horizontal
+            // planes go with the first only.
+            List<Vertex> origins = (planeAcrossWind || planeAlongWind) && planesOrigin != null && planesOrigin.Count > 0
+                ? planesOrigin : new List<Vertex> { null };
+
             // Averaged and transient outputs are added independently, so both flags on gives two
             // entries with the same prefix that differ only in result type.
             if (planeHorizontal || planeAcrossWind || planeAlongWind)
             {
-                if (planeResultsAveraged)
+                foreach (Vertex origin in origins)
                 {
-                    postProcessingGeometry =
-                        new PostProcessingGeometry
-                        (prefix, type, acrossPlane, alongPlane, horizontalHeights, fieldName, resultType, resultRes);
-                    postProcessing.Add(postProcessingGeometry);
+                    if (planeResultsAveraged)
+                    {
+                        postProcessingGeometry =
+                            new PostProcessingGeometry
+                            (prefix, type, acrossPlane, alongPlane, horizontalHeights, fieldName, ResultType.Averaged, resultRes)
+                            { CenterPoint = origin };
+                        postProcessing.Add(postProcessingGeometry);
+                    }
+                    if (planeResultsTransient)
+                    {
+                        resultType = ResultType.Transient;
+                        postProcessingGeometry =
+                            new PostProcessingGeometry
+                            (prefix, type, acrossPlane, alongPlane, horizontalHeights, fieldName, resultType, resultRes)
+                            { CenterPoint = origin };
+                        postProcessing.Add(postProcessingGeometry);
+                    }
+                    horizontalHeights = new List<double>();
                 }
-                if (planeResultsTransient)
+            }
+
+            // Each probe location is "x,y,z,description", the description naming the picked mesh,
+            // so each mesh becomes one probe set.
+            if (probeLocations != null)
+            {
+                foreach (var probeSet in probeLocations.Select(location => location.Split(',')).GroupBy(location => location[3]))
                 {
-                    resultType = ResultType.Transient;
-                    postProcessingGeometry =
-                        new PostProcessingGeometry
-                        (prefix, type, acrossPlane, alongPlane, horizontalHeights, fieldName, resultType, resultRes);
-                    postProcessing.Add(postProcessingGeometry);
+                    List<Vertex> probePoints = probeSet.Select(location => new Vertex(
+                        Double.Parse(location[0], System.Globalization.CultureInfo.InvariantCulture),
+                        Double.Parse(location[1], System.Globalization.CultureInfo.InvariantCulture),
+                        Double.Parse(location[2], System.Globalization.CultureInfo.InvariantCulture))).ToList();
+                    postProcessing.Add(new PostProcessingGeometry("probePoints", PostProcessingType.ProbePoints, "U",
+                        probePoints, probeSet.Select(location => location[3]).ToList(), resultRes));
                 }
             }
 

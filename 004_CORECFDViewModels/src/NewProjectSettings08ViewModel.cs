@@ -166,8 +166,8 @@ namespace CORE.CFD.ViewModels
         }
 
         /// <summary>
-        /// For example, 2 locations give "2 Additional Meshes selected"; a null or empty list gives
-        /// an empty string.
+        /// For example, the locations of 2 meshes give "2 Additional Meshes selected"; a null or
+        /// empty list gives an empty string.
         /// </summary>
         public string SelectedProbesString
         {
@@ -175,7 +175,7 @@ namespace CORE.CFD.ViewModels
             {
                 if (ProbeLocations != null && ProbeLocations.Count > 0)
                 {
-                    return string.Format("{0} Additional Meshes selected", ProbeLocations.Count);
+                    return string.Format("{0} Additional Meshes selected", ProbeLocations.Select(location => location.Split(',')[3]).Distinct().Count());
                 }
                 return "";
             }

@@ -246,7 +246,7 @@ namespace CORE.CFD.ViewModels
             content = new List<string>();
             if (cfdMainCaseViewModel.ProbeLocations != null && cfdMainCaseViewModel.ProbeLocations.Count > 0)
             {
-                content.Add(string.Format("{0} Probe sets selected", cfdMainCaseViewModel.ProbeLocations.Count.ToString()));
+                content.Add(string.Format("{0} Probe sets selected", cfdMainCaseViewModel.ProbeLocations.Select(location => location.Split(',')[3]).Distinct().Count().ToString()));
                 SummaryText.Add(new SummaryTextItem("Probe sets:", content));
             }
 

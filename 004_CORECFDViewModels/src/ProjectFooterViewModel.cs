@@ -530,9 +530,9 @@ namespace CORE.CFD.ViewModels
             }
           }
 
-          if (IoC.Application.CFDMainCase.SurfaceResultsAveraged)
+          if (IoC.Application.CFDMainCase.PlaneResultsAveraged)
             this.logger.Info("Extract Slice Plane Values for Time-averaged Results");
-          if (IoC.Application.CFDMainCase.SurfaceResultsTransient)
+          if (IoC.Application.CFDMainCase.PlaneResultsTransient)
             this.logger.Info("Extract Slice Plane Values for Transient Time Steps Results");
 
           // Collect Post Processors

@@ -135,7 +135,8 @@ namespace CORE.CFD.Tests
             RhinoGet.QueuePoint(new Point3d(1, 2, 3));
             RhinoGet.QueueObjects(roof1, roof2);
 
-            Assert.Equal(new[] { buildingMesh.ToString() }, pipeline.LoadProbeLocations());
+            Assert.Equal(new[] { "0,0,0", "10,0,0", "10,10,0", "0,10,0", "0,0,20", "10,0,20", "10,10,20", "0,10,20" }.Select(p => p + "," + buildingMesh),
+                pipeline.LoadProbeLocations());
             Assert.Equal(new[] { "5,5,0", "25,5,1" }, pipeline.SelectPlanesOrigin().Select(v => v.X + "," + v.Y + "," + v.Z));
             CoreGeo.Vertex forces = pipeline.SelectForcesOrigin();
             Assert.Equal(new[] { 1.0, 2, 3 }, new[] { forces.X, forces.Y, forces.Z });

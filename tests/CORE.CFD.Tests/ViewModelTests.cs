@@ -147,14 +147,14 @@ namespace CORE.CFD.Tests
         }
 
         /// <summary>Starts a new project from the header; the form first refuses its placeholders.</summary>
-        private static NewProjectSettings01ViewModel NameNewProject(ICFDMainViewModel main)
+        private static NewProjectSettings01ViewModel NameNewProject(ICFDMainViewModel main, string number = "2003")
         {
             ((CFDMainViewModel)main).HeaderControl.NewProjectCommand.Execute(null);
             NewProjectViewModel names = Assert.IsType<NewProjectViewModel>(main.CurrentPage);
             names.NewProjectCommand.Execute(null);
             Assert.Equal("Please provide a valid input for: Project Name, Project Number, Description, Location.", names.WarningMessage);
             names.ProjectName = "Harbour";
-            names.ProjectNr = "2003";
+            names.ProjectNr = number;
             names.Description = "wizard";
             names.Location = "Rotterdam";
             names.NewProjectCommand.Execute(null);
@@ -380,7 +380,7 @@ namespace CORE.CFD.Tests
         public void StructuralStudyTakesChosenDirectionsForcesOriginProbesAndPlaneOrigins()
         {
             ICFDMainViewModel main = Start();
-            NewProjectSettings01ViewModel layers = NameNewProject(main);
+            NewProjectSettings01ViewModel layers = NameNewProject(main, "2006");
             PickLayers(main, layers.DefaultLayers[0].LoadLayersCommand, "Buildings");
             PickLayers(main, layers.DefaultLayers[2].LoadLayersCommand, "Ground");
             layers = Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage);
@@ -423,6 +423,20 @@ namespace CORE.CFD.Tests
             Assert.Equal("High Resolution", Summary("Simulation Fineness:"));
             Assert.Equal(directions.Directions[0].Name + "°|" + directions.Directions[2].Name + "°", Summary("Directions to run:"));
             Assert.Equal("1 Probe sets selected", Summary("Probe sets:"));
+
+            summary.ProjectFooterControl.ContinueCommand.Execute(null);
+            Assert.True(WaitForPage<NewProjectSummaryViewModel>(main).IsLaunchSuccessfull);
+            CORE.CFD.Kernel.CaseCompiled built = main.CFDMainCase.CaseCompiled;
+            CORE.CFD.Kernel.PostProcessingGeometry probeSet = Assert.Single(built.PostProcessors, pp => pp.Type == CORE.CFD.Kernel.Utilities.PostProcessingType.ProbePoints);
+            Assert.Equal(new[] { new CORE.Library.Geometries.Vertex(30, 10, 1.5), new CORE.Library.Geometries.Vertex(32, 10, 1.5), new CORE.Library.Geometries.Vertex(32, 12, 1.5) }, probeSet.ProbeList);
+            Assert.Equal(4, File.ReadAllLines(Path.Combine(built.ExportPath, "Geometry", "probeTable_" + probeSet.Name + ".csv")).Length);
+            List<CORE.Library.Geometries.Plane> vertical = built.PostProcessors.Where(pp => pp.Type == CORE.CFD.Kernel.Utilities.PostProcessingType.CuttingPlane)
+                .SelectMany(pp => pp.PlanesX.Concat(pp.PlanesY).SelectMany(planes => planes)).ToList();
+            Assert.NotEmpty(vertical);
+            Assert.All(vertical, plane => Assert.Equal(new CORE.Library.Geometries.Vertex(5, 5, 0), plane.Origin));
+            Project project = new ProjectsApi(Service()).GetProjects(100, 1).Embedded.Single(p => p.Name == "2006-Harbour");
+            Assert.All(new SimulationsApi(Service()).GetSimulations(project.ProjectId, 100, 1).Embedded, simulation => Assert.Single(((IncompressiblePacefish)
+                new SimulationsApi(Service()).GetSimulation(project.ProjectId, simulation.SimulationId, null).Model).ResultControl.ProbePoints));
         }
     }
 }

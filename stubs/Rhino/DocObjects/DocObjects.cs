@@ -83,6 +83,12 @@ namespace Rhino.DocObjects
             return Find()?.Geometry as Rhino.Geometry.Point;
         }
 
+        /// <summary>The object's mesh; null when it is missing or not a mesh.</summary>
+        public Rhino.Geometry.Mesh Mesh()
+        {
+            return Find()?.Geometry as Rhino.Geometry.Mesh;
+        }
+
         /// <summary>The object's brep (an extrusion as a brep); null when it is missing or neither.</summary>
         public Rhino.Geometry.Brep Brep()
         {
