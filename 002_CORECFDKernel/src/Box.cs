@@ -52,17 +52,23 @@ namespace CORE.CFD.Kernel
         {
             get { return _isValid; }
         }
+        [Newtonsoft.Json.JsonProperty]
         public double Width
         {
             get { return _width; }
+            private set { _width = value; }
         }
+        [Newtonsoft.Json.JsonProperty]
         public double Height
         {
             get { return _height; }
+            private set { _height = value; }
         }
+        [Newtonsoft.Json.JsonProperty]
         public double Length
         {
             get { return _length; }
+            private set { _length = value; }
         }
 
         /// <summary>
@@ -133,6 +139,9 @@ namespace CORE.CFD.Kernel
         /// </summary>
         /// <param name="vertices"></param>
         /// <param name="origin">Where the object is located relative to the indicated global origin</param>
+        // The case JSON reads a box back through this constructor: Min, Max and IsValid follow
+        // from the vertices, and the sizes are set after it.
+        [Newtonsoft.Json.JsonConstructor]
         public Box(Vertex[] vertices, Vertex origin)
         {
             _vertices = vertices;

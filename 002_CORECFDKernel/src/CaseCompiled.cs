@@ -26,9 +26,11 @@ namespace CORE.CFD.Kernel
         /// <summary>
         /// Get if the CaseCompiled is valid or not. Includes correct geometries and all other attributes filled in.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public bool IsValid
         {
             get { return _isValid; }
+            private set { _isValid = value; }
         }
      
         /// <summary>

@@ -32,9 +32,11 @@ namespace CORE.CFD.Kernel
         /// <summary>
         /// Height of the ABL domain.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public double Height
         {
             get { return _height; }
+            private set { _height = value; }
         }
         /// <summary>
         /// Not being used currently.
@@ -47,37 +49,47 @@ namespace CORE.CFD.Kernel
         /// <summary>
         /// Width of the ABL domain.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public double Width
         {
             get { return _width; }
+            private set { _width = value; }
         }
         /// <summary>
         /// Distance between building centroid and inlet face of domain.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public double Upstream
         {
             get { return _upstream; }
+            private set { _upstream = value; }
         }
         /// <summary>
         /// Distance between building centroid and outlet of the domain.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public double Downstream
         {
             get { return _downstream; }
+            private set { _downstream = value; }
         }
         /// <summary>
         /// Length of the ABL domain (Upstream+DownStream).
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public double Length
         {
             get { return _length; }
+            private set { _length = value; }
         }
         /// <summary>
         /// Returns true if the domain is created without errors else returns false.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public bool IsValid
         {
             get { return _isValid; }
+            private set { _isValid = value; }
         }
         /// <summary>
         /// List of boundary conditions for the ABL Domain (one for each wind speed provided).
@@ -98,9 +110,11 @@ namespace CORE.CFD.Kernel
         /// <summary>
         /// ABL Domain geometry containing information required for creation of ABL Domain.
         /// </summary>
+        [Newtonsoft.Json.JsonProperty]
         public DomainABLGeometry Geometry
         {
             get { return _domainGeometry; }
+            private set { _domainGeometry = value; }
         }
         #endregion
 

@@ -45,7 +45,8 @@ namespace CORE.CFD.Kernel
             }
         }
 
-        public Vertex Origin { get { return _origin; } }
+        [Newtonsoft.Json.JsonProperty]
+        public Vertex Origin { get { return _origin; } private set { _origin = value; } }
 
         public Vertex Min
         {
@@ -59,13 +60,17 @@ namespace CORE.CFD.Kernel
             set { _maxBounds = value; }
         }
 
-        public Vector MoveVector { get { return _moveVector; } }
+        [Newtonsoft.Json.JsonProperty]
+        public Vector MoveVector { get { return _moveVector; } private set { _moveVector = value; } }
 
-        public Vertex PointInsideDomain { get { return _pointInside; } }
+        [Newtonsoft.Json.JsonProperty]
+        public Vertex PointInsideDomain { get { return _pointInside; } private set { _pointInside = value; } }
 
-        public double MaxBuildingHeight { get { return _maxBuildingHeight; } }
+        [Newtonsoft.Json.JsonProperty]
+        public double MaxBuildingHeight { get { return _maxBuildingHeight; } private set { _maxBuildingHeight = value; } }
 
-        public double FrontalWidth { get { return _frontalWidth; } }
+        [Newtonsoft.Json.JsonProperty]
+        public double FrontalWidth { get { return _frontalWidth; } private set { _frontalWidth = value; } }
         #endregion
         public void UpdateMoveVector(Vector vector)
         {
@@ -75,6 +80,14 @@ namespace CORE.CFD.Kernel
 
 
         #region Constructors
+        /// <summary>
+        /// For the case JSON, which then sets the members.
+        /// </summary>
+        [Newtonsoft.Json.JsonConstructor]
+        private DomainABLGeometry()
+        {
+        }
+
         /// <summary>
         /// Public constructor for Domain Geometry.
         /// </summary>

@@ -115,13 +115,14 @@ namespace CORE.CFD.Kernel
             // Check if directory exists, otherwise create it
             if (!Directory.Exists(logPath))
             {
-                // The directory has to exist before the copy that follows. File.Copy does not
-                // overwrite, so a new Log pointed at a case log that exists throws at the copy.
+                // The directory has to exist before the copy that follows. A case log that exists
+                // already (a new Log pointed at it later) is kept and written to, not copied over.
                 Directory.CreateDirectory(logPath);
             }
 
             // Copy default log file to new location
-            File.Copy(logFile, defaultLogFileExtended);
+            if (!File.Exists(defaultLogFileExtended))
+                File.Copy(logFile, defaultLogFileExtended);
 
             // Point to that file.
             file.FileName = defaultLogFileExtended;

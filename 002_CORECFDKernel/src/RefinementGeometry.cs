@@ -18,16 +18,20 @@ namespace CORE.CFD.Kernel
         /// </summary>
         private int _id = -1;
 
+        [Newtonsoft.Json.JsonProperty]
         public int Id
         {
             get { return _id; }
+            private set { _id = value; }
         }
 
         private string _name = "RefinementGeometry-1";
 
+        [Newtonsoft.Json.JsonProperty]
         public string Name
         {
             get { return _name; }
+            private set { _name = value; }
         }
         
         private Utilities.RefinementGeometryType _type;
@@ -118,6 +122,14 @@ namespace CORE.CFD.Kernel
             set { _box = value; }
         }
 
+
+        /// <summary>
+        /// For the case JSON, which then sets the members.
+        /// </summary>
+        [Newtonsoft.Json.JsonConstructor]
+        private RefinementGeometry()
+        {
+        }
 
         /// <summary>
         /// Refinement Box constructor

@@ -348,6 +348,7 @@ namespace CORE.CFD.Tests
             EnsightGoldCase notGold = new EnsightGoldCase(WriteEnsight(Path.Combine(folder, "a"), "ensight"), Path.Combine(folder, "a"));
             Assert.False(notGold.ReadCase(out string message));
             Assert.Equal("Case Format not in the correct format..! Found: ensight", message);
+            Assert.False(Simscale.Utilities.Simscale_Visualise.VisualiseCase(Path.Combine(folder, "a", "result.case"), Path.Combine(folder, "a")));
 
             EnsightGoldCase notPacefish = new EnsightGoldCase(WriteEnsight(Path.Combine(folder, "b"), description: "OpenFOAM"), Path.Combine(folder, "b"));
             Assert.True(notPacefish.ReadCase(out message));
@@ -432,6 +433,12 @@ namespace CORE.CFD.Tests
             Assert.Equal(new object[] { Solver.Incompressible_LBM, "LawsonLDDC", 36 },
                 new object[] { back.SolverSettings.Application, back.SolverSettings.WindEngineeringStandard, back.SolverSettings.NrProcessors });
             Assert.Equal(c.Domain.BoundaryConditions[0].InletProfiles[0][0], back.Domain.BoundaryConditions[0].InletProfiles[0][0]);
+            // The get-only members read back too: the case is valid, keeps its domain and, given back
+            // the meshes that the JSON does not hold, exports again.
+            Assert.True(back.IsValid);
+            Assert.Equal(new[] { c.Domain.Height, c.Domain.Width }, new[] { back.Domain.Height, back.Domain.Width });
+            back.Geometries = c.Geometries; back.Vegetations = c.Vegetations; back.AdditionalScenarios = c.AdditionalScenarios;
+            TestModel.Export(back);
         }
     }
 }

@@ -211,6 +211,12 @@ namespace CORE.CFD.Tests
                 "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv", "probePointsResults_probes3_Uy.csv",
                 "probePointsResults_probes3_Uz.csv", "snapshotResult.zip", "transient_solution.zip",
             }, Directory.GetFiles(Path.Combine(l.Case.ExportPath + "_RAN", "Scenario1-090")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+            // Later, with a new Log as the program makes one: the case log is kept and written to.
+            string caseLog = Path.Combine(l.Case.ExportPath, "GarvelioCFD_Simulation_" + Path.GetFileName(l.Case.ExportPath) + ".log");
+            string before = File.ReadAllText(caseLog);
+            Assert.True(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, new Log(), NewLog(), out message), message);
+            Assert.StartsWith(before, File.ReadAllText(caseLog));
+            Assert.Contains("Results downloaded Successfully...", File.ReadAllText(caseLog).Substring(before.Length));
 
             // Launch picks the comfort study from the comfort post-processor: one spec per geometry,
             // with the wind data (speed bucket to frequency per direction) the program reads in.

@@ -10,10 +10,8 @@ namespace CORE.CFD.Simscale.Utilities
             string overallerrormessage = "";
 
             EnsightGoldCase VisualiseCase = new EnsightGoldCase(file, folder);
-            VisualiseCase.ReadCase(out overallerrormessage);
+            returnbool = VisualiseCase.ReadCase(out overallerrormessage);
 
-            // Always returns true; the error text filled in by ReadCase is not passed back to the
-            // caller.
             return returnbool;
         }
 
