@@ -106,11 +106,15 @@ namespace CORE.CFD.Kernel
         #endregion
 
         #region Properties
+        [JsonProperty]
         public string Name { get => _name;
+            private set => _name = value;
         }
-        public int Id { get => _id; }
+        [JsonProperty]
+        public int Id { get => _id; private set => _id = value; }
         public bool IsValid { get => _isValid;}
-        public Utilities.PostProcessingType Type { get => _type; }
+        [JsonProperty]
+        public Utilities.PostProcessingType Type { get => _type; private set => _type = value; }
         public int NoPlanesX { get => _noX; set => _noX = value; }
         public int NoPlanesY { get => _noY; set => _noY = value; }
         public int NoPlanesZ { get => _noZ; set => _noZ = value; }
@@ -126,7 +130,8 @@ namespace CORE.CFD.Kernel
                 _zHeights.AddRange(value);
             }
         }
-        public string Surface { get => _surface; }
+        [JsonProperty]
+        public string Surface { get => _surface; private set => _surface = value; }
         [JsonIgnore]
         public Mesh Mesh { get => _mesh;
             set => _mesh = value;

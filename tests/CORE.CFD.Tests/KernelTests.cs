@@ -436,7 +436,7 @@ namespace CORE.CFD.Tests
             // The get-only members read back too: the case is valid, keeps its domain and, given back
             // the meshes that the JSON does not hold, exports again.
             Assert.True(back.IsValid);
-            Assert.Equal(new[] { c.Domain.Height, c.Domain.Width }, new[] { back.Domain.Height, back.Domain.Width });
+            Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(c), Newtonsoft.Json.JsonConvert.SerializeObject(back));
             back.Geometries = c.Geometries; back.Vegetations = c.Vegetations; back.AdditionalScenarios = c.AdditionalScenarios;
             TestModel.Export(back);
         }
