@@ -122,7 +122,9 @@ namespace CORE.CFD.Kernel
 
             // Copy default log file to new location
             if (!File.Exists(defaultLogFileExtended))
+            {
                 File.Copy(logFile, defaultLogFileExtended);
+            }
 
             // Point to that file.
             file.FileName = defaultLogFileExtended;

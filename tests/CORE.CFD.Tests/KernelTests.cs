@@ -433,8 +433,8 @@ namespace CORE.CFD.Tests
             Assert.Equal(new object[] { Solver.Incompressible_LBM, "LawsonLDDC", 36 },
                 new object[] { back.SolverSettings.Application, back.SolverSettings.WindEngineeringStandard, back.SolverSettings.NrProcessors });
             Assert.Equal(c.Domain.BoundaryConditions[0].InletProfiles[0][0], back.Domain.BoundaryConditions[0].InletProfiles[0][0]);
-            // The get-only members read back too: the case is valid, keeps its domain and, given back
-            // the meshes that the JSON does not hold, exports again.
+            // The get-only members read back too: the case is valid, writes the same JSON and, given
+            // back the meshes that the JSON does not hold, exports again.
             Assert.True(back.IsValid);
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(c), Newtonsoft.Json.JsonConvert.SerializeObject(back));
             back.Geometries = c.Geometries; back.Vegetations = c.Vegetations; back.AdditionalScenarios = c.AdditionalScenarios;

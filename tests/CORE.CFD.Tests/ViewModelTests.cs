@@ -17,6 +17,8 @@ using SimScale.Sdk.Api;
 using SimScale.Sdk.Client;
 using SimScale.Sdk.Model;
 using Xunit;
+using CoreGeo = CORE.Library.Geometries;
+using Kernel = CORE.CFD.Kernel;
 
 namespace CORE.CFD.Tests
 {
@@ -426,14 +428,14 @@ namespace CORE.CFD.Tests
 
             summary.ProjectFooterControl.ContinueCommand.Execute(null);
             Assert.True(WaitForPage<NewProjectSummaryViewModel>(main).IsLaunchSuccessfull);
-            CORE.CFD.Kernel.CaseCompiled built = main.CFDMainCase.CaseCompiled;
-            CORE.CFD.Kernel.PostProcessingGeometry probeSet = Assert.Single(built.PostProcessors, pp => pp.Type == CORE.CFD.Kernel.Utilities.PostProcessingType.ProbePoints);
-            Assert.Equal(new[] { new CORE.Library.Geometries.Vertex(30, 10, 1.5), new CORE.Library.Geometries.Vertex(32, 10, 1.5), new CORE.Library.Geometries.Vertex(32, 12, 1.5) }, probeSet.ProbeList);
+            Kernel.CaseCompiled built = main.CFDMainCase.CaseCompiled;
+            Kernel.PostProcessingGeometry probeSet = Assert.Single(built.PostProcessors, pp => pp.Type == Kernel.Utilities.PostProcessingType.ProbePoints);
+            Assert.Equal(new[] { new CoreGeo.Vertex(30, 10, 1.5), new CoreGeo.Vertex(32, 10, 1.5), new CoreGeo.Vertex(32, 12, 1.5) }, probeSet.ProbeList);
             Assert.Equal(4, File.ReadAllLines(Path.Combine(built.ExportPath, "Geometry", "probeTable_" + probeSet.Name + ".csv")).Length);
-            List<CORE.Library.Geometries.Plane> vertical = built.PostProcessors.Where(pp => pp.Type == CORE.CFD.Kernel.Utilities.PostProcessingType.CuttingPlane)
+            List<CoreGeo.Plane> vertical = built.PostProcessors.Where(pp => pp.Type == Kernel.Utilities.PostProcessingType.CuttingPlane)
                 .SelectMany(pp => pp.PlanesX.Concat(pp.PlanesY).SelectMany(planes => planes)).ToList();
             Assert.NotEmpty(vertical);
-            Assert.All(vertical, plane => Assert.Equal(new CORE.Library.Geometries.Vertex(5, 5, 0), plane.Origin));
+            Assert.All(vertical, plane => Assert.Equal(new CoreGeo.Vertex(5, 5, 0), plane.Origin));
             Project project = new ProjectsApi(Service()).GetProjects(100, 1).Embedded.Single(p => p.Name == "2006-Harbour");
             Assert.All(new SimulationsApi(Service()).GetSimulations(project.ProjectId, 100, 1).Embedded, simulation => Assert.Single(((IncompressiblePacefish)
                 new SimulationsApi(Service()).GetSimulation(project.ProjectId, simulation.SimulationId, null).Model).ResultControl.ProbePoints));
