@@ -221,17 +221,19 @@ namespace CORE.CFD.Tests
 
         /// <summary>
         /// A C Binary EnSight Gold case as Pacefish writes it: a ground part of two triangles and a
-        /// roof part of one quad, velocity and pressure per element at two time steps.
+        /// roof part of one quad and one triangle, with element ids, velocity and pressure per
+        /// element at two time steps (and any further time sets given).
         /// </summary>
-        private static string WriteEnsight(string folder, string format = "ensight gold", string description = "Pacefish LBM")
+        private static string WriteEnsight(string folder, string format = "ensight gold", string description = "Pacefish LBM",
+            string velocity = "1  Velocity  result_Velocity****.dat", string furtherTimeSets = "")
         {
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "result.case"), "FORMAT\ntype: " + format + "\n\nGEOMETRY\nmodel: result.geo\n\nVARIABLE\n"
-                + "vector per element: 1  Velocity  result_Velocity****.dat\nscalar per element: 1  Pressure  result_Pressure****.dat\n\n"
-                + "TIME\ntime set: 1\nnumber of steps: 2\nfilename start number: 0\nfilename increment: 1\ntime values: 0.5 1.0\n");
+                + "vector per element: " + velocity + "\nscalar per element: 1  Pressure  result_Pressure****.dat\n\n"
+                + "TIME\ntime set: 1\nnumber of steps: 2\nfilename start number: 0\nfilename increment: 1\ntime values: 0.5 1.0\n" + furtherTimeSets);
             using (BinaryWriter w = new BinaryWriter(File.Create(Path.Combine(folder, "result.geo"))))
             {
-                foreach (string r in new[] { "C Binary", description, "description line 2", "node id off", "element id off", "extents" }) { Record(w, r); }
+                foreach (string r in new[] { "C Binary", description, "description line 2", "node id off", "element id given", "extents" }) { Record(w, r); }
                 Write(w, 0, 10, 0, 10, 0, 20);
                 foreach (int part in new[] { 1, 2 })
                 {
@@ -239,7 +241,8 @@ namespace CORE.CFD.Tests
                     Write(w, 0, 10, 10, 0, 0, 0, 10, 10);
                     Write(w, part == 1 ? new float[] { 0, 0, 0, 0 } : new float[] { 20, 20, 20, 20 });
                     Record(w, part == 1 ? "tria3" : "quad4"); w.Write(part == 1 ? 2 : 1);
-                    foreach (int id in part == 1 ? new[] { 1, 2, 3, 1, 3, 4 } : new[] { 1, 2, 3, 4 }) { w.Write(id); }
+                    foreach (int id in part == 1 ? new[] { 11, 12, 1, 2, 3, 1, 3, 4 } : new[] { 21, 1, 2, 3, 4 }) { w.Write(id); }
+                    if (part == 2) { Record(w, "tria3"); w.Write(1); foreach (int id in new[] { 22, 1, 2, 3 }) { w.Write(id); } }
                 }
             }
             for (int step = 0; step < 2; step++)
@@ -275,6 +278,7 @@ namespace CORE.CFD.Tests
             Assert.Equal(new[] { "ground", "roof" }, parts.Select(p => p.Description));
             Assert.Equal(new[] { 1, 3, 4 }, parts[0].Elements["tria3"].Skip(3));
             Assert.Equal(new float[] { 20, 20, 20, 20 }, parts[1].Z);
+            Assert.Equal(new[] { 21, 22 }, parts[1].ElementIDs.SelectMany(ids => ids.Value));
             EnsightGoldVariable velocity = (EnsightGoldVariable)result.VectorPerElement.Single();
             EnsightGoldVariable pressure = (EnsightGoldVariable)result.ScalarPerElement.Single();
             Assert.Equal(new[] { "Velocity", "m/s", "Pressure", "Pa" }, new[] { velocity.Name, velocity.Units, pressure.Name, pressure.Units });
@@ -285,6 +289,25 @@ namespace CORE.CFD.Tests
             // The range is that of the last time step, the one shown: |(6, 0, 8)| = 10.
             Assert.Equal(new[] { 1.0, 1, 10 }, new[] { velocity.MaxTime, velocity.CurrentTime, velocity.Max });
             Assert.Equal(new[] { -2.0, 5 }, new[] { pressure.Min, pressure.Max });
+        }
+
+        [Theory]
+        [InlineData("1 Velocity result_Velocity****.dat", "", new[] { 0, 1 }, 1)]
+        [InlineData("2  Velocity  result_Velocity****.dat", "time set: 2\nnumber of steps: 1\nfilename start number: 1\nfilename increment: 1\ntime values: 1.0\n", new[] { 1 }, 0)]
+        [InlineData("1  Velocity  result_Velocity0001.dat", "", new[] { 0 }, 0)]
+        public void EnsightGoldVariableReadsTheStepsOfItsOwnTimeSet(string velocityLine, string furtherTimeSets, int[] steps, int maxTime)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            EnsightGoldCase result = new EnsightGoldCase(WriteEnsight(folder, velocity: velocityLine, furtherTimeSets: furtherTimeSets), folder);
+
+            Assert.True(result.ReadCase(out string message), message);
+            Assert.True(result.ReadGeometry(out message), message);
+            EnsightGoldVariable velocity = (EnsightGoldVariable)result.VectorPerElement.Single();
+            Assert.True(velocity.ReadVariableFile(result, out message), message);
+
+            Assert.Equal("Velocity", velocity.Name);
+            Assert.Equal(steps, velocity.VectorX[1]["tria3"].Keys);
+            Assert.Equal(maxTime, velocity.MaxTime);
         }
 
         private static void WriteVtu(string file, double z, double[] velocities, double[] comfort)
@@ -352,7 +375,7 @@ namespace CORE.CFD.Tests
 
             EnsightGoldCase notPacefish = new EnsightGoldCase(WriteEnsight(Path.Combine(folder, "b"), description: "OpenFOAM"), Path.Combine(folder, "b"));
             Assert.True(notPacefish.ReadCase(out message));
-            notPacefish.ReadGeometry(out message);
+            Assert.False(notPacefish.ReadGeometry(out message));
             Assert.Empty(notPacefish.Geometry.GeometryParts);
 
             string vtm = WriteVtk(Path.Combine(folder, "c"), "roof.txt");

@@ -406,19 +406,20 @@ namespace CORE.CFD.Kernel.EnsightGold
             }
 
             // The last time set is only stored if it collected time values. A final set with steps
-            // but no values is dropped, and then the earlier sets are not assigned to the case
-            // either.
+            // but no values is dropped; the earlier sets are still assigned to the case.
             if (timeValues.Count > 0)
             {
                 ts.TimeValues = timeValues;
                 timeSets.Add(ts);
+            }
+            if (timeSets.Count > 0)
+            {
                 Case.TimeSets = timeSets;
             }
             return successful;
         }
         /// <summary>
-        /// Always returns true, because a constructor never yields null. Read failures only show up
-        /// as a non-empty message.
+        /// Returns false when the geometry reported a read failure in the message.
         /// </summary>
         public bool ReadGeometry(out string message)
         {
@@ -427,7 +428,7 @@ namespace CORE.CFD.Kernel.EnsightGold
 
             geo = new EnsightGoldGeometry(this, out message);
 
-            if (geo != null)
+            if (geo != null && string.IsNullOrEmpty(message))
                 successful = true;
 
             return successful;
@@ -490,12 +491,12 @@ namespace CORE.CFD.Kernel.EnsightGold
             string[] lineParts = line.Split(':');
             if (lineParts.Length == 2)
             {
-                lineParts = System.Text.RegularExpressions.Regex.Split(lineParts[1].Trim(), @"\s{2,}");
+                lineParts = System.Text.RegularExpressions.Regex.Split(lineParts[1].Trim(), @"\s+");
 
                 if (lineParts.Length >= 2)
                 {
                     // set name and unit
-                    variableName = lineParts[0].Trim();
+                    variableName = string.Join(" ", lineParts, 0, lineParts.Length - 1);
                     if (variableName.Contains("Velocity"))
                     {
                         unit = "m/s";
@@ -524,11 +525,11 @@ namespace CORE.CFD.Kernel.EnsightGold
                     v = new EnsightGoldVariable(variableName, type, unit, filename);
                 }
                 // This overrides the two-field result. If field 0 is not an integer, v keeps the
-                // two-field variable, whose name is field 0.
+                // two-field variable, whose name is every field before the file.
                 if (lineParts.Length >= 3)
                 {
                     // set name and unit
-                    variableName = lineParts[1].Trim();
+                    variableName = string.Join(" ", lineParts, 1, lineParts.Length - 2);
                     if (variableName.Contains("Velocity"))
                     {
                         unit = "m/s";
@@ -579,11 +580,7 @@ namespace CORE.CFD.Kernel.EnsightGold
             this.Value = value;
             this.Unit = unit;
         }
-        /// <summary>
-        /// Both members are private, so a Constant's value and unit cannot be read from outside the
-        /// class.
-        /// </summary>
-        double Value { get; set; }
-        string Unit { get; set; }
+        public double Value { get; set; }
+        public string Unit { get; set; }
     }
 }

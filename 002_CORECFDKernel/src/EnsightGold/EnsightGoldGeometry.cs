@@ -80,8 +80,8 @@ namespace CORE.CFD.Kernel.EnsightGold
                     EnsightGoldPart part = new EnsightGoldPart();
 
                     // Records 0 to 4 are the header: the binary marker, two description lines, the
-                    // node id mode and the element id mode. Reading stops if record 0 or record 1
-                    // does not match the expected text.
+                    // node id mode and the element id mode. Reading stops, and the read fails, if
+                    // record 0 or record 1 does not match the expected text.
                     while (read && reader.BaseStream.Position < reader.BaseStream.Length)
                     {
                         // read 80 char, by setting startIndex = 0 and lineLength=80
@@ -92,10 +92,14 @@ namespace CORE.CFD.Kernel.EnsightGold
 
                         if (count == 0 && !line.Equals("C Binary"))
                         {
+                            message = string.Format("Geometry file is not C Binary: {0}", line);
+                            successful = false;
                             read = false;
                         }
                         if (count == 1 && !line.Contains("Pacefish"))
                         {
+                            message = string.Format("Geometry file is not a Pacefish geometry: {0}", line);
+                            successful = false;
                             read = false;
                         }
                         else if (count == 1)
@@ -237,10 +241,9 @@ namespace CORE.CFD.Kernel.EnsightGold
                                 {
                                     elementIDArr[i] = reader.ReadInt32();
                                 }
-                                // The element id dictionary is replaced for each element block, so
-                                // a part with several element types keeps ids only for the last
-                                // one.
-                                part.ElementIDs = new Dictionary<string, List<int>>();
+                                // The element id dictionary is made for the part's first element
+                                // block and keeps the ids of every element type of the part.
+                                part.ElementIDs = part.ElementIDs ?? new Dictionary<string, List<int>>();
                                 part.ElementIDs[line] = elementIDArr.ToList();
                             }
                             for (int i = 0; i < n * partElementNrFor3D; i++)

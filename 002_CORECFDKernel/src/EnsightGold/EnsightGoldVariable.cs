@@ -86,8 +86,7 @@ namespace CORE.CFD.Kernel.EnsightGold
         /// <param name="timeSet">A number referring to the bound time set.</param>
         public EnsightGoldVariable(string name, string type, string units, string file, int timeSet) : this (name, type, units, file)
         {
-            // TimeSet is recorded here, but ReadVariableFile walks every time set of the case
-            // rather than only this one.
+            // ReadVariableFile reads the steps of this time set only.
             this.TimeSet = timeSet;
         }
         #endregion
@@ -130,18 +129,16 @@ namespace CORE.CFD.Kernel.EnsightGold
                 replacePattern = new string(pattern);
                 numberPattern += patternLength.ToString();
             }
-            // The paths list is shared across time sets. If two sets produce the same step number,
-            // SaveValues fails on the duplicate time key for the same part and element type.
+            // Only the variable's own time set gives files; a variable line without a time set takes
+            // the first set.
             for (int i = 0; i < nrFiles; i++)
             {
                 string incremental = "";
-                if (Case.TimeSets.Count > 0)
+                if (replacePattern.Length > 0 && (Case.TimeSets[i].Number == this.TimeSet || (this.TimeSet == -1 && i == 0)))
                 {
                     TimeSet ts = Case.TimeSets[i];
                     int step = ts.StartNumber;
-                    // When there is more than one time set, MaxTime and CurrentTime end up
-                    // reflecting the last set. NrSteps of 0 is clamped so MaxTime is never
-                    // negative.
+                    // NrSteps of 0 is clamped so MaxTime is never negative.
                     MaxTime = Math.Max(0, ts.NrSteps - 1);
                     CurrentTime = MaxTime;
                     for (int j = 0; j < ts.NrSteps; j++)
@@ -155,9 +152,10 @@ namespace CORE.CFD.Kernel.EnsightGold
                         step += ts.FileIncrement;
                     }
                 }
-                // Without time sets, or when a set has no steps, the path is read once as a single
-                // file under time step 0.
-                if (paths.Count == 0)
+                // Without time sets, without a '*' placeholder in the file name, or when the set
+                // has no steps, the path is read once, after the last set, as a single file under
+                // time step 0.
+                if (paths.Count == 0 && i == nrFiles - 1)
                 {
                     paths.Add(path);
                     timesteps.Add(0);
@@ -237,6 +235,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                                 if (currentPart == null)
                                 {
                                     message = string.Format("Can't find the appropriate part with nr: {0}", partId);
+                                    readValue = false;
                                     fileInterpreted = false;
                                     continue;
                                 }
