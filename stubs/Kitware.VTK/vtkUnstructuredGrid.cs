@@ -209,6 +209,22 @@ namespace Kitware.VTK
         }
 
         /// <summary>
+        /// Component compIdx of tuple tupleIdx.
+        /// </summary>
+        public double GetComponent(long tupleIdx, int compIdx)
+        {
+            if (compIdx < 0 || compIdx >= _components)
+            {
+                throw new ArgumentOutOfRangeException(nameof(compIdx));
+            }
+            if (tupleIdx < 0 || tupleIdx >= GetNumberOfTuples())
+            {
+                throw new ArgumentOutOfRangeException(nameof(tupleIdx));
+            }
+            return Values[(int)(tupleIdx * _components) + compIdx];
+        }
+
+        /// <summary>
         /// A new array with tuple i; the size must match the number of components.
         /// </summary>
         private double[] GetTuple(long i, int size)

@@ -37,6 +37,14 @@ namespace Kitware.VTK
         {
             Input = input;
         }
+
+        /// <summary>
+        /// Releases the input connection.
+        /// </summary>
+        public void Dispose()
+        {
+            Input = null;
+        }
     }
 
     /// <summary>
@@ -145,6 +153,14 @@ namespace Kitware.VTK
         public vtkUnstructuredGrid GetOutput()
         {
             return _output;
+        }
+
+        /// <summary>
+        /// Releases the grid read (GetOutput then returns an empty grid).
+        /// </summary>
+        public void Dispose()
+        {
+            _output = new vtkUnstructuredGrid();
         }
 
         private class DataFormat

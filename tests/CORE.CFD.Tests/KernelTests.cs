@@ -324,19 +324,21 @@ namespace CORE.CFD.Tests
                 + "<DataArray type=\"Int64\" Name=\"offsets\" format=\"ascii\">3 6</DataArray>"
                 + "<DataArray type=\"UInt8\" Name=\"types\" format=\"ascii\">5 5</DataArray></Cells>"
                 + "<PointData>" + Array("U", 3, velocities) + "</PointData>"
-                + "<CellData>" + Array("LAWSON_LDDC_comfort", 1, comfort) + "</CellData></Piece></UnstructuredGrid></VTKFile>");
+                + "<CellData>" + Array("LAWSON_LDDC_comfort", 1, comfort) + Array("R", 6, Enumerable.Range(1, 12).Select(r => (double)r))
+                + "</CellData></Piece></UnstructuredGrid></VTKFile>");
         }
 
         /// <summary>A multiblock case of a ground piece and a roof piece, as SimScale's comfort result.</summary>
-        private static string WriteVtk(string folder, string roofFile = "roof.vtu")
+        private static string WriteVtk(string folder, string roofFile = "roof.vtu", bool nested = false)
         {
             Directory.CreateDirectory(Path.Combine(folder, "blocks"));
             WriteVtu(Path.Combine(folder, "blocks", "ground.vtu"), 1.5, new double[] { 1, 0, 0, 0, 2, 0, 3, 0, 0, 0, 0, 0 }, new double[] { 1, 2 });
             WriteVtu(Path.Combine(folder, "blocks", "roof.vtu"), 21.5, new double[] { 2, 0, 0, 0, 3, 4, 4, 0, 0, 0, 6, 0 }, new double[] { 3, 3 });
             File.WriteAllText(Path.Combine(folder, "result.vtm"), "<?xml version=\"1.0\"?><VTKFile type=\"vtkMultiBlockDataSet\" version=\"1.0\">"
-                + "<vtkMultiBlockDataSet><Block index=\"0\" name=\"ground\"><DataSet index=\"0\" file=\"blocks/ground.vtu\"/></Block>"
+                + "<vtkMultiBlockDataSet>" + (nested ? "<Block index=\"0\" name=\"surfaces\">" : "")
+                + "<Block index=\"0\" name=\"ground\"><DataSet index=\"0\" file=\"blocks/ground.vtu\"/></Block>"
                 + "<Block index=\"1\" name=\"roof\"><DataSet index=\"0\" file=\"blocks/" + roofFile + "\"/></Block>"
-                + "</vtkMultiBlockDataSet></VTKFile>");
+                + (nested ? "</Block>" : "") + "</vtkMultiBlockDataSet></VTKFile>");
             return Path.Combine(folder, "result.vtm");
         }
 
@@ -361,6 +363,13 @@ namespace CORE.CFD.Tests
             // Velocity ranges over both pieces (|0| on the ground to |(0, 6, 0)| on the roof); the
             // comfort criterion keeps its fixed 0-5 classes.
             Assert.Equal(new double[] { 0, 6, 0, 5 }, new[] { velocity.Min, velocity.Max, comfort.Min, comfort.Max });
+            // A six-component (symmetric tensor) array keeps its values.
+            Assert.Equal(new double[] { 7, 8, 9, 10, 11, 12 }, ((VTKVariable)result.VectorPerElement.Single()).Vector[1][1]);
+
+            // Blocks nested in an outer block are each listed once.
+            VTKCase nested = new VTKCase(WriteVtk(Path.Combine(folder, "nested"), nested: true), Path.Combine(folder, "nested"));
+            Assert.True(nested.ReadCase(out message), message);
+            Assert.Equal(new[] { "ground", "roof" }, nested.BlockData.Select(b => b.Name));
         }
 
         [Fact]
@@ -382,7 +391,7 @@ namespace CORE.CFD.Tests
             File.WriteAllText(Path.Combine(folder, "c", "blocks", "roof.txt"), "not a grid");
             VTKCase notVtu = new VTKCase(vtm, Path.Combine(folder, "c"));
             Assert.True(notVtu.ReadCase(out message));
-            notVtu.ReadGeometry(out message);
+            Assert.False(notVtu.ReadGeometry(out message));
             Assert.Equal("Cannot read file: " + Path.Combine(folder, "c", "blocks/roof.txt"), message);
             Assert.Single(notVtu.Geometry.GeometryParts);
 

@@ -152,18 +152,18 @@ namespace CORE.CFD.Kernel.VTK
                 noErrors = false;
                 return noErrors;
             }
-            // Every Block under any vtkMultiBlockDataSet is collected, nested ones included, in
-            // document order.
+            // Every Block that holds a DataSet under any vtkMultiBlockDataSet is collected, nested
+            // ones included, in document order.
             XmlNodeList xn = xml_doc.DocumentElement.SelectNodes("descendant::vtkMultiBlockDataSet");
             var doc = new List<BlockDataSet>();
 
             foreach (var node in xn)
             {
-                foreach (XmlNode block in ((XmlNode)node).SelectNodes("descendant::Block"))
+                foreach (XmlNode block in ((XmlNode)node).SelectNodes("descendant::Block[DataSet]"))
                 {
                     // A missing or unparsable index attribute leaves the index at 0, while a
-                    // missing name, DataSet or file throws because the attributes are read without
-                    // null checks.
+                    // missing name or file throws because the attributes are read without null
+                    // checks.
                     int index = 0;
                     int.TryParse(block.Attributes["index"].Value, NumberStyles.Any, CultureInfo.InvariantCulture, out index);
                     string name = block.Attributes["name"].Value;
@@ -179,15 +179,14 @@ namespace CORE.CFD.Kernel.VTK
         }
 
         /// <summary>
-        /// Returns true whenever construction finishes, even if the geometry reported an error in
-        /// the message, because a constructed object is never null.
+        /// Returns false when the geometry reported an error in the message.
         /// </summary>
         public bool ReadGeometry(out string message)
         {
             bool noErrors = false;
             message = "";
             this.geo = new VTKGeometry(this, out message);
-            if (this.geo != null)
+            if (this.geo != null && string.IsNullOrEmpty(message))
                 noErrors = true;
             return noErrors;
         }

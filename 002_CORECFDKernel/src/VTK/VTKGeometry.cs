@@ -78,6 +78,7 @@ namespace CORE.CFD.Kernel.VTK
                     if (vtkXMLUnstructuredGridReader1.CanReadFile(blockFile) == 0)
                     {
                         message = String.Format("Cannot read file: {0}", blockFile);
+                        vtkXMLUnstructuredGridReader1.Dispose();
                         return false;
                     }
                     else
@@ -157,6 +158,13 @@ namespace CORE.CFD.Kernel.VTK
                                     {
                                         vector = array.GetTuple9(p);
                                     }
+                                    else
+                                    {
+                                        for (int c = 0; c < pSize; c++)
+                                        {
+                                            vector[c] = array.GetComponent(p, c);
+                                        }
+                                    }
                                     vectors.Add(vector);
                                 }
                             }
@@ -210,6 +218,13 @@ namespace CORE.CFD.Kernel.VTK
                                     {
                                         vector = array.GetTuple9(p);
                                     }
+                                    else
+                                    {
+                                        for (int c = 0; c < pSize; c++)
+                                        {
+                                            vector[c] = array.GetComponent(p, c);
+                                        }
+                                    }
                                     vectors_.Add(vector);
                                 }
                             }
@@ -230,6 +245,8 @@ namespace CORE.CFD.Kernel.VTK
                         part.CellDataScalars = cellDataDictS;
                         part.CellDataVectors = cellDataDictV;
                         GeometryParts.Add(part);
+                        vtkDataSetMapper1.Dispose();
+                        vtkXMLUnstructuredGridReader1.Dispose();
 
                     }
                 }
