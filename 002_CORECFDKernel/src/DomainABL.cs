@@ -302,7 +302,7 @@ namespace CORE.CFD.Kernel
 
             // Height scales with the building's vertical extent above ground. For example, a
             // multiplier of 5, a 40 m tall building and ground at 0 give max(150, 200) = 200.
-            height = Math.Max(height, hMultiplier * (buildingMergesMesh.CachedBounds.Diagonal.Abs.z - centerPoint.z));
+            height = Math.Max(height, hMultiplier * (buildingMergesMesh.CachedBounds.Max.z - centerPoint.z));
             // The search radius is never less than half the domain height.
             minRadius = Math.Max(height / 2, minRadius);
             List<int> buildingsToExclude = new List<int>();
@@ -433,10 +433,10 @@ namespace CORE.CFD.Kernel
 
             double fullZExtent = combinedMesh.CachedBounds.Diagonal.Abs.z;
 
-            // Height is recomputed against the combined extent. Upstream is at least the height
+            // Height is recomputed from the ground to the combined top. Upstream is at least the height
             // and downstream at least twice the height, all rounded to 0.1. For example, a height
             // of 200 gives upstream 200 and downstream 400.
-            height = Math.Round(Math.Max(height, hMultiplier * (fullZExtent - intersctnZ)), 1);
+            height = Math.Round(Math.Max(height, hMultiplier * (combinedMesh.CachedBounds.Max.z - intersctnZ)), 1);
             upstream = Math.Round(Math.Max(upstream, height), 1);
             downstream = Math.Round(Math.Max(downstream, 2 * height), 1);
 

@@ -78,11 +78,17 @@ namespace CORE.CFD.Tests
         [InlineData(60, 5, 0.1, 220, 243.0, 5)]
         [InlineData(30, 0, 0.02, 150, 1004.1, 0)]
         [InlineData(30, -1, 0.1, 150, 200.8, -1)]
+        [InlineData(60, 100, 0.1, 240, 240, 100, 100)]
+        [InlineData(160, 100, 0.02, 640, 2803.1, 100, 100)]
         public void DomainHeightFollowsTheBuildingAboveGroundAndWidthTheBlockage(double top, double groundZ, double blockage,
-            double height, double width, double groundLevel)
+            double height, double width, double groundLevel, double lift = 0)
         {
             List<Geometry> geometries = TestModel.Geometries();
             geometries[0] = TestModel.Geometry("Buildings", "Proposed", 0.001, 15, TestModel.Box(0, 0, 0, 20, 20, top), TestModel.Box(40, 0, 0, 55, 25, 18));
+            // A second context block just beyond the 300 m search radius, which only a domain over
+            // 600 m high reaches; buildings and context stand on ground raised by the lift.
+            geometries[1] = TestModel.Geometry("Context", "Context", 0.005, 25, TestModel.Box(-60, -40, 0, -40, -10, 12), TestModel.Box(330, 0, 0, 340, 20, 12));
+            geometries.Take(2).SelectMany(g => g.MergedMesh.Vertices).ToList().ForEach(v => v.Z += lift);
             geometries[2].MergedMesh.Vertices.ForEach(v => v.Z = groundZ);
             DomainABLSettings settings = new DomainABLSettings("PROP", Resolution.Medium, true, 4.0, blockage, 300,
                 new List<WindDirection> { new WindDirection(0, 16) });
