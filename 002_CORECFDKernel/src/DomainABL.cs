@@ -335,10 +335,11 @@ namespace CORE.CFD.Kernel
                     }
 
                     // Sorting the distances carries the matching ids along, so ids[0] is the
-                    // nearest mesh. This needs at least one context mesh, or it throws.
+                    // nearest mesh. With no context mesh there is nothing to drop.
                     Array.Sort(distances, ids);
 
-                    buildingsToExclude.Add(ids[0]);
+                    if (ids.Length > 0)
+                        buildingsToExclude.Add(ids[0]);
                 }
             }
 
