@@ -75,7 +75,7 @@ namespace CORE.CFD.Kernel
         /// Constructor without any rotation / preset origin
         /// </summary>
         /// <param name="box"></param>
-        public Box(Box box):this(box, new Vertex(), 0)
+        public Box(Box box):this(box, box.Origin, 0)
         {
         }
 
@@ -97,20 +97,20 @@ namespace CORE.CFD.Kernel
         /// <param name="angle"></param>
         public Box(Box box, Vertex origin, double angle)
         {
-            // The vertex array is shared with the source box, not copied, so the rotation below
-            // also moves the source box's vertices.
-            _vertices = box.Vertices;
-            // The stored origin comes from the source box, while the origin argument is only the
-            // pivot for the rotation.
-            _origin = box.Origin.CloneVertex();
+            // The copy gets its own vertices, moved from the source box's origin to the origin
+            // given, and is then rotated about that origin.
+            _vertices = box.Vertices.Select(v => new Vertex(v.X + origin.X - box.Origin.X, v.Y + origin.Y - box.Origin.Y, v.Z + origin.Z - box.Origin.Z)).ToArray();
+            _origin = origin.CloneVertex();
             _isValid = box.IsValid;
+            _minCoor = new Vertex();
+            _maxCoor = new Vertex();
+            FindMinMax(_vertices);
+            Rotate(origin,angle);
+            // The source's nominal sizes are restored after the rotation, as in the constructor
+            // that builds a box from its sizes.
             _width = box.Width;
             _height = box.Height;
             _length = box.Length;
-            _minCoor = new Vertex();
-            _maxCoor = new Vertex();
-            FindMinMax(box.Vertices);
-            Rotate(origin,angle);
         }
 
         /// <summary>
