@@ -201,8 +201,8 @@ namespace CORE.CFD.Kernel
 
         /// <summary>
         /// Copy constructor. The refinement info, centre point, surface mesh and include list are
-        /// shared with the source, and only the box is rebuilt. A source with a null Box throws,
-        /// which includes Cylinder, Sphere and SurfaceMesh regions.
+        /// shared with the source, and only the box is rebuilt. Cylinder, Sphere and SurfaceMesh
+        /// regions have no box, and their copies have none either.
         /// </summary>
         public RefinementGeometry(RefinementGeometry refGeo)
         {
@@ -217,7 +217,7 @@ namespace CORE.CFD.Kernel
 
             _centrePoint = refGeo.CentrePoint;
             if (refGeo.SurfaceMesh != null) _surfaceMesh = refGeo.SurfaceMesh;
-            _box = new Box(refGeo.Box);
+            if (refGeo.Box != null) _box = new Box(refGeo.Box);
             if (refGeo.GeometryToInclude != null && refGeo.GeometryToInclude.Count > 0)
             {
                 _includeGeometry = refGeo.GeometryToInclude;

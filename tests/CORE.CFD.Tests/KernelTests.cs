@@ -71,6 +71,21 @@ namespace CORE.CFD.Tests
             AssertPoint(177.5, 112.9, 150, domain.Geometry.Domains[1].Max);
             BoundaryCondition inlet = domain.BoundaryConditions.Single();
             Assert.Equal(163.84, inlet.InletProfiles.Single().Single().Keys.Last().Z, 6);
+            // Points to exclude where no context geometry stands leave nothing to drop.
+            Assert.True(DomainABL.CreateFromGeometry(TestModel.Geometries().Where(g => g.Attributes.Type != "Context").ToList(), domain.Settings,
+                new List<BoundaryCondition>(), new List<Vertex> { new Vertex(-50, -20, 0) }).IsValid);
+
+            // Copies of the east-wind box keep its sizes; one moved 100 m east and turned on to the
+            // south lies there and leaves the east-wind box as it was.
+            Box east = domain.Geometry.Domains[1];
+            Box south = new Box(east, new Vertex(127.5, 12.5, 0), 90);
+            Assert.Equal(new[] { 200.8, 150, 450, 200.8, 150, 450 },
+                new[] { new Box(east).Width, new Box(east).Height, new Box(east).Length, south.Width, south.Height, south.Length }, new DoubleTolerance(1e-6));
+            AssertPoint(-272.5, 112.9, 0, east.Vertices[1]);
+            AssertPoint(27.1, -137.5, 0, south.Min);
+            AssertPoint(227.9, 312.5, 150, south.Max);
+            // A region without a box, such as a cylinder, copies too.
+            Assert.Equal(5, new RefinementGeometry(new RefinementGeometry(RefinementGeometryType.Cylinder, null, 10, 0, 0, 5, new Vertex())).Radius);
         }
 
         [Theory]
