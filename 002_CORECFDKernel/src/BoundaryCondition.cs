@@ -237,11 +237,11 @@ namespace CORE.CFD.Kernel
             {
                 _z0 = new List<double>();
                 _z0 = z0;
-                _vref = vref;
-                _href = href;
-                _z0ref = z0ref;
-                _groundHeight = groundHeight;
             }
+            _vref = vref;
+            _href = href;
+            _z0ref = z0ref;
+            _groundHeight = groundHeight;
         }
         /// <summary>
         /// Simpler Boundary constructor with custom ways for Freestream boundary conditions, i.e. the realistic inflow / outflow from the model

@@ -129,7 +129,8 @@ namespace CORE.CFD.Tests
         [InlineData(new[] { 0.03, 0.3, 1.0 }, 0)]
         public void InletProfileIsTheLogLawOfEachDirectionsRoughness(double[] z0, int profiles)
         {
-            BoundaryCondition inlet = new BoundaryCondition("Inlet", BoundaryType.atmBoundaryLayerInlet, 0, z0.ToList(), 10, 10, 0.03, 0);
+            // The roughness set after the reference speed and heights.
+            BoundaryCondition inlet = new BoundaryCondition("Inlet", BoundaryType.atmBoundaryLayerInlet, 0, null, 10, 10, 0.03, 0) { z0 = z0.ToList() };
             List<WindDirection> directions = new List<WindDirection> { new WindDirection(0, 16), new WindDirection(90, 16) };
             if (profiles == 0)
             {
