@@ -874,6 +874,9 @@ namespace CORE.CFD.Kernel
             double height = caseCompiled.Domain.Geometry.MaxBuildingHeight + _dH;
             _planeHeight = height;
             double sp = _spacing;
+            // A spacing left at 0 gives no seed grid, so no streamlines.
+            if (sp == 0)
+                return success;
             double upstream = _dist;
 
             g3.Vector3d maxCoords = new g3.Vector3d(caseCompiled.Domain.Geometry.Origin.X, caseCompiled.Domain.Geometry.Origin.Y, caseCompiled.Domain.Geometry.Origin.Z);

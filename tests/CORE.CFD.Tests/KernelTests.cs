@@ -53,6 +53,9 @@ namespace CORE.CFD.Tests
             AssertPoint(10, 10, 0, c.PostProcessors[2].CenterPoint);
             Assert.Equal(2, c.PostProcessors[3].ProbeList.Count);
             AssertPoint(0, 0, 0, (Vertex)c.Domain.Geometry.MoveVector);
+            // Streamlines whose spacing is left at its default have no seeds and are not valid.
+            c.PostProcessors = new List<PostProcessingGeometry> { new PostProcessingGeometry("streamlines", PostProcessingType.Streamlines, 10.0, 10.0, 0.0, 50.0) };
+            Assert.False(c.PostProcessors.Single().IsValid);
         }
 
         [Fact]
