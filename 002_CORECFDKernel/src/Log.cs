@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace CORE.CFD.Kernel
@@ -97,8 +98,8 @@ namespace CORE.CFD.Kernel
                 throw new Exception("Could not get a FileTarget from " + fileTarget.GetType().ToString());
             }
 
-            // Clean path of default logFile
-            string logFile = file.FileName.Render(LogEventInfo.CreateNullEvent()).Replace(':', '_').Replace(@"C_", @"C:");
+            // Clean path of default logFile, keeping the colon of its drive letter
+            string logFile = Regex.Replace(file.FileName.Render(LogEventInfo.CreateNullEvent()).Replace(':', '_'), @"^([A-Za-z])_(?=[\\/])", "$1:");
 
             //  Add text to file name of log txt
             string defaultLogFileExtended = logPath + "\\" + "GarvelioCFD_Simulation_" + caseName + ".log";
