@@ -740,10 +740,10 @@ namespace CORE.CFD.Kernel.Colour
                             var outsideRange = !actionBoundary.Contains(pt);
                             if (r.Contains(pt) || outsideRange)
                             {
-                                // The grip is removed but m_dragGrip is still set, so a later move
-                                // back inside runs the Drag branch on a grip that is no longer in
-                                // the list.
+                                // The grip is removed but m_dragGrip is kept, so a later move
+                                // back inside runs the Delete branch, which puts it back.
                                 m_grips.Remove(m_dragGrip);
+                                m_dragMode = DragMode.Delete;
                                 return true;
                             }
                             else
@@ -784,6 +784,7 @@ namespace CORE.CFD.Kernel.Colour
                                 m_dragGrip.Selected = true;
                                 m_grips.Add(m_dragGrip);
                                 m_grips.Sort();
+                                m_dragMode = DragMode.Drag;
                                 return true;
                             }
                         }
