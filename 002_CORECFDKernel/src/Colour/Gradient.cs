@@ -636,9 +636,10 @@ namespace CORE.CFD.Kernel.Colour
                 };
                 m_dragMode = DragMode.Drag;
                 // This adds the grip directly rather than through AddGrip, so existing selections
-                // are not cleared here. Calling Sort afterwards restores the ordering.
+                // are cleared by selecting it again. Calling Sort afterwards restores the ordering.
                 m_grips.Add(m_dragGrip);
                 m_grips.Sort();
+                SelectedGrip = m_dragGrip;
                 return true;
             }
 
