@@ -125,8 +125,8 @@ namespace CORE.CFD.Kernel
         public Color DblToColour(double t, ColourRange range)
         {
             Color finalColor = Color.Red;
-            Color start = Color.Red;
-            Color end = Color.Red;
+            Color start = range.Colours[0];
+            Color end = range.Colours[0];
 
             Double between_lo = 0;
             //example with lo = .47 and hi = .53
@@ -161,8 +161,8 @@ namespace CORE.CFD.Kernel
                     }
                 }
                 // The value is mapped to 0 to 1 within the pair. For example, t = 5 between 4 and
-                // 6 gives 0.5. Two equal neighbouring values divide by zero here.
-                t = (t - between_lo) / (between_hi - between_lo);
+                // 6 gives 0.5. Two equal neighbouring values give the lower colour.
+                t = between_hi == between_lo ? 0 : (t - between_lo) / (between_hi - between_lo);
                 finalColor = Color.FromArgb(255,
                 (int)(((end.R - start.R) * t) + start.R),
                 (int)(((end.G - start.G) * t) + start.G),
