@@ -117,11 +117,13 @@ namespace CORE.CFD.Kernel.Colour
 
         public static Bitmap CreateColourIcon(int width, int height, Color colour)
         {
-            // The Graphics created here is not disposed; the caller owns the returned bitmap.
+            // The caller owns the returned bitmap.
             Bitmap image = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
-            Graphics graphicsHandle = Graphics.FromImage(image);
-            GraphicsUtil.RenderColourIcon(graphicsHandle, new Rectangle(0, 0, width, height), colour, 1.0f);
+            using (Graphics graphicsHandle = Graphics.FromImage(image))
+            {
+                GraphicsUtil.RenderColourIcon(graphicsHandle, new Rectangle(0, 0, width, height), colour, 1.0f);
+            }
 
             return image;
         }
