@@ -53,6 +53,9 @@ namespace CORE.CFD.Tests
             AssertPoint(10, 10, 0, c.PostProcessors[2].CenterPoint);
             Assert.Equal(2, c.PostProcessors[3].ProbeList.Count);
             AssertPoint(0, 0, 0, (Vertex)c.Domain.Geometry.MoveVector);
+            // Streamlines whose spacing is left at its default have no seeds and are not valid.
+            c.PostProcessors = new List<PostProcessingGeometry> { new PostProcessingGeometry("streamlines", PostProcessingType.Streamlines, 10.0, 10.0, 0.0, 50.0) };
+            Assert.False(c.PostProcessors.Single().IsValid);
         }
 
         [Fact]
@@ -71,6 +74,21 @@ namespace CORE.CFD.Tests
             AssertPoint(177.5, 112.9, 150, domain.Geometry.Domains[1].Max);
             BoundaryCondition inlet = domain.BoundaryConditions.Single();
             Assert.Equal(163.84, inlet.InletProfiles.Single().Single().Keys.Last().Z, 6);
+            // Points to exclude where no context geometry stands leave nothing to drop.
+            Assert.True(DomainABL.CreateFromGeometry(TestModel.Geometries().Where(g => g.Attributes.Type != "Context").ToList(), domain.Settings,
+                new List<BoundaryCondition>(), new List<Vertex> { new Vertex(-50, -20, 0) }).IsValid);
+
+            // Copies of the east-wind box keep its sizes; one moved 100 m east and turned on to the
+            // south lies there and leaves the east-wind box as it was.
+            Box east = domain.Geometry.Domains[1];
+            Box south = new Box(east, new Vertex(127.5, 12.5, 0), 90);
+            Assert.Equal(new[] { 200.8, 150, 450, 200.8, 150, 450 },
+                new[] { new Box(east).Width, new Box(east).Height, new Box(east).Length, south.Width, south.Height, south.Length }, new DoubleTolerance(1e-6));
+            AssertPoint(-272.5, 112.9, 0, east.Vertices[1]);
+            AssertPoint(27.1, -137.5, 0, south.Min);
+            AssertPoint(227.9, 312.5, 150, south.Max);
+            // A region without a box, such as a cylinder, copies too.
+            Assert.Equal(5, new RefinementGeometry(new RefinementGeometry(RefinementGeometryType.Cylinder, null, 10, 0, 0, 5, new Vertex())).Radius);
         }
 
         [Theory]
@@ -78,11 +96,17 @@ namespace CORE.CFD.Tests
         [InlineData(60, 5, 0.1, 220, 243.0, 5)]
         [InlineData(30, 0, 0.02, 150, 1004.1, 0)]
         [InlineData(30, -1, 0.1, 150, 200.8, -1)]
+        [InlineData(60, 100, 0.1, 240, 240, 100, 100)]
+        [InlineData(160, 100, 0.02, 640, 2803.1, 100, 100)]
         public void DomainHeightFollowsTheBuildingAboveGroundAndWidthTheBlockage(double top, double groundZ, double blockage,
-            double height, double width, double groundLevel)
+            double height, double width, double groundLevel, double lift = 0)
         {
             List<Geometry> geometries = TestModel.Geometries();
             geometries[0] = TestModel.Geometry("Buildings", "Proposed", 0.001, 15, TestModel.Box(0, 0, 0, 20, 20, top), TestModel.Box(40, 0, 0, 55, 25, 18));
+            // A second context block just beyond the 300 m search radius, which only a domain over
+            // 600 m high reaches; buildings and context stand on ground raised by the lift.
+            geometries[1] = TestModel.Geometry("Context", "Context", 0.005, 25, TestModel.Box(-60, -40, 0, -40, -10, 12), TestModel.Box(330, 0, 0, 340, 20, 12));
+            geometries.Take(2).SelectMany(g => g.MergedMesh.Vertices).ToList().ForEach(v => v.Z += lift);
             geometries[2].MergedMesh.Vertices.ForEach(v => v.Z = groundZ);
             DomainABLSettings settings = new DomainABLSettings("PROP", Resolution.Medium, true, 4.0, blockage, 300,
                 new List<WindDirection> { new WindDirection(0, 16) });
@@ -108,7 +132,8 @@ namespace CORE.CFD.Tests
         [InlineData(new[] { 0.03, 0.3, 1.0 }, 0)]
         public void InletProfileIsTheLogLawOfEachDirectionsRoughness(double[] z0, int profiles)
         {
-            BoundaryCondition inlet = new BoundaryCondition("Inlet", BoundaryType.atmBoundaryLayerInlet, 0, z0.ToList(), 10, 10, 0.03, 0);
+            // The roughness set after the reference speed and heights.
+            BoundaryCondition inlet = new BoundaryCondition("Inlet", BoundaryType.atmBoundaryLayerInlet, 0, null, 10, 10, 0.03, 0) { z0 = z0.ToList() };
             List<WindDirection> directions = new List<WindDirection> { new WindDirection(0, 16), new WindDirection(90, 16) };
             if (profiles == 0)
             {

@@ -636,9 +636,10 @@ namespace CORE.CFD.Kernel.Colour
                 };
                 m_dragMode = DragMode.Drag;
                 // This adds the grip directly rather than through AddGrip, so existing selections
-                // are not cleared here. Calling Sort afterwards restores the ordering.
+                // are cleared by selecting it again. Calling Sort afterwards restores the ordering.
                 m_grips.Add(m_dragGrip);
                 m_grips.Sort();
+                SelectedGrip = m_dragGrip;
                 return true;
             }
 
@@ -740,10 +741,10 @@ namespace CORE.CFD.Kernel.Colour
                             var outsideRange = !actionBoundary.Contains(pt);
                             if (r.Contains(pt) || outsideRange)
                             {
-                                // The grip is removed but m_dragGrip is still set, so a later move
-                                // back inside runs the Drag branch on a grip that is no longer in
-                                // the list.
+                                // The grip is removed but m_dragGrip is kept, so a later move
+                                // back inside runs the Delete branch, which puts it back.
                                 m_grips.Remove(m_dragGrip);
+                                m_dragMode = DragMode.Delete;
                                 return true;
                             }
                             else
@@ -784,6 +785,7 @@ namespace CORE.CFD.Kernel.Colour
                                 m_dragGrip.Selected = true;
                                 m_grips.Add(m_dragGrip);
                                 m_grips.Sort();
+                                m_dragMode = DragMode.Drag;
                                 return true;
                             }
                         }
