@@ -504,13 +504,13 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// The page being left is not pushed onto VisitedPages here, so after going forward, going back
-    /// skips it.
+    /// The page being left goes onto VisitedPages so GoBackOnePage can return to it.
     /// </summary>
     public void GoForwardOnePage()
     {
         if (BackedPages.Count > 0)
         {
+            VisitedPages.Push(CurrentPage);
             var page = BackedPages.Pop();
             CurrentPage = page;
         }
@@ -522,13 +522,13 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// Every forward navigation records the current page first, so the first call pushes null when
-    /// no page was set yet. The forward stack is not cleared here, so old forward entries survive a
-    /// new navigation.
+    /// Every forward navigation records the current page first; the first call has none to record.
+    /// The forward stack is not cleared here, so old forward entries survive a new navigation.
     /// </summary>
     public void GoToPage<T>() where T : BaseViewModel
     {
-        VisitedPages.Push(CurrentPage);
+        if (CurrentPage != null)
+            VisitedPages.Push(CurrentPage);
         CurrentPage = IoC.Container.Resolve<T>();
     }
 

@@ -41,12 +41,14 @@ namespace CORE.CFD.ViewModels.Panels
 
         /// <summary>
         /// Registers a page view model when it is first resolved, with a new instance per resolve.
+        /// BaseViewModel itself is no page: served, it would fill the main view model's CurrentPage
+        /// with a blank page before the first navigation, which going back would then reach.
         /// </summary>
         private class PageLoader : ILazyComponentLoader
         {
             public IRegistration Load(string name, Type service, Arguments arguments)
             {
-                if (service == null || service.IsAbstract || !typeof(BaseViewModel).IsAssignableFrom(service))
+                if (service == null || service.IsAbstract || service == typeof(BaseViewModel) || !typeof(BaseViewModel).IsAssignableFrom(service))
                 {
                     return null;
                 }
