@@ -564,8 +564,8 @@ namespace CORE.CFD.ViewModels
 
                 selectedSimType = value;
                 RaisePropertyChanged(nameof(SelectedSimulationType));
-                // Called after the notification. SetDirectionControl updates the field only, so
-                // the direction control visibility is not refreshed through its own property.
+                // Called after the notification; SetDirectionControl goes through
+                // ShowDirectionControl, which raises its own change.
                 SetDirectionControl();
             }
         }
@@ -1053,9 +1053,7 @@ namespace CORE.CFD.ViewModels
 
         private void SetDirectionControl()
         {
-            // This writes the field directly, so no change notification is raised for
-            // ShowDirectionControl.
-            showDirectionControl = selectedSimType.Equals(SimulationType.StructuralLoading) ? true : false;
+            ShowDirectionControl = selectedSimType.Equals(SimulationType.StructuralLoading) ? true : false;
         }
 
         public Boolean GenerateCaseCompiled(Logger logger, out String message)
@@ -1082,7 +1080,7 @@ namespace CORE.CFD.ViewModels
                     }
                 }
                 // CHECK FOR IS VALID
-                generated = caseCompiled != null && caseCompiled.IsValid;
+                generated = domainABL.IsValid && caseCompiled != null && caseCompiled.IsValid;
             }
             else
             {
