@@ -86,6 +86,12 @@ namespace CORE.CFD.ViewModels
         void RunCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             inProgress = false;
+            // A run that threw is kept as the case's warning and logged.
+            if (e.Error != null)
+            {
+                IoC.Application.CFDMainCase.WarningMessage = e.Error.Message;
+                logger.Error(e.Error.Message);
+            }
         }
     }
 }

@@ -195,6 +195,13 @@ namespace CORE.CFD.ViewModels
         /// </summary>
         void RunCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A step that threw is shown and logged like a step that failed.
+            if (e.Error != null)
+            {
+                WarningMessage = e.Error.Message;
+                logger.Error(e.Error.Message);
+            }
+
             // Any failure leaves Status below 100, so the page stays put and shows the warning
             // instead of moving on.
             if (Status == 100)
