@@ -265,7 +265,7 @@ namespace CORE.CFD.ViewModels
         {
             IoC.Application.CFDMainCase.WindDataPaths = _pipeline.GetWindDataFromFile();
 
-            CheckWindData(IoC.Application.CFDMainCase.WindDataPaths);
+            WindUpload = CheckWindData(IoC.Application.CFDMainCase.WindDataPaths);
         }
 
         #endregion Public Methods
@@ -329,8 +329,9 @@ namespace CORE.CFD.ViewModels
 
                 var textListWindData = new List<string>();
 
-                // An empty file has no first line and throws here.
-                var line = text[0];
+                // An empty file has no first line; it reads as an empty one and fails the line count
+                // check below.
+                var line = text.Length > 0 ? text[0] : string.Empty;
 
                 // we have to filter the file we actually have to read
                 // some wind-data files contain more than one line
