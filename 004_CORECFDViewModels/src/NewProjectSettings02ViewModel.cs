@@ -175,9 +175,9 @@ namespace CORE.CFD.ViewModels
                 warningMessage = "No valid CFD layers found. Make sure you select the correct layers.";
             }
 
-            // Checked after the empty-layer check, so the units warning takes priority. Unlike
-            // page one, an empty UnitSystem also triggers it, and a null one throws.
-            if (!IoC.Application.CFDMainCase.UnitSystem.Equals("m"))
+            // Checked after the empty-layer check, so the units warning takes priority. As on page
+            // one, an empty UnitSystem is not yet known and gives no warning.
+            if (!string.IsNullOrEmpty(IoC.Application.CFDMainCase.UnitSystem) && !IoC.Application.CFDMainCase.UnitSystem.Equals("m"))
             {
                 warningMessage = "Make sure your model units are set to Meters!";
             }

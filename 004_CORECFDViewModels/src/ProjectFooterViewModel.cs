@@ -357,7 +357,7 @@ namespace CORE.CFD.ViewModels
           // Collect Geometry and Vegetation
           IoC.Application.CFDMainCase.CollectGeometryVegetation(logger, out warningMessage);
 
-          if (string.IsNullOrEmpty(warningMessage) || warningMessage == "")
+          if (!string.IsNullOrEmpty(warningMessage) && warningMessage != "")
             this.WarningMessage = warningMessage;
 
           IoC.Application.GoToPage<NewProjectSettings03ViewModel>();
@@ -441,7 +441,7 @@ namespace CORE.CFD.ViewModels
           // Generate ABL Domain
           IoC.Application.CFDMainCase.GenerateABLDomain(logger, out warningMessage);
 
-          if (string.IsNullOrEmpty(warningMessage) || warningMessage == "")
+          if (!string.IsNullOrEmpty(warningMessage) && warningMessage != "")
             this.WarningMessage = warningMessage;
 
           // With direction control on, page 6 is skipped and the flow goes straight to page 7.
@@ -538,7 +538,7 @@ namespace CORE.CFD.ViewModels
           // Collect Post Processors
           IoC.Application.CFDMainCase.CollectPostProcessors(logger, out warningMessage);
 
-          if (string.IsNullOrEmpty(warningMessage) || warningMessage == "")
+          if (!string.IsNullOrEmpty(warningMessage) && warningMessage != "")
             this.WarningMessage = warningMessage;
 
           IoC.Application.GoToPage<NewProjectSettings10ViewModel>();
