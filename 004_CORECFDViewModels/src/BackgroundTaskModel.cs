@@ -40,6 +40,9 @@ namespace CORE.CFD.ViewModels
                 // anything bound to them or done in onComplete must tolerate a non-UI thread.
                 IoC.Application.Projects = new ObservableCollection<ProjectTileViewModel>();
                 IoC.Application.Projects = projects;
+                // A listing that came back, even an empty one, means the service took the key.
+                if (foundParents != null)
+                    IoC.Application.AuthSuccess = true;
 
                 //Will only trigger if the Thread is over
                 //with actual data being passed

@@ -614,7 +614,7 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
             AuthState = AuthSuccess;
         }
 
-        // Any one of these conditions (no projects, no licence acceptance, a missing key or URL)
+        // Any one of these conditions (no project list, no licence acceptance, a missing key or URL)
         // sends the user to the setup page; AuthSuccess is still written afterwards either way.
         if (AuthState == false || HasUserAcceptedEULA == false || string.IsNullOrEmpty(environVar)
             || string.IsNullOrEmpty(environVar1))
@@ -645,8 +645,8 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// An empty project list is read as failure: AuthSuccess is left unchanged and the welcome text
-    /// shows instead of the projects page.
+    /// AuthSuccess comes from the fetch (a listing that came back, even an empty one). An empty
+    /// project list shows the welcome text, on the projects page once signed in.
     /// </summary>
     private void FetchComplete(bool gotoPage)
     {
@@ -668,6 +668,10 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         else
         {
             ShowWelcomeText = true;
+            if (gotoPage && AuthSuccess)
+            {
+                GoToPage<ProjectsCentralViewModel>();
+            }
         }
     }
 
