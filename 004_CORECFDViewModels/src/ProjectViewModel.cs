@@ -180,12 +180,12 @@ namespace CORE.CFD.ViewModels {
         public double MinValue {
             get { return _minValue; }
             set {
-                if (_minValue == value)
+                if (_minValue == Math.Round(value, 2))
                     return;
 
-                // The equality check compares the unrounded value but stores it rounded to two
-                // places (3.14159 is stored as 3.14). Because VisualiseResult writes MinValue
-                // back, it only re-enters VisualiseResult when the rounded value actually differs.
+                // Compared and stored rounded to two places (3.14159 is stored as 3.14). Because
+                // VisualiseResult writes MinValue back, it only re-enters VisualiseResult when the
+                // rounded value actually differs.
                 _minValue = Math.Round(value, 2);
                 RaisePropertyChanged("MinValue");
 
@@ -196,7 +196,7 @@ namespace CORE.CFD.ViewModels {
         public double MaxValue {
             get { return _maxValue; }
             set {
-                if (_maxValue == value)
+                if (_maxValue == Math.Round(value, 2))
                     return;
 
                 // Rounded to two places like MinValue, so a returned 12.3456 is stored as 12.35.
@@ -545,8 +545,14 @@ namespace CORE.CFD.ViewModels {
         /// start at 0 that takes about 10 s.
         /// </summary>
         private async void PlayResults() {
-            int currentTime = selectedVariable.CurrentTime;
-            if (currentTime == selectedVariable.MaxTime) {
+            // The worker plays the variable chosen now; each frame is drawn on the calling (UI)
+            // thread, where the selection, result and parts change.
+            Variable variable = selectedVariable;
+            if (variable == null)
+                return;
+            SynchronizationContext ui = SynchronizationContext.Current ?? new SynchronizationContext();
+            int currentTime = variable.CurrentTime;
+            if (currentTime == variable.MaxTime) {
                 currentTime = 0;
             }
 
@@ -557,12 +563,12 @@ namespace CORE.CFD.ViewModels {
 
                 // isPlaying is read on every pass, so Pause, or changing the simulation, result or
                 // variable, stops playback after the frame being drawn.
-                while(isPlaying && currentTime < selectedVariable.MaxTime) {
+                while(isPlaying && currentTime < variable.MaxTime) {
                     // Clamped to MaxTime. From step 3 with MaxTime 5 the frames shown are 4 and
                     // then 5.
-                    newTime = Math.Min(selectedVariable.MaxTime, ++currentTime);
-                    selectedVariable.CurrentTime = newTime;
-                    VisualiseResult();
+                    newTime = Math.Min(variable.MaxTime, ++currentTime);
+                    variable.CurrentTime = newTime;
+                    ui.Send(state => VisualiseResult(), null);
                     currentTime = newTime;
                     Thread.Sleep(250);
                 }
@@ -580,6 +586,8 @@ namespace CORE.CFD.ViewModels {
         }
 
         private void GoNext() {
+            if (selectedVariable == null)
+                return;
             int currentTime = selectedVariable.CurrentTime;
             int newTime = Math.Min(selectedVariable.MaxTime, ++currentTime);
             selectedVariable.CurrentTime = newTime; ;
@@ -587,6 +595,8 @@ namespace CORE.CFD.ViewModels {
         }
 
         private void GoBack() {
+            if (selectedVariable == null)
+                return;
             int currentTime = selectedVariable.CurrentTime;
             // Clamped so stepping back never goes below step 0. GoNext likewise never passes
             // MaxTime.
@@ -596,12 +606,16 @@ namespace CORE.CFD.ViewModels {
         }
 
         private void GoToStart() {
+            if (selectedVariable == null)
+                return;
             int time = 0;
             selectedVariable.CurrentTime = time;
             VisualiseResult();
         }
 
         private void GoToEnd() {
+            if (selectedVariable == null)
+                return;
             int time = selectedVariable.MaxTime;
             selectedVariable.CurrentTime = time;
             VisualiseResult();
@@ -781,12 +795,15 @@ namespace CORE.CFD.ViewModels {
 
         /// <summary>
         /// Draws only while Visualise is on; otherwise the preview is cleared. An Ensight case is
-        /// preferred whenever it is valid, and the VTK case is used only when it is not.
+        /// preferred whenever it is valid, and the VTK case is used when it is not or when the
+        /// selected variable is a VTK one.
         /// </summary>
         private void VisualiseResult() {
             if (visualise) {
                 EnsightGoldCase ensight = EnsightCase;
                 VTKCase vtkCase = VTKCase;
+                if (SelectedVariable is VTKVariable)
+                    ensight = null;
 
                 List<Part> selectedEnsightParts = new List<Part>();
                 foreach(SelectableLayer part in Parts) {
@@ -800,6 +817,8 @@ namespace CORE.CFD.ViewModels {
                         }
                     }
                 }
+                // Layers of the other case find no part in the one drawn and are left out.
+                selectedEnsightParts.RemoveAll(p => p == null);
 
                 // Copies are passed by ref so the pipeline can report the range it used. Writing
                 // them back updates the bound min/max fields.
