@@ -137,11 +137,12 @@ namespace CORE.CFD.Rhinoceros
 
         private void DrawBaseObjects(DrawEventArgs e)
         {
-            // Dispatch uses the exact runtime type name, so subclasses such as PolylineCurve,
-            // ArcCurve or LineCurve, and Breps or surfaces, fall through and are not drawn.
+            // Dispatch uses the runtime type name, with every curve (NurbsCurve, PolylineCurve,
+            // ArcCurve, LineCurve, PolyCurve) read as Curve; Breps or surfaces fall through and are
+            // not drawn.
             foreach (KeyValuePair<Guid, GeometryBase> keyValue in BaseObjects)
             {
-                string s_type = keyValue.Value.GetType().FullName;
+                string s_type = keyValue.Value is Curve ? "Rhino.Geometry.Curve" : keyValue.Value.GetType().FullName;
                 GeometryBase curve = keyValue.Value;
 
                 RhinoViewport vp = e.Display.Viewport;
@@ -211,14 +212,14 @@ namespace CORE.CFD.Rhinoceros
         }
 
         /// <summary>
-        /// Type matching mirrors DrawBaseObjects, so only exact Mesh, NurbsCurve and Curve types
-        /// are baked; drawMeshesOnly skips the curves.
+        /// Type matching mirrors DrawBaseObjects, so only meshes and curves of any kind are baked;
+        /// drawMeshesOnly skips the curves.
         /// </summary>
         public void Bake(RhinoDoc doc, bool drawMeshesOnly)
         {
             foreach (KeyValuePair<Guid, GeometryBase> keyValue in BaseObjects)
             {
-                string s_type = keyValue.Value.GetType().FullName;
+                string s_type = keyValue.Value is Curve ? "Rhino.Geometry.Curve" : keyValue.Value.GetType().FullName;
                 GeometryBase curve = keyValue.Value;
                 switch (s_type)
                 {
