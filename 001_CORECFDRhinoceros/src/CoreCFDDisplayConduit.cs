@@ -18,8 +18,8 @@ namespace CORE.CFD.Rhinoceros
         //properties
         private List<PreviewBundle> OutputBundles { get; set; }
         /// <summary>
-        /// Holds no state between frames; the bitmap it builds is replaced on every DrawForeground
-        /// call that shows the legend.
+        /// Keeps only the last frame's bitmap, which the next DrawForeground call that shows the
+        /// legend releases and replaces.
         /// </summary>
         private PreviewLegend Legend { get; set; }
 

@@ -138,8 +138,11 @@ namespace CORE.CFD.Rhinoceros
 
                 }
 
-                // A new bitmap is built pixel by pixel on every frame.
+                // A new bitmap is built pixel by pixel on every frame; the previous frame's is
+                // released, and the display bitmap keeps its own copy of the new one.
+                m_legend?.Dispose();
                 m_legend = new DisplayBitmap(bmpLegend);
+                bmpLegend.Dispose();
                 e.Display.DrawBitmap(m_legend, lleft, ltop);
 
                 var color = System.Drawing.Color.Black;
@@ -253,7 +256,9 @@ namespace CORE.CFD.Rhinoceros
 
                 }
 
+                m_legend?.Dispose();
                 m_legend = new DisplayBitmap(bmpLegend);
+                bmpLegend.Dispose();
                 e.Display.DrawBitmap(m_legend, left_x, top_y);
 
                 var color = System.Drawing.Color.Black;

@@ -269,18 +269,24 @@ namespace Rhino.Display
         public Color Diffuse { get; set; }
     }
 
-    /// <summary>A bitmap to be drawn in screen space.</summary>
-    public class DisplayBitmap
+    /// <summary>A bitmap to be drawn in screen space; it holds its own copy of the image, as Rhino's does.</summary>
+    public class DisplayBitmap : IDisposable
     {
         private readonly Bitmap bitmap;
 
         public DisplayBitmap(Bitmap bitmap)
         {
-            this.bitmap = bitmap;
+            this.bitmap = new Bitmap(bitmap);
         }
 
-        /// <summary>The image as given (not in RhinoCommon: kept so that a recorded frame can be looked at).</summary>
+        /// <summary>The copy of the image (not in RhinoCommon: kept so that a recorded frame can be looked at).</summary>
         public Bitmap Bitmap => bitmap;
+
+        /// <summary>Releases the copy.</summary>
+        public void Dispose()
+        {
+            bitmap.Dispose();
+        }
 
         public override string ToString()
         {
