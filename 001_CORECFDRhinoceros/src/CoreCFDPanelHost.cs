@@ -53,6 +53,8 @@ namespace CORE.CFD.Rhinoceros
       // creating the Icon fails.
       System.IO.Stream iconstream = Assembly.GetExecutingAssembly().GetManifestResourceStream("CORE.CFD.Rhinoceros.EmbeddedResources.NuadaCFD_logo128px.ico");
       var icon = new Icon(iconstream);
+      // The icon has read the whole stream.
+      iconstream.Dispose();
       Rhino.UI.Panels.ChangePanelIcon(typeof(CoreCFDPanelHost), icon);
 
       if (!visible)
