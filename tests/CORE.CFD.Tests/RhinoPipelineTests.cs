@@ -230,7 +230,8 @@ namespace CORE.CFD.Tests
         {
             string folder = NewFolder();
             File.WriteAllText(Path.Combine(folder, "strip.vtu"), Vtu("0 0 0 1 0 0 2 0 0 0 1 0 1 1 0 2 1 0", "0 1 4 3 1 2 5 4", "4 8", "9 9",
-                "<PointData><DataArray type=\"Float64\" Name=\"p\" format=\"ascii\">0 1 2 3 4 5</DataArray></PointData>" +
+                "<PointData><DataArray type=\"Float64\" Name=\"p\" format=\"ascii\">0 1 2 3 4 5</DataArray>" +
+                "<DataArray type=\"Float64\" Name=\"LAWSON_LDDC_comfort\" format=\"ascii\">0 1 2 3 4 5</DataArray></PointData>" +
                 "<CellData><DataArray type=\"Float64\" Name=\"nut\" format=\"ascii\">2 4</DataArray></CellData>"));
             File.WriteAllText(Path.Combine(folder, "fold.vtu"), Vtu("0 0 0 1 0 0 1 1 0 1 0 1", "0 1 2 0 3 1", "3 6", "5 5", ""));
             string caseFile = Path.Combine(folder, "case.vtm");
@@ -281,6 +282,35 @@ namespace CORE.CFD.Tests
             pipeline.PurgePreview();
             doc.Views.Redraw();
             Assert.Empty(doc.Views.ActiveView.DisplayPipeline.Calls);
+        }
+
+        [Theory]
+        [InlineData("p")]
+        [InlineData("LAWSON_LDDC_comfort")]
+        public void EachFramesLegendBitmapIsReleasedOnTheNextFrame(string variable)
+        {
+            VTKCase results = Results();
+            double min = double.MinValue, max = double.MaxValue;
+
+            pipeline.VisualiseSolutionField(results.Geometry, results.Geometry.GeometryParts, Gradient.Default(), ref min, ref max, results.Variables.Single(v => v.Name == variable), true);
+            DisplayBitmap first = (DisplayBitmap)Assert.Single(Drawn("DrawBitmap")).Arguments[0];
+            doc.Views.Redraw();
+
+            Assert.NotSame(first, Assert.Single(Drawn("DrawBitmap")).Arguments[0]);
+            Assert.Throws<ArgumentException>(() => first.Bitmap.Width);
+        }
+
+        [Fact]
+        public void PreviewDrawsAndBakesAPolylineCurve()
+        {
+            PolylineCurve outline = new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(10, 0, 0), new Point3d(10, 10, 0) });
+
+            pipeline.Preview(new List<GeometryBase> { outline }, false);
+
+            Assert.Same(outline, Assert.Single(Drawn("DrawCurve")).Arguments[0]);
+            int objects = doc.Objects.Count;
+            pipeline.BakeGeometry(false);
+            Assert.Equal(objects + 1, doc.Objects.Count);
         }
 
         [Fact]

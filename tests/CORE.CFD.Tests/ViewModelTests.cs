@@ -90,10 +90,18 @@ namespace CORE.CFD.Tests
             Assert.IsType<LoadingPageViewModel>(main.CurrentPage);
             main.GoBackOnePage();
             Assert.IsType<LoginPageViewModel>(main.CurrentPage);
+            main.GoForwardOnePage();
+            Assert.IsType<LoadingPageViewModel>(main.CurrentPage);
+            main.GoBackOnePage();
+            Assert.IsType<LoginPageViewModel>(main.CurrentPage);
             Assert.True(main.IsUserLoggedIn);
             Assert.Contains(main.Projects, tile => tile.Name == "2001 - Harbour");
             string cookie = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QuadalorZennovan", "Nuada.CFD");
             Assert.Contains("\"EULA Accepted\":true", File.ReadAllText(cookie));
+            // Going back past the first page the panel ever showed stays there.
+            Enumerable.Range(0, 1000).ToList().ForEach(i => main.GoBackOnePage());
+            Assert.IsType<LoginPageViewModel>(main.CurrentPage);
+            Assert.False(main.ShowHeader);
 
             ((CFDMainViewModel)main).HeaderControl.LogoutCommand.Execute(null);
             Assert.IsType<LoginPageViewModel>(main.CurrentPage);
@@ -199,6 +207,13 @@ namespace CORE.CFD.Tests
 
             NewProjectSettings03ViewModel quality = Assert.IsType<NewProjectSettings03ViewModel>(main.CurrentPage);
             Assert.Equal(string.Empty, quality.ProjectFooterControl.WarningMessage);
+            string empty = Path.Combine(Path.GetTempPath(), "wind-empty.csv");
+            File.WriteAllText(empty, "");
+            main.CFDMainCase.WindDataPaths = new List<string> { empty };
+            quality.ProjectFooterControl.ContinueCommand.Execute(null);
+            Assert.Equal("Make sure the wind data file matches the number of wind directions selected!",
+                Assert.IsType<NewProjectSettings04ViewModel>(main.CurrentPage).ProjectFooterControl.WarningMessage);
+            main.GoBackOnePage();
             string wind = Path.Combine(Path.GetTempPath(), "wind16.csv");
             File.WriteAllLines(wind, new[] { " - Wind Frequency (m/s)", "<=2,<=4,<=6,>6" }
                 .Concat(Enumerable.Range(0, 16).Select(d => "D" + d + ",2,3,1," + (d % 4) * 0.25)));
@@ -287,6 +302,25 @@ namespace CORE.CFD.Tests
         }
 
         [Fact]
+        public void SignedInUserWithoutProjectsReachesTheProjectsPage()
+        {
+            // A service that holds no projects: the stand-in's store is emptied here and refilled after.
+            var store = (System.Collections.IList)typeof(ProjectsApi).Assembly.GetType("SimScale.Sdk.Api.Store").GetField("Projects").GetValue(null);
+            object[] kept = store.Cast<object>().ToArray();
+            store.Clear();
+            try
+            {
+                ICFDMainViewModel main = SignIn();
+                Assert.True(main.AuthSuccess);
+                Assert.Empty(main.Projects);
+            }
+            finally
+            {
+                kept.ToList().ForEach(project => store.Add(project));
+            }
+        }
+
+        [Fact]
         public void ProjectsPageListsTheServicesProjectsNewestFirst()
         {
             new ProjectsApi(Service()).CreateProject(new Project(null, null, "2004 - Older", "older"));
@@ -358,6 +392,33 @@ namespace CORE.CFD.Tests
         }
     
         [Fact]
+        public void BuildAndRunFailuresOnTheWorkersShowAsWarnings()
+        {
+            ICFDMainViewModel main = Start();
+            NewProjectSettings01ViewModel layers = NameNewProject(main, "2007");
+            PickLayers(main, layers.DefaultLayers[0].LoadLayersCommand, "Buildings");
+            Assert.IsType<NewProjectSettings01ViewModel>(main.CurrentPage).ProjectFooterControl.ContinueCommand.Execute(null);
+            void WaitForWarning()
+            {
+                Stopwatch watch = Stopwatch.StartNew();
+                while (string.IsNullOrEmpty(main.CFDMainCase.WarningMessage) && watch.Elapsed < TimeSpan.FromSeconds(30))
+                {
+                    Thread.Sleep(50);
+                }
+                Assert.NotEmpty(main.CFDMainCase.WarningMessage ?? "");
+            }
+
+            // Geometry but no domain yet: building the case throws; with no case built, running throws.
+            main.CFDMainCase.WarningMessage = "";
+            main.GoToPage<NewProjectSimulationStartViewModel>();
+            WaitForWarning();
+            Assert.True(Assert.IsType<NewProjectSimulationStartViewModel>(main.CurrentPage).ShowMessage);
+            main.CFDMainCase.WarningMessage = "";
+            main.GoToPage<NewProjectRunningViewModel>();
+            WaitForWarning();
+        }
+
+        [Fact]
         public void RemovedScenarioLeavesTheCaseAndNewScenariosKeepDistinctNames()
         {
             ICFDMainViewModel main = Start();
@@ -390,7 +451,10 @@ namespace CORE.CFD.Tests
             layers.ProjectFooterControl.ContinueCommand.Execute(null);
 
             NewProjectSettings03ViewModel quality = Assert.IsType<NewProjectSettings03ViewModel>(main.CurrentPage);
+            List<string> raised = new List<string>();
+            main.CFDMainCase.PropertyChanged += (sender, e) => raised.Add(e.PropertyName);
             quality.SelectedSimulationType = SimulationType.StructuralLoading;
+            Assert.Contains(nameof(main.CFDMainCase.ShowDirectionControl), raised);
             quality.SelectedCFDQuality = CFDQualityResolution.High;
             quality.ProjectFooterControl.ContinueCommand.Execute(null);
 
