@@ -504,13 +504,13 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// The page being left is not pushed onto VisitedPages here, so after going forward, going back
-    /// skips it.
+    /// The page being left goes onto VisitedPages so GoBackOnePage can return to it.
     /// </summary>
     public void GoForwardOnePage()
     {
         if (BackedPages.Count > 0)
         {
+            VisitedPages.Push(CurrentPage);
             var page = BackedPages.Pop();
             CurrentPage = page;
         }
@@ -522,13 +522,13 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// Every forward navigation records the current page first, so the first call pushes null when
-    /// no page was set yet. The forward stack is not cleared here, so old forward entries survive a
-    /// new navigation.
+    /// Every forward navigation records the current page first; the first call has none to record.
+    /// The forward stack is not cleared here, so old forward entries survive a new navigation.
     /// </summary>
     public void GoToPage<T>() where T : BaseViewModel
     {
-        VisitedPages.Push(CurrentPage);
+        if (CurrentPage != null)
+            VisitedPages.Push(CurrentPage);
         CurrentPage = IoC.Container.Resolve<T>();
     }
 
@@ -614,7 +614,7 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
             AuthState = AuthSuccess;
         }
 
-        // Any one of these conditions (no projects, no licence acceptance, a missing key or URL)
+        // Any one of these conditions (no project list, no licence acceptance, a missing key or URL)
         // sends the user to the setup page; AuthSuccess is still written afterwards either way.
         if (AuthState == false || HasUserAcceptedEULA == false || string.IsNullOrEmpty(environVar)
             || string.IsNullOrEmpty(environVar1))
@@ -645,8 +645,8 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     }
 
     /// <summary>
-    /// An empty project list is read as failure: AuthSuccess is left unchanged and the welcome text
-    /// shows instead of the projects page.
+    /// AuthSuccess comes from the fetch (a listing that came back, even an empty one). An empty
+    /// project list shows the welcome text, on the projects page once signed in.
     /// </summary>
     private void FetchComplete(bool gotoPage)
     {
@@ -668,6 +668,10 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         else
         {
             ShowWelcomeText = true;
+            if (gotoPage && AuthSuccess)
+            {
+                GoToPage<ProjectsCentralViewModel>();
+            }
         }
     }
 
