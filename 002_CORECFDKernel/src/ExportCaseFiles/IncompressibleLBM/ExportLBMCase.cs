@@ -1,6 +1,7 @@
 using CORE.Library.Geometries;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace CORE.CFD.Kernel.ExportCaseFiles.IncompressibleLBM
@@ -60,7 +61,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.IncompressibleLBM
                     
                     foreach (var entry in profile)
                     {
-                        sw.WriteLine(entry.Key.Z.ToString() + "," + entry.Value[0].ToString() + "," + entry.Value[1].ToString());
+                        sw.WriteLine(entry.Key.Z.ToString(CultureInfo.InvariantCulture) + "," + entry.Value[0].ToString(CultureInfo.InvariantCulture) + "," + entry.Value[1].ToString(CultureInfo.InvariantCulture));
                     }
 
 
@@ -138,7 +139,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.IncompressibleLBM
 
                         foreach (KeyValuePair<string, double[]> entry in probes)
                         {
-                            sw.WriteLine(entry.Key + "," + entry.Value[0].ToString() + "," + entry.Value[1].ToString() + "," + entry.Value[2].ToString());
+                            sw.WriteLine(entry.Key + "," + entry.Value[0].ToString(CultureInfo.InvariantCulture) + "," + entry.Value[1].ToString(CultureInfo.InvariantCulture) + "," + entry.Value[2].ToString(CultureInfo.InvariantCulture));
                         }
 
 

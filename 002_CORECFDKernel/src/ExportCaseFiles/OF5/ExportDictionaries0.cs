@@ -1,4 +1,5 @@
 using CORE.CFD.Kernel.ExportCaseFiles;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -106,7 +107,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     // earlier roughness, and one before any rough surface gets an empty z0.
                     if (geo.Attributes.BoundaryType.Type == Utilities.BoundaryType.atmRoughWallFunction)
                     {
-                        wallRoughness = geo.Attributes.BoundaryType.WallRoughness.ToString();
+                        wallRoughness = geo.Attributes.BoundaryType.WallRoughness.ToString(CultureInfo.InvariantCulture);
                     }
 
                     if (geometryName.Contains("Ground") && geo.Attributes.BoundaryType.WallRoughness == -1)
@@ -230,21 +231,21 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             // VrefTop, z0 and KineticEnergy are indexed per wind direction and must hold at least
             // index+1 entries unless z0 has only one.
-            newWord = newWord + "Uref                 " + bc.VrefTop[index].ToString() + ";\n";
-            newWord = newWord + "Zref                 " + bc.HrefTop.ToString() + ";\n";
+            newWord = newWord + "Uref                 " + bc.VrefTop[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            newWord = newWord + "Zref                 " + bc.HrefTop.ToString(CultureInfo.InvariantCulture) + ";\n";
 
-            newWord = newWord + "z0                   uniform " + bc.z0[index].ToString() + ";\n";
+            newWord = newWord + "z0                   uniform " + bc.z0[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
-            // The flow direction goes in as given; ToString follows the current culture, so a
-            // comma decimal separator would break the file.
-            newWord = newWord + "flowDir              (" + dir.Direction.X.ToString() + " " + dir.Direction.Y.ToString() + " " + dir.Direction.Z.ToString() + ");\n";
+            // The flow direction goes in as given, written with a decimal point whatever the
+            // machine's culture.
+            newWord = newWord + "flowDir              (" + dir.Direction.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Direction.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Direction.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
 
             //Vertical direction and ground surface height
             newWord += "zDir                 (0 0 1);\n";
             // Ground height here is fixed and does not come from the case data.
             newWord += "zGround              uniform 0.03;\n";
 
-            newWord = newWord + "turbulentKE          " + bc.KineticEnergy[index].ToString() + ";\n";
+            newWord = newWord + "turbulentKE          " + bc.KineticEnergy[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
             text.Replace(oldWord, newWord);
             return Utilities.WriteFile(text.ToString(), path);
@@ -285,8 +286,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             newWord += "pressure             0;\n";
 
             //turbulentKE and Epsilon conditions for the k-epsilon turbulence model
-            newWord = newWord + "turbulentKE          " + bc.KineticEnergy[index].ToString() + ";\n";
-            newWord = newWord + "turbulentEpsilon     " + bc.Epsilon[index].ToString() + ";\n";
+            newWord = newWord + "turbulentKE          " + bc.KineticEnergy[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            newWord = newWord + "turbulentEpsilon     " + bc.Epsilon[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
             text.Replace(oldWord, newWord);
             return Utilities.WriteFile(text.ToString(), path);

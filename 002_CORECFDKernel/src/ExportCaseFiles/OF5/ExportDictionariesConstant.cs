@@ -1,5 +1,6 @@
 using CORE.CFD.Kernel.ExportCaseFiles;
 using CORE.Library.Geometries;
+using System.Globalization;
 using System.IO;
 using System.Text;
 
@@ -32,11 +33,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                 {
                     physicalTagName = veg.Attributes.Name;
                     // Winter leaf density is the default; the summer setting replaces it.
-                    lad = veg.Attributes.WinterLAD.ToString();
+                    lad = veg.Attributes.WinterLAD.ToString(CultureInfo.InvariantCulture);
 
                     if (caseCompiled.Domain.Settings.IsSummerVegetation)
                     {
-                        lad = veg.Attributes.SummerLAD.ToString();
+                        lad = veg.Attributes.SummerLAD.ToString(CultureInfo.InvariantCulture);
                     }
 
                     xbuf = caseCompiled.Domain.Settings.WindDirections[index].Direction;
@@ -71,8 +72,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     newWord += "                coordinateRotation\n";
                     newWord += "                {\n";
                     newWord += "                    type  axesRotation;\n";
-                    newWord = newWord + "                    e1    (" + xbuf.X.ToString() + " " + xbuf.Y.ToString() + " " + xbuf.Z.ToString() + ");\n";
-                    newWord = newWord + "                    e2    (" + ybuf.X.ToString() + " " + ybuf.Y.ToString() + " " + ybuf.Z.ToString() + ");\n";
+                    newWord = newWord + "                    e1    (" + xbuf.X.ToString(CultureInfo.InvariantCulture) + " " + xbuf.Y.ToString(CultureInfo.InvariantCulture) + " " + xbuf.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
+                    newWord = newWord + "                    e2    (" + ybuf.X.ToString(CultureInfo.InvariantCulture) + " " + ybuf.Y.ToString(CultureInfo.InvariantCulture) + " " + ybuf.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
                     newWord += "                }\n";
                     newWord += "            }\n";
                     newWord += "        }\n";

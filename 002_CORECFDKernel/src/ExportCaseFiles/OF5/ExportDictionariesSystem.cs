@@ -2,6 +2,7 @@ using CORE.Library.Geometries;
 using NLog;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -48,24 +49,24 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             string old = "        //Insert Vertices here...";
 
             // Exactly eight corners are written, so Vertices must hold at least eight entries or
-            // this throws IndexOutOfRangeException. Coordinates use the current culture's
-            // ToString, so a comma decimal separator would break the tuples.
-            string enu = "        (" + vertices[0].X.ToString() + "  " + vertices[0].Y.ToString() + "  " + vertices[0].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[1].X.ToString() + "  " + vertices[1].Y.ToString() + "  " + vertices[1].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[2].X.ToString() + "  " + vertices[2].Y.ToString() + "  " + vertices[2].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[3].X.ToString() + "  " + vertices[3].Y.ToString() + "  " + vertices[3].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[4].X.ToString() + "  " + vertices[4].Y.ToString() + "  " + vertices[4].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[5].X.ToString() + "  " + vertices[5].Y.ToString() + "  " + vertices[5].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[6].X.ToString() + "  " + vertices[6].Y.ToString() + "  " + vertices[6].Z.ToString() + ")" + "\n";
-            enu += "        (" + vertices[7].X.ToString() + "  " + vertices[7].Y.ToString() + "  " + vertices[7].Z.ToString() + ")";
+            // this throws IndexOutOfRangeException. Coordinates are written with a decimal point
+            // whatever the machine's culture.
+            string enu = "        (" + vertices[0].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[1].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[2].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[3].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[4].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[5].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[6].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            enu += "        (" + vertices[7].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Z.ToString(CultureInfo.InvariantCulture) + ")";
 
             text.Replace(old, enu);
 
             //Sizing
 
-            string cellL = Math.Round(caseCompiled.Domain.Length / caseCompiled.Domain.Settings.CellSize).ToString();
-            string cellW = Math.Round(caseCompiled.Domain.Width / caseCompiled.Domain.Settings.CellSize).ToString();
-            string cellH = Math.Round(caseCompiled.Domain.Height / caseCompiled.Domain.Settings.CellSize).ToString();
+            string cellL = Math.Round(caseCompiled.Domain.Length / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
+            string cellW = Math.Round(caseCompiled.Domain.Width / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
+            string cellH = Math.Round(caseCompiled.Domain.Height / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
 
             old = "XX YY ZZ";
             enu = cellL + " " + cellW + " " + cellH;
@@ -102,7 +103,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             text.Replace(old, foam);
 
 
-            enu = caseCompiled.SolverSettings.EndTime.ToString();
+            enu = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
 
             old = "endTime         2000;";
 
@@ -111,7 +112,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             text.Replace(old, foam);
 
 
-            enu = caseCompiled.SolverSettings.DeltaT.ToString();
+            enu = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
 
             old = "deltaT          1;";
 
@@ -120,7 +121,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             text.Replace(old, foam);
 
 
-            enu = caseCompiled.SolverSettings.WriteInterval.ToString();
+            enu = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
 
             old = "writeInterval   100;";
 
@@ -317,8 +318,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     enu += "    " + name + "" + "\n";
                     enu += "    {" + "\n";
                     enu += "        type searchableBox;" + "\n";
-                    enu += "        min (" + min.X.ToString() + "  " + min.Y.ToString() + "  " + min.Z.ToString() + ");" + "\n";
-                    enu += "        max (" + max.X.ToString() + "  " + max.Y.ToString() + "  " + max.Z.ToString() + ");" + "\n";
+                    enu += "        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                    enu += "        max (" + max.X.ToString(CultureInfo.InvariantCulture) + "  " + max.Y.ToString(CultureInfo.InvariantCulture) + "  " + max.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
                     enu += "    }" + "\n";
                     enu += "" + "\n";
 
@@ -454,7 +455,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     else if (mode == Utilities.RefinementMode.distance)
                     {
                         //levels ((200.0 2) (500.0 1)); 
-                        enu += "            levels ((" + boxMinLevel.ToString() + " " + boxMinDist.ToString() + ") (" + boxMaxLevel.ToString() + " " + boxMaxDist.ToString() + "));" + "\n";
+                        enu += "            levels ((" + boxMinLevel.ToString() + " " + boxMinDist.ToString(CultureInfo.InvariantCulture) + ") (" + boxMaxLevel.ToString() + " " + boxMaxDist.ToString(CultureInfo.InvariantCulture) + "));" + "\n";
                     }
 
                     enu += "        }" + "\n";
@@ -505,7 +506,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             old = "    locationInMesh (0.5   0.5   99.0);";
 
-            enu = "    locationInMesh (" + pointInside.X.ToString() + "  " + pointInside.Y.ToString() + "  " + pointInside.Z.ToString() + ");";
+            enu = "    locationInMesh (" + pointInside.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInside.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInside.Z.ToString(CultureInfo.InvariantCulture) + ");";
 
             text.Replace(old, enu);
 
@@ -667,7 +668,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             // post-processor's stored points are not changed.
                             v += caseCompiled.Domain.Geometry.MoveVector;
 
-                            enu += "           ( " + v.X.ToString() + "  " + v.Y.ToString() + "  " + v.Z.ToString() + ")" + "\n";
+                            enu += "           ( " + v.X.ToString(CultureInfo.InvariantCulture) + "  " + v.Y.ToString(CultureInfo.InvariantCulture) + "  " + v.Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
                         }
 
 
@@ -754,8 +755,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             enu += "        planeType\t    pointAndNormal;" + "\n";
                             enu += "        pointAndNormalDict" + "\n";
                             enu += "        {" + "\n";
-                            enu += "        basePoint       (" + origin.X.ToString() + "  " + origin.Y.ToString() + "  " + origin.Z.ToString() + ");" + "\n";
-                            enu += "        normalVector    (" + p.Normal.X.ToString() + "  " + p.Normal.Y.ToString() + "  " + p.Normal.Z.ToString() + ");" + "\n";
+                            enu += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            enu += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
                             enu += "        }" + "\n";
                             enu += "        interpolate     true;" + "\n";
                             enu += "        triangulate     true;" + "\n";
@@ -787,8 +788,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             enu += "        planeType\t    pointAndNormal;" + "\n";
                             enu += "        pointAndNormalDict" + "\n";
                             enu += "        {" + "\n";
-                            enu += "        basePoint       (" + origin.X.ToString() + "  " + origin.Y.ToString() + "  " + origin.Z.ToString() + ");" + "\n";
-                            enu += "        normalVector    (" + p.Normal.X.ToString() + "  " + p.Normal.Y.ToString() + "  " + p.Normal.Z.ToString() + ");" + "\n";
+                            enu += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            enu += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
                             enu += "        }" + "\n";
                             enu += "        interpolate     true;" + "\n";
                             enu += "        triangulate     true;" + "\n";
@@ -819,8 +820,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             enu += "        planeType\t    pointAndNormal;" + "\n";
                             enu += "        pointAndNormalDict" + "\n";
                             enu += "        {" + "\n";
-                            enu += "        basePoint       (" + origin.X.ToString() + "  " + origin.Y.ToString() + "  " + origin.Z.ToString() + ");" + "\n";
-                            enu += "        normalVector    (" + p.Normal.X.ToString() + "  " + p.Normal.Y.ToString() + "  " + p.Normal.Z.ToString() + ");" + "\n";
+                            enu += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            enu += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
                             enu += "        }" + "\n";
                             enu += "        interpolate     true;" + "\n";
                             enu += "        triangulate     true;" + "\n";
@@ -870,7 +871,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             enu += "        type            patchInternalField;" + "\n";
                             enu += "        patches         (" + patch + ");" + "\n";
                             enu += "        offsetMode      uniform;" + "\n";
-                            enu += "        offset          (" + pp.OffsetDirection.X.ToString() + " " + pp.OffsetDirection.Y.ToString() + " " + pp.OffsetDirection.Z.ToString() + ");" + "\n";
+                            enu += "        offset          (" + pp.OffsetDirection.X.ToString(CultureInfo.InvariantCulture) + " " + pp.OffsetDirection.Y.ToString(CultureInfo.InvariantCulture) + " " + pp.OffsetDirection.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
                             enu += "        interpolate     true;" + "\n";
                             enu += "        triangulate     true;" + "\n";
                             enu += "    }" + "\n";
@@ -933,7 +934,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             //move to correct UTM
                             v += caseCompiled.Domain.Geometry.MoveVector;
 
-                            enu += "        (" + v.X.ToString() + " " + v.Y.ToString() + " " + v.Z.ToString() + ")" + "\n";
+                            enu += "        (" + v.X.ToString(CultureInfo.InvariantCulture) + " " + v.Y.ToString(CultureInfo.InvariantCulture) + " " + v.Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
 
                         }
                     }
@@ -1010,7 +1011,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     enu += "        {" + "\n";
                     enu += "            file                   \"constant/triSurface/" + name + "_" + vegetation.Attributes.Type + ".stl\";" + "\n";
                     enu += "            useSurfaceOrientation  false;" + "\n";
-                    enu += "            outsidePoints          ((" + pointInside.X.ToString() + " " + pointInside.Y.ToString() + " " + pointInside.Z.ToString() + "));" + "\n";
+                    enu += "            outsidePoints          ((" + pointInside.X.ToString(CultureInfo.InvariantCulture) + " " + pointInside.Y.ToString(CultureInfo.InvariantCulture) + " " + pointInside.Z.ToString(CultureInfo.InvariantCulture) + "));" + "\n";
                     enu += "            includeCut             true;" + "\n";
                     enu += "            includeInside          true;" + "\n";
                     enu += "            includeOutside         false;" + "\n";

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using CORE.Library.Geometries;
@@ -133,7 +134,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                 {
                     if (g.Attributes.BoundaryType.Type == Utilities.BoundaryType.atmRoughWallFunction) // Atm boundary
                     {
-                        wallRoughness = g.Attributes.BoundaryType.WallRoughness.ToString();
+                        wallRoughness = g.Attributes.BoundaryType.WallRoughness.ToString(CultureInfo.InvariantCulture);
                     }
 
                     if (geomName.Contains("Ground") && g.Attributes.BoundaryType.WallRoughness == -1)
@@ -291,13 +292,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 index = 0;
             }
-            repText = repText + "Uref                 " + inlet.VrefTop[index].ToString() + ";\n";
-            repText = repText + "Zref                 " + inlet.HrefTop.ToString() + ";\n";
-            repText = repText + "z0                   uniform " + inlet.z0[index].ToString() + ";\n";
-            repText = repText + "flowDir              (" + dir.Direction.X.ToString() + " " + dir.Direction.Y.ToString() + " " + dir.Direction.Z.ToString() + ");\n";
+            repText = repText + "Uref                 " + inlet.VrefTop[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            repText = repText + "Zref                 " + inlet.HrefTop.ToString(CultureInfo.InvariantCulture) + ";\n";
+            repText = repText + "z0                   uniform " + inlet.z0[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            repText = repText + "flowDir              (" + dir.Direction.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Direction.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Direction.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
             repText += @"zDir                 (0 0 1);" + "\n";
             repText += @"zGround              uniform 0.03;" + "\n";
-            repText = repText + "turbulentKE          " + inlet.KineticEnergy[index].ToString() + ";\n";
+            repText = repText + "turbulentKE          " + inlet.KineticEnergy[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
             file.Replace(findText, repText);
 
@@ -341,8 +342,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
             repText += @"flowVelocity         (0 0 0);" + "\n";
             repText += @"pressure             0;" + "\n";
-            repText = repText + "turbulentKE          " + inlet.KineticEnergy[index].ToString() + ";\n";
-            repText = repText + "turbulentEpsilon     " + inlet.Epsilon[index].ToString() + ";\n";
+            repText = repText + "turbulentKE          " + inlet.KineticEnergy[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            repText = repText + "turbulentEpsilon     " + inlet.Epsilon[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
             file.Replace(findText, repText);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using CORE.Library.Geometries;
@@ -52,10 +53,10 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                 foreach (Vegetation v in caseCompiled.Vegetations)
                 {
                     vegName = v.Attributes.Name;
-                    LAD = v.Attributes.WinterLAD.ToString();
+                    LAD = v.Attributes.WinterLAD.ToString(CultureInfo.InvariantCulture);
                     if(caseCompiled.Domain.Settings.IsSummerVegetation)
                     {
-                        LAD = v.Attributes.SummerLAD.ToString();
+                        LAD = v.Attributes.SummerLAD.ToString(CultureInfo.InvariantCulture);
                     }
 
                     //Set the wind direction and the direction perpendicular to this
@@ -118,8 +119,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         repText += @"            coordinateRotation" + "\n";
                         repText += @"            {" + "\n";
                         repText += @"                type  axesRotation;" + "\n";
-                        repText =  repText + @"                e1    (" + flowDir.X.ToString() + " " + flowDir.Y.ToString() + " " + flowDir.Z.ToString() + ");" + "\n";
-                        repText = repText + @"                e2    (" + flowDirCross.X.ToString() + " " + flowDirCross.Y.ToString() + " " + flowDirCross.Z.ToString() + ");" + "\n";
+                        repText =  repText + @"                e1    (" + flowDir.X.ToString(CultureInfo.InvariantCulture) + " " + flowDir.Y.ToString(CultureInfo.InvariantCulture) + " " + flowDir.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                        repText = repText + @"                e2    (" + flowDirCross.X.ToString(CultureInfo.InvariantCulture) + " " + flowDirCross.Y.ToString(CultureInfo.InvariantCulture) + " " + flowDirCross.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
                         repText += @"            }" + "\n";
                         repText += @"        }" + "\n";
                         repText += @"    }" + "\n";

@@ -1,6 +1,7 @@
 using CORE.Library.Geometries;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 using System.Text;
@@ -50,14 +51,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // block expects. A domain with fewer vertices throws IndexOutOfRangeException. The
             // last row has no newline because the template supplies its own.
             List<string> rows = new List<string>();
-            rows.Add("        (" + vertices[0].X.ToString() + "  " + vertices[0].Y.ToString() + "  " + vertices[0].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[1].X.ToString() + "  " + vertices[1].Y.ToString() + "  " + vertices[1].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[2].X.ToString() + "  " + vertices[2].Y.ToString() + "  " + vertices[2].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[3].X.ToString() + "  " + vertices[3].Y.ToString() + "  " + vertices[3].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[4].X.ToString() + "  " + vertices[4].Y.ToString() + "  " + vertices[4].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[5].X.ToString() + "  " + vertices[5].Y.ToString() + "  " + vertices[5].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[6].X.ToString() + "  " + vertices[6].Y.ToString() + "  " + vertices[6].Z.ToString() + ")\n");
-            rows.Add("        (" + vertices[7].X.ToString() + "  " + vertices[7].Y.ToString() + "  " + vertices[7].Z.ToString() + ")");
+            rows.Add("        (" + vertices[0].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[1].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[2].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[3].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[4].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[5].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[6].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            rows.Add("        (" + vertices[7].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Z.ToString(CultureInfo.InvariantCulture) + ")");
 
             StringBuilder sb = new StringBuilder();
             foreach (string row in rows)
@@ -69,9 +70,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             data = data.Replace(oldS[0], newS[0]);
 
             // Calculate nr of cells
-            string nrX = Math.Round(caseCompiled.Domain.Length / caseCompiled.Domain.Settings.CellSize).ToString();
-            string nrY = Math.Round(caseCompiled.Domain.Width / caseCompiled.Domain.Settings.CellSize).ToString();
-            string nrZ = Math.Round(caseCompiled.Domain.Height / caseCompiled.Domain.Settings.CellSize).ToString();
+            string nrX = Math.Round(caseCompiled.Domain.Length / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
+            string nrY = Math.Round(caseCompiled.Domain.Width / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
+            string nrZ = Math.Round(caseCompiled.Domain.Height / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
 
             oldS = new string[] { "XX YY ZZ" };
             newS = new string[] { nrX + " " + nrY + " " + nrZ };
@@ -96,17 +97,17 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             newS = new string[] { "application     " + application + ";" };
             string data2 = data1.Replace(oldS[0], newS[0]);
             // Insert EnderTime
-            string endTime = caseCompiled.SolverSettings.EndTime.ToString();
+            string endTime = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "endTime         2000;" };
             newS = new string[] { "endTime         " + endTime + ";" };
             string data3 = data2.Replace(oldS[0], newS[0]);
             // Insert DeltaT
-            string deltaT = caseCompiled.SolverSettings.DeltaT.ToString();
+            string deltaT = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "deltaT          1;" };
             newS = new string[] { "deltaT          " + deltaT + ";" };
             string data4 = data3.Replace(oldS[0], newS[0]);
             // Insert WriteInterval
-            string writeInterval = caseCompiled.SolverSettings.WriteInterval.ToString();
+            string writeInterval = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "writeInterval   100;" };
             newS = new string[] { "writeInterval   " + writeInterval + ";" };
             string data5 = data4.Replace(oldS[0], newS[0]);
@@ -273,8 +274,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     rows.Add("    " + name1 + "\n");
                     rows.Add("    {\n");
                     rows.Add("        type searchableBox;\n");
-                    rows.Add("        min (" + min.X + "  " + min.Y + "  " + min.Z + ");\n");
-                    rows.Add("        max (" + max.X + "  " + max.Y + "  " + max.Z + ");\n");
+                    rows.Add("        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                    rows.Add("        max (" + max.X.ToString(CultureInfo.InvariantCulture) + "  " + max.Y.ToString(CultureInfo.InvariantCulture) + "  " + max.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                     rows.Add("    }\n");
                     rows.Add("\n");
                 }
@@ -403,7 +404,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     }
                     else if (refinementMode == Utilities.RefinementMode.distance)
                     {
-                        rows.Add("            levels ((" + level2 + " " + distMin + ") (" + level3 + " " + distMax + "));\n");
+                        rows.Add("            levels ((" + level2 + " " + distMin.ToString(CultureInfo.InvariantCulture) + ") (" + level3 + " " + distMax.ToString(CultureInfo.InvariantCulture) + "));\n");
                     }
 
                     rows.Add("        }\n");
@@ -451,7 +452,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             pointInsideDomain += new Vector(0.05, 0.05, 0.05);
 
             oldS = new string[] { "    locationInMesh (0.5   0.5   99.0);" };
-            newS = new string[] { "    locationInMesh (" + pointInsideDomain.X + "  " + pointInsideDomain.Y + "  " + pointInsideDomain.Z + ");" };
+            newS = new string[] { "    locationInMesh (" + pointInsideDomain.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInsideDomain.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInsideDomain.Z.ToString(CultureInfo.InvariantCulture) + ");" };
             string data6 = data5.Replace(oldS[0], newS[0]);
 
             // Insert SurfaceLayers
@@ -597,7 +598,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                             point = postProcessingGeometry.AnalysisPoints[k];
                             point += caseCompiled.Domain.Geometry.MoveVector;
 
-                            rows.Add("           ( " + point.X + "  " + point.Y + "  " + point.Z + ")\n");
+                            rows.Add("           ( " + point.X.ToString(CultureInfo.InvariantCulture) + "  " + point.Y.ToString(CultureInfo.InvariantCulture) + "  " + point.Z.ToString(CultureInfo.InvariantCulture) + ")\n");
                         }
 
                         rows.Add("        );\n");
@@ -685,8 +686,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X + "  " + point1.Y + "  " + point1.Z + ");\n");
-                            rows.Add("        normalVector    (" + plane.Normal.X + "  " + plane.Normal.Y + "  " + plane.Normal.Z + ");\n");
+                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
                             rows.Add("        filtering       none;\n");
@@ -720,8 +721,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X + "  " + point1.Y + "  " + point1.Z + ");\n");
-                            rows.Add("        normalVector    (" + plane.Normal.X + "  " + plane.Normal.Y + "  " + plane.Normal.Z + ");\n");
+                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
                             rows.Add("        filtering       none;\n");
@@ -755,8 +756,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X + "  " + point1.Y + "  " + point1.Z + ");\n");
-                            rows.Add("        normalVector    (" + plane.Normal.X + "  " + plane.Normal.Y + "  " + plane.Normal.Z + ");\n");
+                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
                             rows.Add("        filtering       none;\n");
@@ -829,7 +830,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                                 rows.Add("        type            patchInternalField;\n");
                                 rows.Add("        patches         (" + name1 + ");\n");
                                 rows.Add("        offsetMode      uniform;\n");
-                                rows.Add("        offset          (" + dir.X + " " + dir.Y + " " + dir.Z + ");\n");
+                                rows.Add("        offset          (" + dir.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                                 rows.Add("        interpolate     true;\n");
                                 rows.Add("        triangulate     true;\n");
                                 rows.Add("    }\n");
@@ -887,7 +888,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
                             point += caseCompiled.Domain.Geometry.MoveVector;
 
-                            rows.Add("        (" + point.X + " " + point.Y + " " + point.Z + ")\n");
+                            rows.Add("        (" + point.X.ToString(CultureInfo.InvariantCulture) + " " + point.Y.ToString(CultureInfo.InvariantCulture) + " " + point.Z.ToString(CultureInfo.InvariantCulture) + ")\n");
                         }
                     }
                 }
@@ -946,7 +947,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         rows.Add("        {\n");
                         rows.Add("            file                   \"constant/triSurface/" + geometryName + ".stl\";\n");
                         rows.Add("            useSurfaceOrientation  false;\n");
-                        rows.Add("            outsidePoints          ((" + point.X + " " + point.Y + " " + point.Z + "));\n");
+                        rows.Add("            outsidePoints          ((" + point.X.ToString(CultureInfo.InvariantCulture) + " " + point.Y.ToString(CultureInfo.InvariantCulture) + " " + point.Z.ToString(CultureInfo.InvariantCulture) + "));\n");
                         rows.Add("            includeCut             true;\n");
                         rows.Add("            includeInside          true;\n");
                         rows.Add("            includeOutside         false;\n");

@@ -1,5 +1,6 @@
 using CORE.Library.Geometries;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -154,7 +155,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 {
                     if (geo.Attributes.BoundaryType.Type == Utilities.BoundaryType.atmRoughWallFunction)
                     {
-                        z0Value = geo.Attributes.BoundaryType.WallRoughness.ToString();
+                        z0Value = geo.Attributes.BoundaryType.WallRoughness.ToString(CultureInfo.InvariantCulture);
                     }
 
                     //In Case where Ground boundary is renamed and is not a smooth wall
@@ -310,7 +311,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         var iv = geo.Attributes.BoundaryType.InletVector;
 
                         replaceString += "        type             inletOutlet;\n";
-                        replaceString += "        inletValue       uniform (" + iv.X.ToString() + " " + iv.Y.ToString() + " " + iv.Z.ToString() + ");\n";
+                        replaceString += "        inletValue       uniform (" + iv.X.ToString(CultureInfo.InvariantCulture) + " " + iv.Y.ToString(CultureInfo.InvariantCulture) + " " + iv.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
                     }
                     else if (caseCompiled.Geometries.Where(a => a.Attributes.IsRotatingZone).ToList().Count > 0)
                     {
@@ -389,7 +390,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         if (geo.Attributes.Name == boundaryName)
                         {
                             double cp = geo.Attributes.BoundaryType.Concentration;
-                            replaceString += "        value           uniform " + cp.ToString() + ";\n";
+                            replaceString += "        value           uniform " + cp.ToString(CultureInfo.InvariantCulture) + ";\n";
                         }
                         else
                         {
@@ -440,14 +441,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             {
                 index = 0;
             }
-            replaceString += "Uref                 " + boundaryCondition.VrefTop[index].ToString() + ";\n";
-            replaceString += "Zref                 " + boundaryCondition.HrefTop.ToString() + ";\n";
-            replaceString += "z0                   uniform " + boundaryCondition.z0[index].ToString() + ";\n";
+            replaceString += "Uref                 " + boundaryCondition.VrefTop[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            replaceString += "Zref                 " + boundaryCondition.HrefTop.ToString(CultureInfo.InvariantCulture) + ";\n";
+            replaceString += "z0                   uniform " + boundaryCondition.z0[index].ToString(CultureInfo.InvariantCulture) + ";\n";
             // flowDir is written as given and not normalized here, unlike boundaryU.
-            replaceString += "flowDir              (" + dir.Direction.X.ToString() + " " + dir.Direction.Y.ToString() + " " + dir.Direction.Z.ToString() + ");\n";
+            replaceString += "flowDir              (" + dir.Direction.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Direction.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Direction.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
             replaceString += "zDir                 (0 0 1);\n";
             replaceString += "zGround              uniform 0.03;\n";
-            replaceString += "turbulentKE          " + boundaryCondition.KineticEnergy[index].ToString() + ";\n";
+            replaceString += "turbulentKE          " + boundaryCondition.KineticEnergy[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
             dataOutput.Replace(searchString, replaceString);
 
@@ -486,8 +487,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             }
             replaceString += "flowVelocity         (0 0 0);\n";
             replaceString += "pressure             0;\n";
-            replaceString += "turbulentKE          " + boundaryCondition.KineticEnergy[index].ToString() + ";\n";
-            replaceString += "turbulentEpsilon     " + boundaryCondition.Epsilon[index].ToString() + ";\n";
+            replaceString += "turbulentKE          " + boundaryCondition.KineticEnergy[index].ToString(CultureInfo.InvariantCulture) + ";\n";
+            replaceString += "turbulentEpsilon     " + boundaryCondition.Epsilon[index].ToString(CultureInfo.InvariantCulture) + ";\n";
 
             dataOutput.Replace(searchString, replaceString);
 

@@ -1,6 +1,7 @@
 using CORE.Library.Geometries;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -38,10 +39,10 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 foreach (Vegetation veg in caseCompiled.Vegetations)
                 {
                     vegName = veg.Attributes.Name + "_" + veg.Attributes.Type;
-                    ladString = veg.Attributes.WinterLAD.ToString();
+                    ladString = veg.Attributes.WinterLAD.ToString(CultureInfo.InvariantCulture);
                     if (caseCompiled.Domain.Settings.IsSummerVegetation == true)
                     {
-                        ladString = veg.Attributes.SummerLAD.ToString();
+                        ladString = veg.Attributes.SummerLAD.ToString(CultureInfo.InvariantCulture);
                     }
                     // The drag coordinate system follows the wind direction at index. e2 is that
                     // direction crossed with the vertical, giving the horizontal axis across the
@@ -109,8 +110,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         replaceString += "            coordinateRotation\n";
                         replaceString += "            {\n";
                         replaceString += "                type  axesRotation;\n";
-                        replaceString += "                e1    (" + dir.X.ToString() + " " + dir.Y.ToString() + " " + dir.Z.ToString() + ");\n";
-                        replaceString += "                e2    (" + crossDir.X.ToString() + " " + crossDir.Y.ToString() + " " + crossDir.Z.ToString() + ");\n";
+                        replaceString += "                e1    (" + dir.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
+                        replaceString += "                e2    (" + crossDir.X.ToString(CultureInfo.InvariantCulture) + " " + crossDir.Y.ToString(CultureInfo.InvariantCulture) + " " + crossDir.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
                         replaceString += "            }\n";
                         replaceString += "        }\n";
                         replaceString += "    }\n";
@@ -227,9 +228,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     replaceString += "        cellZone             " + geoName + ";\n";
                     replaceString += "        active               on;\n";
                     replaceString += "        nonRotatingPatches   ();\n";
-                    replaceString += "        origin               (" + correctedOrigin.X.ToString() + " " + correctedOrigin.Y.ToString() + " " + correctedOrigin.Z.ToString() + "); \n";
-                    replaceString += "        axis                 (" + vector.X.ToString() + " " + vector.Y.ToString() + " " + vector.Z.ToString() + "); \n";
-                    replaceString += "        omega constant       " + speed.ToString() + ";\n";
+                    replaceString += "        origin               (" + correctedOrigin.X.ToString(CultureInfo.InvariantCulture) + " " + correctedOrigin.Y.ToString(CultureInfo.InvariantCulture) + " " + correctedOrigin.Z.ToString(CultureInfo.InvariantCulture) + "); \n";
+                    replaceString += "        axis                 (" + vector.X.ToString(CultureInfo.InvariantCulture) + " " + vector.Y.ToString(CultureInfo.InvariantCulture) + " " + vector.Z.ToString(CultureInfo.InvariantCulture) + "); \n";
+                    replaceString += "        omega constant       " + speed.ToString(CultureInfo.InvariantCulture) + ";\n";
                     replaceString += "}\n";
                     replaceString += "\n";
                     count += 1;
@@ -269,7 +270,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 foreach (KeyValuePair<Vertex, double[]> row in profile)
                 {
                     v = row.Key + moveVector;
-                    replaceString += "(" + v.X.ToString() + " " + v.Y.ToString() + " " + v.Z.ToString() + ")\n";
+                    replaceString += "(" + v.X.ToString(CultureInfo.InvariantCulture) + " " + v.Y.ToString(CultureInfo.InvariantCulture) + " " + v.Z.ToString(CultureInfo.InvariantCulture) + ")\n";
                 }
                 // count sums the sample points across all profiles and replaces xCount, the list
                 // length the template declares. It must equal the number of rows written.
@@ -319,7 +320,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     windDirection = dir.Direction;
                     windDirection.Normalize();
                     windDirection = windDirection * v;
-                    replaceString += "(" + windDirection.X.ToString() + " " + windDirection.Y.ToString() + " " + windDirection.Z.ToString() + ")\n";
+                    replaceString += "(" + windDirection.X.ToString(CultureInfo.InvariantCulture) + " " + windDirection.Y.ToString(CultureInfo.InvariantCulture) + " " + windDirection.Z.ToString(CultureInfo.InvariantCulture) + ")\n";
                 }
                 count += profile.Count();
             }
@@ -362,7 +363,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     // Column 2 of each profile row holds k, and column 3 holds epsilon in
                     // boundaryEpsilon.
                     v = row.Value[2];
-                    replaceString += v.ToString() + "\n";
+                    replaceString += v.ToString(CultureInfo.InvariantCulture) + "\n";
                 }
                 count += profile.Count();
             }
@@ -403,7 +404,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 foreach (KeyValuePair<Vertex, double[]> row in profile)
                 {
                     v = row.Value[3];
-                    replaceString += v.ToString() + "\n";
+                    replaceString += v.ToString(CultureInfo.InvariantCulture) + "\n";
                 }
                 count += profile.Count();
             }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System;
@@ -47,14 +48,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             // Exactly eight vertices are emitted, indices 0 to 7, as blockMesh's hex block needs.
             // A domain with fewer vertices throws IndexOutOfRange here. The last line has no
             // newline, because the template supplies one after the placeholder.
-            verticesLines.Add("        (" + baseVertices[0].X.ToString() + "  " + baseVertices[0].Y.ToString() + "  " + baseVertices[0].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[1].X.ToString() + "  " + baseVertices[1].Y.ToString() + "  " + baseVertices[1].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[2].X.ToString() + "  " + baseVertices[2].Y.ToString() + "  " + baseVertices[2].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[3].X.ToString() + "  " + baseVertices[3].Y.ToString() + "  " + baseVertices[3].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[4].X.ToString() + "  " + baseVertices[4].Y.ToString() + "  " + baseVertices[4].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[5].X.ToString() + "  " + baseVertices[5].Y.ToString() + "  " + baseVertices[5].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[6].X.ToString() + "  " + baseVertices[6].Y.ToString() + "  " + baseVertices[6].Z.ToString() + ")\n");
-            verticesLines.Add("        (" + baseVertices[7].X.ToString() + "  " + baseVertices[7].Y.ToString() + "  " + baseVertices[7].Z.ToString() + ")");
+            verticesLines.Add("        (" + baseVertices[0].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[0].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[0].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[1].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[1].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[1].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[2].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[2].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[2].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[3].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[3].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[3].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[4].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[4].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[4].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[5].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[5].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[5].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[6].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[6].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[6].Z.ToString(CultureInfo.InvariantCulture) + ")\n");
+            verticesLines.Add("        (" + baseVertices[7].X.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[7].Y.ToString(CultureInfo.InvariantCulture) + "  " + baseVertices[7].Z.ToString(CultureInfo.InvariantCulture) + ")");
             stringBuilder = new StringBuilder();
             foreach (string s in verticesLines)
             {
@@ -76,7 +77,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             toFind = "XX YY ZZ";
             // The counts are written in X, Y, Z order into the "XX YY ZZ" slot of the hex block's
             // cell-count triple.
-            toReplace = lengthInX.ToString() + " " + lengthInY.ToString() + " " + lengthInZ.ToString();
+            toReplace = lengthInX.ToString(CultureInfo.InvariantCulture) + " " + lengthInY.ToString(CultureInfo.InvariantCulture) + " " + lengthInZ.ToString(CultureInfo.InvariantCulture);
 
             contents = contents.Replace(toFind, toReplace);
             
@@ -107,19 +108,19 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             contents = contents.Replace(toFind, toReplace);
 
             //endTime
-            nn = caseCompiled.SolverSettings.EndTime.ToString();
+            nn = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
             toFind = "endTime         2000;";
             toReplace = "endTime         " + nn + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //deltaT
-            nn = caseCompiled.SolverSettings.DeltaT.ToString();
+            nn = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
             toFind = "deltaT          1;";
             toReplace = "deltaT          " + nn + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //writeInterval
-            nn = caseCompiled.SolverSettings.WriteInterval.ToString();
+            nn = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
             toFind = "writeInterval   100;";
             toReplace = "writeInterval   " + nn + ";";
             contents = contents.Replace(toFind, toReplace);
@@ -335,7 +336,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         {
                             vertex = geo.ProbeList[i];
                             vertex = vertex + caseCompiled.Domain.Geometry.MoveVector;
-                            lines.Add("           ( " + vertex.X.ToString() + "  " + vertex.Y.ToString() + "  " + vertex.Z.ToString() + ")\n");
+                            lines.Add("           ( " + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ")\n");
                         }
                     }
                 }
@@ -478,8 +479,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     listOfLines.Add("    " + name + "\n");
                     listOfLines.Add("    {\n");
                     listOfLines.Add("        type searchableBox;\n");
-                    listOfLines.Add("        min (" + min.X.ToString() + "  " + min.Y.ToString() + "  " + min.Z.ToString() + ");\n");
-                    listOfLines.Add("        max (" + max.X.ToString() + "  " + max.Y.ToString() + "  " + max.Z.ToString() + ");\n");
+                    listOfLines.Add("        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                    listOfLines.Add("        max (" + max.X.ToString(CultureInfo.InvariantCulture) + "  " + max.Y.ToString(CultureInfo.InvariantCulture) + "  " + max.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                     listOfLines.Add("    }\n");
                     listOfLines.Add("\n");
                 }
@@ -636,7 +637,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     }
                     else if(mode == Utilities.RefinementMode.distance)
                     {
-                        listOfLines.Add("            levels ((" + refinementLevelDefault.ToString() + " " + distanceForMinLevel.ToString() + ") (" + refinementLevelMaxDefault.ToString() + " " + distanceForMaxLevel.ToString() + "));\n");
+                        listOfLines.Add("            levels ((" + refinementLevelDefault.ToString() + " " + distanceForMinLevel.ToString(CultureInfo.InvariantCulture) + ") (" + refinementLevelMaxDefault.ToString() + " " + distanceForMaxLevel.ToString(CultureInfo.InvariantCulture) + "));\n");
                     }
                     listOfLines.Add("        }\n");
                     listOfLines.Add("\n");
@@ -716,7 +717,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 
             //Location in Mesh
             toFind = "    locationInMesh (0.5   0.5   99.0);";
-            toReplace = "    locationInMesh (" + pointInDomain.X.ToString() + "  " + pointInDomain.Y.ToString() + "  " + pointInDomain.Z.ToString() + ");";
+            toReplace = "    locationInMesh (" + pointInDomain.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInDomain.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInDomain.Z.ToString(CultureInfo.InvariantCulture) + ");";
             contents = contents.Replace(toFind, toReplace);
 
             // The layer count is 5, or 3 at low resolution. Every included surface and the Bottom
@@ -881,7 +882,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         {
                             vertex = geo.AnalysisPoints[i];
                             vertex = vertex + caseCompiled.Domain.Geometry.MoveVector;
-                            listOfLines.Add("           ( " + vertex.X.ToString() + "  " + vertex.Y.ToString() + "  " + vertex.Z.ToString() + ")\n");
+                            listOfLines.Add("           ( " + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ")\n");
                         }
                         listOfLines.Add("        );\n");
                         listOfLines.Add("    }\n");
@@ -992,8 +993,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                             listOfLines.Add("        planeType\t    pointAndNormal;\n");
                             listOfLines.Add("        pointAndNormalDict\n");
                             listOfLines.Add("        {\n");
-                            listOfLines.Add("        basePoint       (" + vertex.X.ToString() + "  " + vertex.Y.ToString() + "  " + vertex.Z.ToString() + ");\n");
-                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString() + "  " + p1.Normal.Y.ToString() + "  " + p1.Normal.Z.ToString() + ");\n");
+                            listOfLines.Add("        basePoint       (" + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             listOfLines.Add("        }\n");
                             listOfLines.Add("        interpolate     true;\n");
                             listOfLines.Add("        filtering       none;\n");
@@ -1022,8 +1023,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                             listOfLines.Add("        planeType\t    pointAndNormal;\n");
                             listOfLines.Add("        pointAndNormalDict\n");
                             listOfLines.Add("        {\n");
-                            listOfLines.Add("        basePoint       (" + vertex.X.ToString() + "  " + vertex.Y.ToString() + "  " + vertex.Z.ToString() + ");\n");
-                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString() + "  " + p1.Normal.Y.ToString() + "  " + p1.Normal.Z.ToString() + ");\n");
+                            listOfLines.Add("        basePoint       (" + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             listOfLines.Add("        }\n");
                             listOfLines.Add("        interpolate     true;\n");
                             listOfLines.Add("        filtering       none;\n");
@@ -1054,8 +1055,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                             listOfLines.Add("        planeType\t    pointAndNormal;\n");
                             listOfLines.Add("        pointAndNormalDict\n");
                             listOfLines.Add("        {\n");
-                            listOfLines.Add("        basePoint       (" + vertex.X.ToString() + "  " + vertex.Y.ToString() + "  " + vertex.Z.ToString() + ");\n");
-                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString() + "  " + p1.Normal.Y.ToString() + "  " + p1.Normal.Z.ToString() + ");\n");
+                            listOfLines.Add("        basePoint       (" + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             listOfLines.Add("        }\n");
                             listOfLines.Add("        interpolate     true;\n");
                             listOfLines.Add("        filtering       none;\n");
@@ -1135,7 +1136,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                                 listOfLines.Add("        type            patchInternalField;\n");
                                 listOfLines.Add("        patches         (" + names + ");\n");
                                 listOfLines.Add("        offsetMode      uniform;\n");
-                                listOfLines.Add("        offset          (" + offsetVector.X.ToString() + " " + offsetVector.Y.ToString() + " " + offsetVector.Z.ToString() + ");\n");
+                                listOfLines.Add("        offset          (" + offsetVector.X.ToString(CultureInfo.InvariantCulture) + " " + offsetVector.Y.ToString(CultureInfo.InvariantCulture) + " " + offsetVector.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                                 listOfLines.Add("        interpolate     true;\n");
                                 listOfLines.Add("        triangulate     true;\n");
                                 listOfLines.Add("    }\n");
@@ -1216,7 +1217,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         {
                             vertex = geo.StreamlinePoints[index][j];
                             vertex = vertex + caseCompiled.Domain.Geometry.MoveVector;
-                            listOfLines.Add("        (" + vertex.X.ToString() + " " + vertex.Y.ToString() + " " + vertex.Z.ToString() + ")\n");
+                            listOfLines.Add("        (" + vertex.X.ToString(CultureInfo.InvariantCulture) + " " + vertex.Y.ToString(CultureInfo.InvariantCulture) + " " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ")\n");
                         }
                     }
                 }
@@ -1277,7 +1278,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         listOfLines.Add("            useSurfaceOrientation  false;\n");
                         // outsidePoints tells surfaceToCell which side of the vegetation surface
                         // is the outside. Cut and inside cells form the porous set.
-                        listOfLines.Add("            outsidePoints          ((" + p.X.ToString() + " " + p.Y.ToString() + " " + p.Z.ToString() + "));\n");
+                        listOfLines.Add("            outsidePoints          ((" + p.X.ToString(CultureInfo.InvariantCulture) + " " + p.Y.ToString(CultureInfo.InvariantCulture) + " " + p.Z.ToString(CultureInfo.InvariantCulture) + "));\n");
                         listOfLines.Add("            includeCut             true;\n");
                         listOfLines.Add("            includeInside          true;\n");
                         listOfLines.Add("            includeOutside         false;\n");
