@@ -102,9 +102,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                 geometryName = geo.Attributes.Name;
                 if (!geometryName.Contains(exiPropExclude))
                 {
-                    // wallRoughness is only set for rough-wall surfaces and keeps its value
-                    // between loop passes, so a smooth surface after a rough one reuses the
-                    // earlier roughness, and one before any rough surface gets an empty z0.
+                    // Each surface starts smooth, z0 0; only rough-wall surfaces take their own
+                    // roughness.
+                    wallRoughness = "0";
                     if (geo.Attributes.BoundaryType.Type == Utilities.BoundaryType.atmRoughWallFunction)
                     {
                         wallRoughness = geo.Attributes.BoundaryType.WallRoughness.ToString(CultureInfo.InvariantCulture);

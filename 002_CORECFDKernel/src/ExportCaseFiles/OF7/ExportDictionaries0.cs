@@ -132,6 +132,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
                 if (!geomName.Contains(exiPropExclude))  // IF geometry Name does not have the ExportPropOption as a flag do not put in dictionary.
                 {
+                    wallRoughness = "0"; // Smooth unless an Atm boundary
                     if (g.Attributes.BoundaryType.Type == Utilities.BoundaryType.atmRoughWallFunction) // Atm boundary
                     {
                         wallRoughness = g.Attributes.BoundaryType.WallRoughness.ToString(CultureInfo.InvariantCulture);

@@ -144,15 +144,15 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             searchString = "    //...insert all Geometry Names here...";
             replaceString = "";
             string geoName = "";
-            // z0Value is declared outside the loop and only set for rough walls or the renamed
-            // Ground case. Any other wall patch reuses the previous geometry's roughness, or an
-            // empty string for the first one.
+            // z0Value is reset to 0, a smooth wall, for every geometry and set otherwise only for
+            // rough walls or the renamed Ground case.
             string z0Value = "";
             foreach (Geometry geo in caseCompiled.Geometries)
             {
                 geoName = geo.Attributes.Name;
                 if (!geoName.Contains(exiPropExclude))
                 {
+                    z0Value = "0";
                     if (geo.Attributes.BoundaryType.Type == Utilities.BoundaryType.atmRoughWallFunction)
                     {
                         z0Value = geo.Attributes.BoundaryType.WallRoughness.ToString(CultureInfo.InvariantCulture);
