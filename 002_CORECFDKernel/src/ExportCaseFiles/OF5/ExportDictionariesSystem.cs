@@ -445,8 +445,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     enu += "            mode " + mode.ToString() + ";" + "\n";
 
                     // Inside and outside modes write a single level pair (min max). Distance mode
-                    // writes distance-level pairs ordered as (level distance), taken from the Min
-                    // and Max fields. Any other mode writes a block with no levels line.
+                    // writes (distance level) pairs, the max level at its distance first, so the
+                    // distances rise as the levels fall. Any other mode writes a block with no
+                    // levels line.
                     if (mode == Utilities.RefinementMode.inside || mode == Utilities.RefinementMode.outside)
                     {
                         //levels ((1E15 4)); 
@@ -455,7 +456,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     else if (mode == Utilities.RefinementMode.distance)
                     {
                         //levels ((200.0 2) (500.0 1)); 
-                        enu += "            levels ((" + boxMinLevel.ToString() + " " + boxMinDist.ToString(CultureInfo.InvariantCulture) + ") (" + boxMaxLevel.ToString() + " " + boxMaxDist.ToString(CultureInfo.InvariantCulture) + "));" + "\n";
+                        enu += "            levels ((" + boxMaxDist.ToString(CultureInfo.InvariantCulture) + " " + boxMaxLevel.ToString() + ") (" + boxMinDist.ToString(CultureInfo.InvariantCulture) + " " + boxMinLevel.ToString() + "));" + "\n";
                     }
 
                     enu += "        }" + "\n";

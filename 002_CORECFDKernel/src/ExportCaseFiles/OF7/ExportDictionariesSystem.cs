@@ -395,16 +395,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     rows.Add("        {\n");
                     rows.Add("            mode " + refinementMode.ToString() + ";\n");
 
-                    // Inside and outside modes take one level pair. Distance mode writes the
-                    // minimum level at distMin and the maximum level at distMax. Any other mode
-                    // gets a mode line but no levels.
+                    // Inside and outside modes take one level pair. Distance mode writes
+                    // (distance level) pairs, the maximum level at distMax first and the minimum
+                    // level at distMin after it. Any other mode gets a mode line but no levels.
                     if (refinementMode == Utilities.RefinementMode.inside || refinementMode == Utilities.RefinementMode.outside)
                     {
                         rows.Add("            levels ((" + level2 + " " + level3 + "));\n");
                     }
                     else if (refinementMode == Utilities.RefinementMode.distance)
                     {
-                        rows.Add("            levels ((" + level2 + " " + distMin.ToString(CultureInfo.InvariantCulture) + ") (" + level3 + " " + distMax.ToString(CultureInfo.InvariantCulture) + "));\n");
+                        rows.Add("            levels ((" + distMax.ToString(CultureInfo.InvariantCulture) + " " + level3 + ") (" + distMin.ToString(CultureInfo.InvariantCulture) + " " + level2 + "));\n");
                     }
 
                     rows.Add("        }\n");

@@ -621,7 +621,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     name = r.Name;
 
                     // Box settings come from each RefinementInfo. In distance mode, the pairs are
-                    // written as (level distance), in the order in which they appear here.
+                    // written as (distance level), the max level first, so distances rise.
                     refinementLevelDefault = r.RefinementInfo.MinRefinementLevel;
                     refinementLevelMaxDefault = r.RefinementInfo.MaxRefinementLevel;
                     distanceForMinLevel = r.RefinementInfo.DistanceForMinLevel;
@@ -637,7 +637,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     }
                     else if(mode == Utilities.RefinementMode.distance)
                     {
-                        listOfLines.Add("            levels ((" + refinementLevelDefault.ToString() + " " + distanceForMinLevel.ToString(CultureInfo.InvariantCulture) + ") (" + refinementLevelMaxDefault.ToString() + " " + distanceForMaxLevel.ToString(CultureInfo.InvariantCulture) + "));\n");
+                        listOfLines.Add("            levels ((" + distanceForMaxLevel.ToString(CultureInfo.InvariantCulture) + " " + refinementLevelMaxDefault.ToString() + ") (" + distanceForMinLevel.ToString(CultureInfo.InvariantCulture) + " " + refinementLevelDefault.ToString() + "));\n");
                     }
                     listOfLines.Add("        }\n");
                     listOfLines.Add("\n");
