@@ -350,6 +350,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     continue;
                 }
 
+                ruleOfThreeLevel = 3;
                 if (geom.Attributes.Type.Contains("Existing") || geom.Attributes.Type.Contains("Proposed") || geom.Attributes.Type.Contains("Context"))
                 {
                     ruleOfThreeLevel = 4;

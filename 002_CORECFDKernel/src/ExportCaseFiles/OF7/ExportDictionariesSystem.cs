@@ -302,6 +302,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
                 if (!name1.Contains(exiPropExclude))
                 {
+                    level = 3;
                     if (geometry.Attributes.Type.Contains(Utilities.TypeNames[0]) ||
                     geometry.Attributes.Type.Contains(Utilities.TypeNames[1]) ||
                     geometry.Attributes.Type.Contains(Utilities.TypeNames[2]))
