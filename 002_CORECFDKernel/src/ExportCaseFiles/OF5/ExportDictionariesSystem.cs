@@ -727,7 +727,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     surf = pp.Name;
 
                     //add field
-                    if (!fields.Contains(pp.Field))
+                    if (!fields.Split('\n').Contains(pp.Field))
                     {
                         fields = fields + pp.Field + "\n";
                     }
@@ -837,7 +837,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     surf = pp.Name;
 
                     //add field
-                    if (!fields.Contains(pp.Field))
+                    if (!fields.Split('\n').Contains(pp.Field))
                     {
                         fields = fields + pp.Field + "\n";
                     }

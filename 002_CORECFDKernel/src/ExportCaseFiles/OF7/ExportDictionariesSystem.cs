@@ -652,9 +652,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                 {
                     postProcessorName = postProcessingGeometry.Name;
 
-                    // Fields are de-duplicated by substring, so a field whose name is contained in
-                    // an already listed name is never added.
-                    if (!fields.Contains(postProcessingGeometry.Field))
+                    // Fields are de-duplicated by whole line, one name per line.
+                    if (!fields.Split('\n').Contains(postProcessingGeometry.Field))
                     {
                         fields = fields + postProcessingGeometry.Field + "\n";
                     }
@@ -771,7 +770,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                 {
                     postProcessorName = postProcessingGeometry.Name;
 
-                    if (!fields.Contains(postProcessingGeometry.Field))
+                    if (!fields.Split('\n').Contains(postProcessingGeometry.Field))
                     {
                         fields = fields + postProcessingGeometry.Field + "\n";
                     }

@@ -957,10 +957,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 {
                     name = geo.Name;
 
-                    // Fields are collected once each, one per line. Contains checks for a
-                    // substring, so a field whose name is part of an already listed field is
-                    // skipped.
-                    if (field.Contains(geo.Field))
+                    // Fields are collected once each, one per line, compared line by line.
+                    if (field.Split('\n').Contains(geo.Field))
                     {
 
                     }
@@ -1070,7 +1068,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 {
                     name = geo.Name;
 
-                    if (field.Contains(geo.Field))
+                    if (field.Split('\n').Contains(geo.Field))
                     {
 
                     }
