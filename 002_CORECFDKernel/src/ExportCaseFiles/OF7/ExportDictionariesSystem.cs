@@ -776,9 +776,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     }
 
                     // Every geometry whose Type contains Surface is matched. With zero offset, one
-                    // patch entry is written per geometry, and all entries share
-                    // postProcessorName. With a non-zero offset, all patches go into a single
-                    // patchInternalField entry that is moved along OffsetDirection times Offset.
+                    // patch entry is written per geometry, named postProcessorName_<patch>. With a
+                    // non-zero offset, all patches go into a single patchInternalField entry that
+                    // is moved along OffsetDirection times Offset.
                     if (postProcessingGeometry.Surface != "")
                     {
                         nr = 0;
@@ -814,7 +814,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                                 string[] names = name1.Split(' ');
                                 for (int l = 0; l < names.Length; l++)
                                 {
-                                    rows.Add(postProcessorName + "\n");
+                                    rows.Add(postProcessorName + "_" + names[l] + "\n");
                                     rows.Add("    {\n");
                                     rows.Add("        type            patch;\n");
                                     rows.Add("        patches         (" + names[l] + ");\n");

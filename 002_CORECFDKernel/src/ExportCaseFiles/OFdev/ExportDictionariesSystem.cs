@@ -1108,15 +1108,15 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         {
                             
 
-                            // At zero offset, one patch entry is written per matched surface, and
-                            // all of them share the same name.
+                            // At zero offset, one patch entry is written per matched surface,
+                            // named after the post-processor and the surface.
                             if (geo.Offset == 0.0)
                             {
                                 allNames = names.Split(' ');
                                 foreach (string nn in allNames)
                                 {
 
-                                    listOfLines.Add(name + "\n");
+                                    listOfLines.Add(name + "_" + nn + "\n");
                                     listOfLines.Add("    {\n");
                                     listOfLines.Add("        type            patch;\n");
                                     listOfLines.Add("        patches         (" + nn + ");\n");
