@@ -182,7 +182,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 }
             }
 
-            if (caseCompiled.SolverSettings.TurbulenceModel == Utilities.TurbulenceModel.kOmegaSST)
+            if (!isKEpsilon && caseCompiled.SolverSettings.TurbulenceModel == Utilities.TurbulenceModel.kOmegaSST)
             {
                 searchString = "kEpsilon;  //kEpsilonLopesdaCosta;";
                 replaceString = "kOmegaSST;";
