@@ -2,6 +2,8 @@ using System;
 using CORE.Library;
 using CORE.Library.Geometries;
 using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json;
 
@@ -27,12 +29,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
                         caseComp = (CaseCompiled)serializer.Deserialize(file, typeof(CaseCompiled));
                     }
                 }
-                else //use default binary serialisation
+                else //use default binary serialisation, bound to the types a case is made of
                 {
-                    var formatter = new BinaryFormatter();
-                    Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None);
-                    caseComp = (CaseCompiled)formatter.Deserialize(stream);
-                    stream.Close();
+                    var formatter = new BinaryFormatter { Binder = new CaseTypesBinder() };
+                    using (Stream stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.None))
+                    {
+                        caseComp = (CaseCompiled)formatter.Deserialize(stream);
+                    }
                 }
             }
             catch
@@ -41,6 +44,44 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
             }
 
             return caseComp;
+        }
+
+        /// <summary>
+        /// Binds only the types a case is made of: the kernel's and the geometry library's own types,
+        /// colours, and lists, dictionaries and tuples of them. Any other type stops the read before
+        /// an object of it is made.
+        /// </summary>
+        private class CaseTypesBinder : SerializationBinder
+        {
+            private static readonly string[] Generics =
+            {
+                "System.Collections.Generic.List`1", "System.Collections.Generic.Dictionary`2", "System.Collections.Generic.KeyValuePair`2",
+                "System.Collections.Generic.GenericEqualityComparer`1", "System.Collections.Generic.ObjectEqualityComparer`1", "System.Tuple`2"
+            };
+
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsCaseType(type))
+                {
+                    throw new SerializationException(string.Format("Not a type of a case: {0}", typeName));
+                }
+                return type;
+            }
+
+            private static bool IsCaseType(Type type)
+            {
+                if (type.IsArray)
+                {
+                    return IsCaseType(type.GetElementType());
+                }
+                if (type.IsGenericType)
+                {
+                    return Generics.Contains(type.GetGenericTypeDefinition().FullName) && type.GetGenericArguments().All(IsCaseType);
+                }
+                return type.IsPrimitive || type == typeof(string) || type == typeof(System.Drawing.Color)
+                    || type.Assembly == typeof(CaseCompiled).Assembly || type.Assembly == typeof(Vertex).Assembly;
+            }
         }
     }
 
