@@ -143,13 +143,12 @@ namespace CORE.CFD.Kernel.ExportCaseFiles
                     // writes no dictionaries and leaves result as it was.
                     if(caseCompiled.SolverSettings.OFversion == 5)
                     {
-                        // result is overwritten on every pass, so the value left after the loop is
-                        // the one from the last wind direction.
-                        result = OF5Export(caseCompiled, windDirection, i, exiPropExclude, caseFolder);
+                        // A failed wind direction keeps result false, whatever the later ones give.
+                        result &= OF5Export(caseCompiled, windDirection, i, exiPropExclude, caseFolder);
                     }
                     else if(caseCompiled.SolverSettings.OFversion == 7)
                     {
-                        result = OFdevExport(caseCompiled, windDirection, i, exiPropExclude, caseFolder);
+                        result &= OFdevExport(caseCompiled, windDirection, i, exiPropExclude, caseFolder);
                     }
                 }
             }
