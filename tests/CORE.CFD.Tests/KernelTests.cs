@@ -5,6 +5,8 @@ using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
 using CORE.CFD.Kernel;
 using CORE.CFD.Kernel.Colour;
@@ -155,7 +157,7 @@ namespace CORE.CFD.Tests
             inlet.z0 = new List<double> { 0.03, 0.3 };
             inlet.SetDirectional_z0(c.Domain.Height, c.Domain.Settings.WindDirections);
 
-            string folder = TestModel.Export(c);
+            string folder = OpenFoamExportTests.WithDecimalComma(() => TestModel.Export(c));
 
             Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "NuadaCFD"), Path.GetDirectoryName(folder));
             Assert.Matches(@"^\d{6}_\d{4}_CFD_1-Test_PROP_Medium_SummerVEG$", Path.GetFileName(folder));
@@ -439,6 +441,25 @@ namespace CORE.CFD.Tests
             Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(c), Newtonsoft.Json.JsonConvert.SerializeObject(back));
             back.Geometries = c.Geometries; back.Vegetations = c.Vegetations; back.AdditionalScenarios = c.AdditionalScenarios;
             TestModel.Export(back);
+
+            // A binary case file reads back too; one holding a type of another kind is refused before any of its code runs.
+            string binary = Path.ChangeExtension(json, ".bin");
+            using (Stream stream = File.Create(binary)) { new BinaryFormatter().Serialize(stream, c); }
+            Assert.Equal(Newtonsoft.Json.JsonConvert.SerializeObject(c), Newtonsoft.Json.JsonConvert.SerializeObject(ImportCFD.Deserialise(binary)));
+            using (Stream stream = File.Create(binary)) { new BinaryFormatter().Serialize(stream, new NotACase()); }
+            Assert.Throws<Exception>(() => ImportCFD.Deserialise(binary));
+            Assert.False(NotACase.Read);
+        }
+
+        [Serializable]
+        private class NotACase : IDeserializationCallback
+        {
+            public static bool Read;
+
+            public void OnDeserialization(object sender)
+            {
+                Read = true;
+            }
         }
     }
 }

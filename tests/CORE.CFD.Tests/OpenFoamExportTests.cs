@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -7,6 +9,7 @@ using CORE.CFD.Kernel;
 using CORE.Library.Geometries;
 using Xunit;
 using static CORE.CFD.Kernel.Utilities;
+using OF7 = CORE.CFD.Kernel.ExportCaseFiles.OF7;
 
 namespace CORE.CFD.Tests
 {
@@ -28,12 +31,13 @@ namespace CORE.CFD.Tests
                 "Ground", 1.5, new Vector(0, 0, 1));
             Assert.True(comfort.Calculate(caseCompiled, caseCompiled.PostProcessors.Count));
             caseCompiled.PostProcessors.Add(comfort);
+            AddLessTravelledInputs(caseCompiled);
             DomainABLGeometry domain = caseCompiled.Domain.Geometry;
             Vector move = domain.MoveVector;
             Func<Vertex, string> point = v => (v.X + move.X) + "  " + (v.Y + move.Y) + "  " + (v.Z + move.Z);
             string[][] corners = domain.Domains.Select(box => box.Vertices.Select(v => "(" + point(v) + ")").ToArray()).ToArray();
 
-            string folder = TestModel.Export(caseCompiled);
+            string folder = WithDecimalComma(() => TestModel.Export(caseCompiled));
             Assert.Equal(4, comfort.AnalysisPoints.Count);
 
             string[] files =
@@ -86,6 +90,13 @@ namespace CORE.CFD.Tests
                 Assert.Contains(comfort.Name + "\n    {\n        type    points;\n        ordered false;\n        axis    xyz;\n        points  (\n"
                     + string.Concat(comfort.AnalysisPoints.Select(v => "           ( " + point(v) + ")\n")) + "        );", read("system/sets"));
                 Assert.Matches(@"cuttingPlane1_Z_000\s*\{\s*type\s+cuttingPlane;[^}]*basePoint\s+\(\S+  \S+  2\);", read("system/surfaces"));
+
+                AssertLessTravelledInputs(read, direction, version == 5 ? 3 : 4, version == 5 ? "f    f (1.6 1.6 1.6);" : "Sigma  1.6;");
+                if (version == 7)
+                {
+                    // The k-epsilon variant keeps the template's model whatever the case's model.
+                    Assert.Contains("RASModel        kEpsilon;", read("constant/turbulenceProperties.kEpsilon"));
+                }
             }
             if (version == 7)
             {
@@ -108,7 +119,7 @@ namespace CORE.CFD.Tests
             };
             DomainABL domain = DomainABL.CreateFromGeometry(geometries, settings, inlet, null, null);
 
-            string folder = TestModel.Export(new CaseCompiled(geometries, domain, new SolverSettings(Solver.simpleFoam, 7), "1-Terrain", null, null, null));
+            string folder = WithDecimalComma(() => TestModel.Export(new CaseCompiled(geometries, domain, new SolverSettings(Solver.simpleFoam, 7), "1-Terrain", null, null, null)));
 
             // The east wind's profiles, columns along its inlet face: their points and their k, in the same order.
             var rows = domain.BoundaryConditions[0].InletProfiles[1].SelectMany(profile => profile).ToList();
@@ -121,6 +132,90 @@ namespace CORE.CFD.Tests
             Assert.True(File.Exists(Path.Combine(data, "0", "U")) && File.Exists(Path.Combine(data, "0", "epsilon")));
             Assert.Contains("    Inlet\n    {\n        type            timeVaryingMappedFixedValue;",
                 File.ReadAllText(Path.Combine(folder, "090", "0", "U")));
+        }
+
+        /// <summary>
+        /// The OpenFOAM 7 writers, which the export does not route to, make the same of those inputs.
+        /// </summary>
+        [Fact]
+        public void OpenFoam7WritersTakeTheLessTravelledInputsAsTheOthers()
+        {
+            CaseCompiled caseCompiled = TestModel.Case(Solver.simpleFoam, 7);
+            AddLessTravelledInputs(caseCompiled);
+            WindDirection direction = caseCompiled.Domain.Settings.WindDirections[1];
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            foreach (string sub in new[] { "0", "constant", "system" })
+            {
+                Directory.CreateDirectory(Path.Combine(folder, sub));
+            }
+            Func<string, string> at = sub => Path.Combine(folder, sub);
+
+            Assert.True(WithDecimalComma(() => OF7.ExportDictionaries0.nut(caseCompiled, "Existing", at("0"))
+                && OF7.ExportDictionaries0.ABLConditions(caseCompiled, direction, 1, at("0"))
+                && OF7.ExportDictionariesConstant.fvOptions(caseCompiled, 1, at("constant"))
+                && OF7.ExportDictionariesSystem.snappyHexMeshDict(caseCompiled, 1, "Existing", at("system"))
+                && OF7.ExportDictionariesSystem.surfaces(caseCompiled, 1, at("system"))));
+
+            Func<string, string> read = name => File.ReadAllText(Path.Combine(folder, name));
+            AssertLessTravelledInputs(read, direction, 3, "Sigma  1.6;");
+            Assert.Contains("flowDir              (" + direction.Direction.X + " " + direction.Direction.Y + " " + direction.Direction.Z + ");",
+                read("0/ABLConditions"));
+        }
+
+        /// <summary>Runs the export with a culture whose decimal separator is a comma.</summary>
+        internal static T WithDecimalComma<T>(Func<T> run)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                return run();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        /// <summary>
+        /// Inputs that reach the writers' less travelled lines: the context as a second proposed layer that is a smooth wall,
+        /// the second region refined by distance, both proposed layers sampled as surfaces, ahead of the cutting plane, for a
+        /// field whose name holds the plane's, and the k-omega SST model.
+        /// </summary>
+        private static void AddLessTravelledInputs(CaseCompiled caseCompiled)
+        {
+            caseCompiled.Geometries[1].Attributes = new GeometryAttributes("Context", "Proposed", 0.005, 4, 2, Color.White, Color.Gray, 25);
+            caseCompiled.Geometries[1].Attributes.BoundaryType.Type = BoundaryType.slip;
+            foreach (List<RefinementGeometry> regions in caseCompiled.Domain.Geometry.RefinementGeometries)
+            {
+                regions[1].RefinementInfo = new RefinementInfo(RefinementMode.distance, 2, 3, 2.5, 0.5);
+            }
+            var surface = new PostProcessingGeometry("extractSurface", PostProcessingType.SurfaceExtractResults, "Proposed", "UMean", 0, null);
+            surface.Calculate(caseCompiled, caseCompiled.PostProcessors.Count);
+            caseCompiled.PostProcessors.Insert(0, surface);
+            caseCompiled.SolverSettings.TurbulenceModel = TurbulenceModel.kOmegaSST;
+        }
+
+        private static void AssertLessTravelledInputs(Func<string, string> read, WindDirection direction, int groundEdgeLevel, string leafAreaDensity)
+        {
+            // The smooth wall takes no other layer's roughness; the rough ones keep theirs.
+            string nut = read("0/nut");
+            Assert.Contains("    Context\n    {\n        type            nutkAtmRoughWallFunction;\n        z0              uniform 0;", nut);
+            Assert.Contains("    Buildings\n    {\n        type            nutkAtmRoughWallFunction;\n        z0              uniform 0.001;", nut);
+            // Distance bands as (distance level), nearest first; the ground's edges at its own level.
+            string snappy = read("system/snappyHexMeshDict");
+            Assert.Contains("        RefinementGeometry1\n        {\n            mode distance;\n            levels ((0.5 3) (2.5 2));", snappy);
+            Assert.Contains("file \"Ground.eMesh\";\n       level " + groundEdgeLevel + ";", snappy);
+            // Both fields sampled, each surface under a name of its own.
+            string surfaces = read("system/surfaces");
+            Assert.Contains("(\nUMean\nU\n", surfaces);
+            string[] names = Regex.Matches(surfaces, @"^(\S+)\n    \{", RegexOptions.Multiline).Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(names.Distinct(), names);
+            // The vegetation's drag along this direction, with its leaf area density.
+            string fvOptions = read("constant/fvOptions");
+            Vector d = direction.Direction;
+            Assert.Contains("e1    (" + d.X + " " + d.Y + " " + d.Z + ");", fvOptions);
+            Assert.Contains(leafAreaDensity, fvOptions);
         }
     }
 }
