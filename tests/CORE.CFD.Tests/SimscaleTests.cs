@@ -197,6 +197,9 @@ namespace CORE.CFD.Tests
             Assert.False(Simscale_Launch.RunSimulation(l.Case, l.Specs, "no-such-project", l.SimIds, l.MaxRunTimes, l.Logs, l.CentralLogs,
                 out _, out string message));
             Assert.Equal("Simscale ERROR : Error calling CreateSimulationRun : Project no-such-project was not found", message);
+            // An error text with a message but no severity or code line.
+            Assert.Equal("Simscale  : Error calling GetProject : Forbidden",
+                SimscaleUtilities.FormatSimscaleError("Error calling GetProject: {\n  \"message\": \"Forbidden\"\n}"));
         }
 
         [Fact]

@@ -92,8 +92,9 @@ namespace CORE.CFD.Simscale.Utilities
                 //Also, this is more of a user experience type thing
 
                 List<string> messages = lines.Where(s => s.Contains("message")).ToList();
-                string severity = lines.FirstOrDefault(s => s.Contains("severity"));
-                string code = lines.FirstOrDefault(s => s.Contains("code"));
+                // A text without a "severity" or "code" line gives an empty severity or code.
+                string severity = lines.FirstOrDefault(s => s.Contains("severity")) ?? "";
+                string code = lines.FirstOrDefault(s => s.Contains("code")) ?? "";
 
                 // The heading is the first line up to its first colon, for example "Error calling
                 // X: {" becomes "Error calling X".
@@ -112,8 +113,6 @@ namespace CORE.CFD.Simscale.Utilities
                     message += " : " + temp;
                 }
 
-                // A "message" field without "severity" or "code" lines makes this throw, because
-                // FirstOrDefault returns null.
                 lines = severity.Split(':');
                 severity = lines[lines.Length - 1];
                 severity = severity.Trim().Replace("\"", "").Replace(",", "");
