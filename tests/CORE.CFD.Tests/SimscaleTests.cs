@@ -202,6 +202,33 @@ namespace CORE.CFD.Tests
                 SimscaleUtilities.FormatSimscaleError("Error calling GetProject: {\n  \"message\": \"Forbidden\"\n}"));
         }
 
+        [Theory]
+        [InlineData("mergedGeometry.zip", "The geometry import failed!")]
+        [InlineData("mergedGeometry-Scenario1.zip", "The geometry import for Scenario Scenario1 failed!")]
+        [InlineData(null, "Geometry upload failed: ")]
+        public void AnUploadOrImportThatFailsEndsTheEstimate(string unreadable, string failure)
+        {
+            CaseCompiled failing = TestModel.Case();
+            TestModel.Export(failing);
+            if (unreadable != null)
+            {
+                // An archive that the service cannot read fails its import.
+                File.WriteAllText(Path.Combine(failing.ExportPath, "Geometry", unreadable), "not a zip");
+            }
+            // Else the upload reaches no one.
+            SignIn(Key, true, unreadable == null ? Unreachable : Url);
+            try
+            {
+                Assert.False(Simscale_Launch.LaunchEstimate(failing, false, new Log(), NewLog(), out var specs, out _, out _, out _, out string message));
+                Assert.StartsWith(failure, message);
+                Assert.Null(specs);
+            }
+            finally
+            {
+                SignIn();
+            }
+        }
+
         [Fact]
         public void DownloadTheResultsOfALaunchedCaseAndLaunchAllInOne()
         {

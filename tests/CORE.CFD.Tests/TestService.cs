@@ -20,6 +20,12 @@ namespace CORE.CFD.Tests
         public static readonly string Url = "http://127.0.0.1:" + FreePort();
         public static readonly Lazy<Launched> Launch = new Lazy<Launched>(LaunchCase);
 
+        /// <summary>
+        /// An address whose calls the stand-in answers in memory (it listens on local http
+        /// addresses only) while its uploads and downloads reach no one.
+        /// </summary>
+        public static readonly string Unreachable = "https://127.0.0.1:" + FreePort();
+
         private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -29,11 +35,11 @@ namespace CORE.CFD.Tests
             return port;
         }
 
-        /// <summary>Sets the variables the app reads: the key given and this machine's URL, or none.</summary>
-        public static void SignIn(string key = Key, bool withUrl = true)
+        /// <summary>Sets the variables the app reads: the key given and this machine's URL (or the one given), or none.</summary>
+        public static void SignIn(string key = Key, bool withUrl = true, string url = null)
         {
             Environment.SetEnvironmentVariable("SIMSCALE_API_KEY", key);
-            Environment.SetEnvironmentVariable("SIMSCALE_API_URL", withUrl ? Url : null);
+            Environment.SetEnvironmentVariable("SIMSCALE_API_URL", withUrl ? url ?? Url : null);
         }
 
         /// <summary>A Log as 004 makes its central one: default path set (which logs a line).</summary>

@@ -49,9 +49,16 @@ namespace CORE.CFD.Simscale.Utilities
                 storageId = storage.StorageId;
                 var request = new RestRequest(storage.Url, Method.PUT);
                 request.AddParameter("application/octet-stream", File.ReadAllBytes(geoTopoSTL), ParameterType.RequestBody);
-                // As in UploadCSV, the PUT response is ignored; only an ApiException from
-                // CreateStorage is turned into a failure.
-                restClient.Execute(request);
+                // As in UploadCSV, a PUT that fails (an HTTP error or no answer) fails the upload
+                // like an ApiException from CreateStorage.
+                var response = restClient.Execute(request);
+                if (!response.IsSuccessful)
+                {
+                    message = string.Format("Geometry upload failed: {0}", response.ErrorMessage ?? response.StatusDescription);
+                    logger.Error(message);
+                    storageId = "";
+                    return false;
+                }
                 logger.Info("storageId: {id}", storageId);
             }
             catch (ApiException e)
@@ -89,7 +96,13 @@ namespace CORE.CFD.Simscale.Utilities
                     scenarioStorageId = storage.StorageId;
                     var request = new RestRequest(storage.Url, Method.PUT);
                     request.AddParameter("application/octet-stream", File.ReadAllBytes(scenarioPath), ParameterType.RequestBody);
-                    restClient.Execute(request);
+                    var response = restClient.Execute(request);
+                    if (!response.IsSuccessful)
+                    {
+                        message = string.Format("Geometry upload for Scenario {0} failed: {1}", scenarioName, response.ErrorMessage ?? response.StatusDescription);
+                        logger.Error(message);
+                        return false;
+                    }
                     scenarioStorageIDs[scenarioName] = scenarioStorageId;
                     logger.Info("storageId for Scenario {1}: {0}", scenarioStorageId, scenarioName);
                 }
@@ -140,8 +153,7 @@ namespace CORE.CFD.Simscale.Utilities
                 var stopwatch = new System.Diagnostics.Stopwatch();
                 stopwatch.Restart();
                 // Polls every 10 seconds until the status is in Simscale_Launch.terminalStatuses.
-                // A terminal status that is not success still leaves the loop, and GeometryId is
-                // read anyway, which may be null.
+                // A terminal status other than FINISHED fails the import.
                 while (!Simscale_Launch.terminalStatuses.Contains(geometryImport.Status))
                 {
                     var timer = stopwatch.Elapsed;
@@ -157,6 +169,13 @@ namespace CORE.CFD.Simscale.Utilities
                     System.Threading.Thread.Sleep(10000);
                     geometryImport = geometryImportApi.GetGeometryImport(projectId, geometryimportId);
                     logger.Info("Geometry import status: {status}", geometryImport.Status);
+                }
+                if (geometryImport.Status != Status.FINISHED)
+                {
+                    message = "The geometry import failed!";
+                    logger.Error(message);
+                    geometryId = null;
+                    return false;
                 }
                 geometryId = geometryImport.GeometryId;
                 logger.Info("geometryId: {id}", geometryId);
@@ -217,6 +236,13 @@ namespace CORE.CFD.Simscale.Utilities
                         System.Threading.Thread.Sleep(10000);
                         scenarioGeometryImport = geometryImportApi.GetGeometryImport(projectId, scenarioGeometryImportId);
                         logger.Info("Geometry import status: {status}", scenarioGeometryImport.Status);
+                    }
+                    if (scenarioGeometryImport.Status != Status.FINISHED)
+                    {
+                        message = String.Format("The geometry import for Scenario {0} failed!", scenarioName);
+                        logger.Error(message);
+                        scenarioGeomId = null;
+                        return false;
                     }
                     scenarioGeomId = scenarioGeometryImport.GeometryId;
                     scenarioGeometryIDs[scenarioName] = scenarioGeomId;

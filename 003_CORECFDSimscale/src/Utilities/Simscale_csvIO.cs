@@ -192,10 +192,16 @@ namespace CORE.CFD.Simscale.Utilities
                 storageId = storage.StorageId;
                 var request = new RestRequest(storage.Url, Method.PUT);
                 request.AddParameter("application/octet-stream", File.ReadAllBytes(csvFile), ParameterType.RequestBody);
-                // The PUT result is not inspected, and RestSharp reports transport and HTTP
-                // failures on the response rather than as ApiException, so a failed byte upload
-                // still reaches the success path below.
-                restClient.Execute(request);
+                // RestSharp reports transport and HTTP failures on the response rather than as
+                // ApiException, so a failed byte upload is turned into a failure here.
+                var response = restClient.Execute(request);
+                if (!response.IsSuccessful)
+                {
+                    message = String.Format("Upload of {0} failed: {1}", dataType, response.ErrorMessage ?? response.StatusDescription);
+                    logger.Error(message);
+                    storageId = "";
+                    return false;
+                }
                 logger.Info("{data} storageId: {id}", dataType, storageId);
             }
             catch (ApiException e)
