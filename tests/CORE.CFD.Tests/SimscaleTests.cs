@@ -233,13 +233,25 @@ namespace CORE.CFD.Tests
         public void DownloadTheResultsOfALaunchedCaseAndLaunchAllInOne()
         {
             Launched l = Launch.Value;
-            SignIn();
-            Assert.True(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, l.Logs, l.CentralLogs, out string message), message);
+            string message;
+            // Downloads that reach no one fail the job instead of being saved as results.
+            SignIn(Key, true, Unreachable);
+            try
+            {
+                Assert.False(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, l.Logs, l.CentralLogs, out message));
+                Assert.StartsWith("Probe point plot statistical data download failed: ", message);
+            }
+            finally
+            {
+                SignIn();
+            }
+            Assert.True(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, l.Logs, l.CentralLogs, out message), message);
             Assert.Equal(new[]
             {
-                "averaged_solution.zip", "forcesMomentsPlot_Forces.csv", "forcesMomentsPlot_Moments.csv", "probePointsResults_probes3_StatisticalData.csv",
-                "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv", "probePointsResults_probes3_Uy.csv",
-                "probePointsResults_probes3_Uz.csv", "snapshotResult.zip", "transient_solution.zip",
+                "averaged_solution.zip", "forcesMomentsPlot_extractForcesMoments_Buildings2_Forces.csv", "forcesMomentsPlot_extractForcesMoments_Buildings2_Moments.csv",
+                "forcesMomentsPlot_extractForcesMoments_Tower-1_Forces.csv", "forcesMomentsPlot_extractForcesMoments_Tower-1_Moments.csv",
+                "probePointsResults_probes3_StatisticalData.csv", "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv",
+                "probePointsResults_probes3_Uy.csv", "probePointsResults_probes3_Uz.csv", "snapshotResult.zip", "transient_solution.zip",
             }, Directory.GetFiles(Path.Combine(l.Case.ExportPath + "_RAN", "Scenario1-090")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             // Later, with a new Log as the program makes one: the case log is kept and written to.
             string caseLog = Path.Combine(l.Case.ExportPath, "GarvelioCFD_Simulation_" + Path.GetFileName(l.Case.ExportPath) + ".log");
@@ -262,11 +274,13 @@ namespace CORE.CFD.Tests
                 Directory.GetDirectories(comfortCase.ExportPath + "_RAN").Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(new[]
             {
-                "averaged_solution_0.zip", "averaged_solution_1.zip", "forcesMomentsPlot_Forces.csv", "forcesMomentsPlot_Moments.csv",
-                "probePointsResults_probes3_StatisticalData0.csv", "probePointsResults_probes3_StatisticalData1.csv",
-                "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv", "probePointsResults_probes3_Uy.csv",
-                "probePointsResults_probes3_Uz.csv", "statistical_solution_0.zip", "statistical_solution_1.zip", "statistical_solution_2.zip",
-                "transient_solution_0.zip", "transient_solution_1.zip",
+                "averaged_solution_0.zip", "averaged_solution_1.zip", "forcesMomentsPlot_extractForcesMoments_Buildings2_Forces_0.csv",
+                "forcesMomentsPlot_extractForcesMoments_Buildings2_Forces_180.csv", "forcesMomentsPlot_extractForcesMoments_Buildings2_Moments_0.csv",
+                "forcesMomentsPlot_extractForcesMoments_Buildings2_Moments_180.csv", "probePointsResults_probes3_StatisticalData0.csv",
+                "probePointsResults_probes3_StatisticalData1.csv", "probePointsResults_probes3_Umag_0.csv", "probePointsResults_probes3_Umag_180.csv",
+                "probePointsResults_probes3_Ux_0.csv", "probePointsResults_probes3_Ux_180.csv", "probePointsResults_probes3_Uy_0.csv",
+                "probePointsResults_probes3_Uy_180.csv", "probePointsResults_probes3_Uz_0.csv", "probePointsResults_probes3_Uz_180.csv",
+                "statistical_solution_0.zip", "statistical_solution_1.zip", "statistical_solution_2.zip", "transient_solution_0.zip", "transient_solution_1.zip",
             }, Directory.GetFiles(Path.Combine(comfortCase.ExportPath + "_RAN", "PedestrianComfort")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
         }
     }

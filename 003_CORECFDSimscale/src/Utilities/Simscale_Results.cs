@@ -14,7 +14,8 @@ namespace CORE.CFD.Simscale.Utilities
 {
     /// <summary>
     /// Every download method follows the same contract: it returns false and sets message only on
-    /// directory or API errors, and the message on success always replaces any "not found" note.
+    /// directory, API or download errors, and the message on success always replaces any "not
+    /// found" note.
     /// </summary>
     class Simscale_Results
     {
@@ -123,9 +124,17 @@ namespace CORE.CFD.Simscale.Utilities
                         // InvalidOperationException on an empty dictionary, and that is not caught
                         // here.
                         request.AddHeader(config.ApiKey.Keys.First(), config.ApiKey.Values.First());
-                        // DownloadData returns the whole body as a byte array, so each table is
-                        // held in memory before being decoded as UTF-8 text.
-                        var response = restClient.DownloadData(request); // raw bytes
+                        // The whole body comes back as a byte array, so each table is held in
+                        // memory before being decoded as UTF-8 text. A response that is not a
+                        // success (an HTTP error or no answer) fails the download.
+                        var restResponse = restClient.Execute(request);
+                        if (!restResponse.IsSuccessful)
+                        {
+                            message = $"Probe point plot statistical data download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                            logger.Error(message);
+                            return false;
+                        }
+                        var response = restResponse.RawBytes; // raw bytes
                         resultString = System.Text.Encoding.UTF8.GetString(response);
                         string probeFile = table.Name + "_StatisticalData";
                         // The index suffix is added only when there are several tables, so a
@@ -170,12 +179,19 @@ namespace CORE.CFD.Simscale.Utilities
                         SimulationRunResultPlot probePlot = probePlots[i];
                         var request = new RestRequest(probePlot.Download.Url, Method.GET);
                         request.AddHeader(config.ApiKey.Keys.First(), config.ApiKey.Values.First());
-                        var response = restClient.DownloadData(request); // raw bytes
+                        var restResponse = restClient.Execute(request);
+                        if (!restResponse.IsSuccessful)
+                        {
+                            message = $"Probe point plots download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                            logger.Error(message);
+                            return false;
+                        }
+                        var response = restResponse.RawBytes; // raw bytes
                         resultString = System.Text.Encoding.UTF8.GetString(response);
-                        // Plots are told apart only by name and quantity, with no index, so two
-                        // plots sharing both would write to the same file and the later one would
-                        // replace the earlier.
+                        // Plots are told apart by name, quantity and, where the result gives one,
+                        // direction (one plot per direction in a comfort run).
                         string plotName = probePlot.Name + "_" + probePlot.Quantity;
+                        if (probePlot.Direction.HasValue) { plotName += "_" + probePlot.Direction.ToString(); }
                         message = $"Probe point plots downloading: {plotName}";
                         logger.Info(message);
                         File.WriteAllText(pathDownloadResults.Replace(".csv", "_" + plotName + ".csv"), resultString);
@@ -231,15 +247,23 @@ namespace CORE.CFD.Simscale.Utilities
                         SimulationRunResultPlot fmPlot = fmPlots[i];
                         var request = new RestRequest(fmPlot.Download.Url, Method.GET);
                         request.AddHeader(config.ApiKey.Keys.First(), config.ApiKey.Values.First());
-                        var response = restClient.DownloadData(request); // raw bytes
+                        var restResponse = restClient.Execute(request);
+                        if (!restResponse.IsSuccessful)
+                        {
+                            message = $"Forces and moments plot download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                            logger.Error(message);
+                            return false;
+                        }
+                        var response = restResponse.RawBytes; // raw bytes
                         resultString = System.Text.Encoding.UTF8.GetString(response);
                         // The whole CSV body is written into the info log, not only its name.
                         message = $"Forces and moments plot data as CSV: {resultString}";
                         logger.Info(message);
                         quantity = fmPlot.Quantity;
-                        // The file name depends only on Quantity, so plots with the same quantity
-                        // overwrite each other while downloadCount still counts each one.
-                        File.WriteAllText(pathDownloadResults.Replace(".csv", "_" + quantity + ".csv"), resultString);
+                        // As with the probe plots, the file name holds the plot's name, its quantity
+                        // and any direction, so each force result control keeps its own files.
+                        if (fmPlot.Direction.HasValue) { quantity += "_" + fmPlot.Direction.ToString(); }
+                        File.WriteAllText(pathDownloadResults.Replace(".csv", "_" + fmPlot.Name + "_" + quantity + ".csv"), resultString);
                         downloadCount++;
                     }
                 }
@@ -302,7 +326,7 @@ namespace CORE.CFD.Simscale.Utilities
                             // ResponseWriter makes RestRequest hand the raw response stream to
                             // this callback, so the archive is copied straight into the open file
                             // instead of being buffered as a byte array; the file handle must stay
-                            // open until DownloadData returns, which is why the call sits inside
+                            // open until Execute returns, which is why the call sits inside
                             // the using block.
                             request.ResponseWriter = (responseStream) =>
                             {
@@ -312,9 +336,15 @@ namespace CORE.CFD.Simscale.Utilities
                                 }
                             };
 
-                            // The return value is ignored here because the body has already been
-                            // written by ResponseWriter.
-                            restClient.DownloadData(request);
+                            // The body has already been written by ResponseWriter, so only the
+                            // status is read: an error body or a broken transfer is no archive.
+                            var restResponse = restClient.Execute(request);
+                            if (!restResponse.IsSuccessful)
+                            {
+                                message = $"Averaged solution download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                                logger.Error(message);
+                                return false;
+                            }
                         }
                         // List the archive contents
                         using (var archive = System.IO.Compression.ZipFile.OpenRead(pathDownloadResults))
@@ -386,7 +416,13 @@ namespace CORE.CFD.Simscale.Utilities
                                 }
                             };
 
-                            restClient.DownloadData(request);
+                            var restResponse = restClient.Execute(request);
+                            if (!restResponse.IsSuccessful)
+                            {
+                                message = $"Transient solution download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                                logger.Error(message);
+                                return false;
+                            }
                         }
                         // List the archive contents
                         using (var archive = System.IO.Compression.ZipFile.OpenRead(pathDownloadResults))
@@ -456,7 +492,13 @@ namespace CORE.CFD.Simscale.Utilities
                                 }
                             };
 
-                            restClient.DownloadData(request);
+                            var restResponse = restClient.Execute(request);
+                            if (!restResponse.IsSuccessful)
+                            {
+                                message = $"Statistical surface solution download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                                logger.Error(message);
+                                return false;
+                            }
                         }
                         // List the archive contents
                         using (var archive = System.IO.Compression.ZipFile.OpenRead(pathDownloadResults))
@@ -527,7 +569,13 @@ namespace CORE.CFD.Simscale.Utilities
                                 }
                             };
 
-                            restClient.DownloadData(request);
+                            var restResponse = restClient.Execute(request);
+                            if (!restResponse.IsSuccessful)
+                            {
+                                message = $"Snapshot result download failed: {restResponse.ErrorMessage ?? restResponse.StatusDescription}";
+                                logger.Error(message);
+                                return false;
+                            }
                         }
                         // List the archive contents
                         using (var archive = System.IO.Compression.ZipFile.OpenRead(pathDownloadResults))
