@@ -582,11 +582,14 @@ namespace CORE.CFD.Simscale
                                                     operationSuccess = false;
                                                     if (DownloadResult)
                                                     {
-                                                        using (FileStream writer = File.OpenWrite(filePath))
+                                                        IRestResponse nestedResponse;
+                                                        // File.Create truncates an outdated copy, so no
+                                                        // bytes of a longer old archive remain.
+                                                        using (FileStream writer = File.Create(filePath))
                                                         {
                                                             // The response body is streamed straight into the
-                                                            // open file instead of being buffered. DownloadData
-                                                            // is called only to send the request.
+                                                            // open file instead of being buffered. Execute is
+                                                            // called only to send the request.
                                                             request.ResponseWriter = (responseStream) =>
                                                             {
                                                                 using (responseStream)
@@ -595,7 +598,15 @@ namespace CORE.CFD.Simscale
                                                                 }
                                                             };
 
-                                                            var nestedBytes = simScaleClient.DownloadData(request);
+                                                            nestedResponse = simScaleClient.Execute(request);
+                                                        }
+                                                        // A failed download leaves no file that a later call
+                                                        // would take for a current copy.
+                                                        if (!nestedResponse.IsSuccessful)
+                                                        {
+                                                            File.Delete(filePath);
+                                                            message = string.Format("Result download failed - {0}", nestedResponse.ErrorMessage ?? nestedResponse.StatusDescription);
+                                                            continue;
                                                         }
                                                         // DownloadPath records the last file handled, and
                                                         // DeconstructSolutionField reads it.
@@ -641,10 +652,15 @@ namespace CORE.CFD.Simscale
                                                     operationSuccess = false;
                                                     if (DownloadResult)
                                                     {
-                                                        var nestedBytes = simScaleClient.DownloadData(request);
+                                                        var nestedResponse = simScaleClient.Execute(request);
+                                                        if (!nestedResponse.IsSuccessful)
+                                                        {
+                                                            message = string.Format("Result download failed - {0}", nestedResponse.ErrorMessage ?? nestedResponse.StatusDescription);
+                                                            continue;
+                                                        }
                                                         // The body is decoded as UTF-8 and written as text.
                                                         // The message holds the whole CSV content.
-                                                        string fileString = System.Text.Encoding.UTF8.GetString(nestedBytes);
+                                                        string fileString = System.Text.Encoding.UTF8.GetString(nestedResponse.RawBytes);
                                                         message = string.Format("Data fetched as CSV: {0}", fileString);
 
                                                         System.IO.File.WriteAllText(filePath, fileString);
@@ -687,8 +703,13 @@ namespace CORE.CFD.Simscale
                                                     operationSuccess = false;
                                                     if (DownloadResult)
                                                     {
-                                                        var nestedBytes = simScaleClient.DownloadData(request);
-                                                        string fileString = System.Text.Encoding.UTF8.GetString(nestedBytes);
+                                                        var nestedResponse = simScaleClient.Execute(request);
+                                                        if (!nestedResponse.IsSuccessful)
+                                                        {
+                                                            message = string.Format("Result download failed - {0}", nestedResponse.ErrorMessage ?? nestedResponse.StatusDescription);
+                                                            continue;
+                                                        }
+                                                        string fileString = System.Text.Encoding.UTF8.GetString(nestedResponse.RawBytes);
                                                         message = string.Format("Data fetched as CSV: {0}", fileString);
 
                                                         System.IO.File.WriteAllText(filePath, fileString);
@@ -732,8 +753,13 @@ namespace CORE.CFD.Simscale
                                                     operationSuccess = false;
                                                     if (DownloadResult)
                                                     {
-                                                        var nestedBytes = simScaleClient.DownloadData(request);
-                                                        string fileString = System.Text.Encoding.UTF8.GetString(nestedBytes);
+                                                        var nestedResponse = simScaleClient.Execute(request);
+                                                        if (!nestedResponse.IsSuccessful)
+                                                        {
+                                                            message = string.Format("Result download failed - {0}", nestedResponse.ErrorMessage ?? nestedResponse.StatusDescription);
+                                                            continue;
+                                                        }
+                                                        string fileString = System.Text.Encoding.UTF8.GetString(nestedResponse.RawBytes);
                                                         message = string.Format("Data fetched as CSV: {0}", fileString);
 
                                                         System.IO.File.WriteAllText(filePath, fileString);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using CORE.CFD.Kernel;
 using CORE.CFD.Kernel.EnsightGold;
@@ -30,7 +31,8 @@ namespace CORE.CFD.Tests
         /// <summary>The launched project's run as 004 opens it: list, deconstruct project, deconstruct run.</summary>
         static List<SimScaleResult> RunResults(string runName, out string spec)
         {
-            SimScaleProject project = Simscale_Projects.ListProjects(Central).Single(p => p.Id == Launch.Value.ProjectId);
+            string projectId = Launch.Value.ProjectId;
+            SimScaleProject project = Simscale_Projects.ListProjects(Central).Single(p => p.Id == projectId);
             Assert.True(Simscale_Projects.DeconstructProject(project, Central, out _, out _, out _, out _, out List<SimScaleSimulationRun> runs, out string message), message);
             Assert.True(Simscale_Projects.DeconstructRun(runs.Single(r => r.Name == runName), Central, out _, out List<SimScaleResult> results, out spec, out message), message);
             return results;
@@ -106,12 +108,41 @@ namespace CORE.CFD.Tests
         public void DownloadOneResultOrReuseItsCopyAndReadTheField()
         {
             SignIn();
-            SimScaleResult result = RunResults("Run - 000", out _).Single(r => r.Category == "AVERAGED_SOLUTION");
+            List<SimScaleResult> run = RunResults("Run - 000", out _);
+            SimScaleResult result = run.Single(r => r.Category == "AVERAGED_SOLUTION"), plot = run.First(r => r.Type == "PLOT");
             var noFilter = new List<string>();
-            Assert.True(Simscale_Projects.DownloadResults(ref result, Central, true, result.Type, result.Name, result.Category, result.Quantity,
-                result.Direction, out string message, noFilter, noFilter), message);
+            string message;
+
+            // A download that reaches no one fails, and leaves no copy that counts as current.
+            SignIn(Key, true, Unreachable);
+            try
+            {
+                Assert.False(Simscale_Projects.DownloadResults(ref result, Central, true, result.Type, result.Name, result.Category, result.Quantity,
+                    result.Direction, out message, noFilter, noFilter), message);
+                Assert.False(Simscale_Projects.DownloadResults(ref plot, Central, true, plot.Type, plot.Name, plot.Category, plot.Quantity,
+                    plot.Direction, out message, noFilter, noFilter), message);
+            }
+            finally
+            {
+                SignIn();
+            }
+            Assert.False(Simscale_Projects.DownloadResults(ref result, Central, false, result.Type, result.Name, result.Category, result.Quantity,
+                result.Direction, out message, noFilter, noFilter), message);
+
+            // An outdated archive longer than the new one is replaced whole (Mono takes the older of
+            // the change and write times as the creation time).
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "GarvelioCFD", "1-Test",
                 "000 - Incompressible LBM", "Run - 000");
+            using (ZipArchive old = ZipFile.Open(Path.Combine(folder, "AVERAGED_SOLUTION.zip"), ZipArchiveMode.Create))
+            using (Stream entry = old.CreateEntry("old.vtu").Open())
+            {
+                byte[] noise = new byte[1 << 20];
+                new Random(1).NextBytes(noise);
+                entry.Write(noise, 0, noise.Length);
+            }
+            File.SetLastWriteTimeUtc(Path.Combine(folder, "AVERAGED_SOLUTION.zip"), DateTime.UtcNow.AddDays(-1));
+            Assert.True(Simscale_Projects.DownloadResults(ref result, Central, true, result.Type, result.Name, result.Category, result.Quantity,
+                result.Direction, out message, noFilter, noFilter), message);
             Assert.Equal(Path.Combine(folder, "AVERAGED_SOLUTION.zip"), result.DownloadPath.Replace('\\', '/'));
 
             // Without downloading, the copy counts as current, also on a clock behind UTC.
