@@ -239,36 +239,40 @@ namespace CORE.CFD.Simscale
                 Dictionary<string, Guid?> simulationIDs = new Dictionary<string, Guid?>();
                 Dictionary<string, ValueTuple<double, double[]>> maxRuntimeSims = new Dictionary<string, ValueTuple<double, double[]>>();
 
+                // ret from the last spec definition decides whether the workers run their steps.
+                bool specsDefined = ret;
                 try
                 {
                     // Each spec is created, read back, checked and estimated on its own worker.
                     // ElementAt gives each index one entry, as long as simSpecs is not changed
-                    // during the loop. ret and localMessage are shared by all workers: once any
-                    // worker sets ret to false, workers that test it afterwards skip their
-                    // remaining steps.
+                    // during the loop. Each worker keeps its own flag and message; a worker that
+                    // fails sets the shared ret to false and leaves its message in localMessage,
+                    // and no worker sets ret back to true.
                     Parallel.For(0, simSpecs.Count, index =>
                     {
                         string name = simSpecs.ElementAt(index).Key;
                         SimulationSpec spec = simSpecs.ElementAt(index).Value;
 
+                        bool workerRet = specsDefined;
+                        string workerMessage = "";
                         Guid? simulationID = null;
-                        if (ret) { 
-                            ret = CreateSimulation(simulationApi, projectId, spec, logger, out simulationID, out localMessage); 
+                        if (workerRet) { 
+                            workerRet = CreateSimulation(simulationApi, projectId, spec, logger, out simulationID, out workerMessage); 
                         }
 
-                        if (ret) {
-                            ret = ReadSimulation(simulationApi, projectId, simulationID, logger, out spec, out localMessage);
+                        if (workerRet) {
+                            workerRet = ReadSimulation(simulationApi, projectId, simulationID, logger, out spec, out workerMessage);
                         }
-                        if (ret) {
-                            ret = CheckSimulation(simulationApi, projectId, simulationID, logger, out localMessage);
+                        if (workerRet) {
+                            workerRet = CheckSimulation(simulationApi, projectId, simulationID, logger, out workerMessage);
                         }
                         double maxRunTime = 0;
                         // Six slots for the cost figures. A skipped or failed estimate leaves
                         // zeros here and a max runtime of 0.
                         double[] simCosting = new double[6];
-                        if (ret)
+                        if (workerRet)
                         {
-                            ret = EstimateSimulation(simulationApi, projectId, simulationID, logger, out simCosting, out maxRunTime, out localMessage);
+                            workerRet = EstimateSimulation(simulationApi, projectId, simulationID, logger, out simCosting, out maxRunTime, out workerMessage);
                         }
 
                         // An entry is written even when creation failed, so a name can map to a
@@ -278,6 +282,7 @@ namespace CORE.CFD.Simscale
                             simulationIDs[name] = simulationID;
 
                             maxRuntimeSims[name] = new ValueTuple<double, double[]>(maxRunTime, simCosting);
+                            if (!workerRet) { localMessage = workerMessage; ret = false; }
                         }
 
                     });
@@ -288,7 +293,7 @@ namespace CORE.CFD.Simscale
                     return false;
                 }
 
-                // On failure the message is the last one written by any worker, which may not be
+                // On failure the message is that of the last worker that failed, which may not be
                 // the first error.
                 if (!ret)
                 {
@@ -373,23 +378,27 @@ namespace CORE.CFD.Simscale
                 string localMessage = "";
                 var runIDs = new Dictionary<string, Guid?>();
 
-                // ret starts false and is set true only when both lookups succeed. Because the
-                // flag is shared, one worker can see a value another worker set.
+                // Each worker's own flag starts false and is set true only when both lookups
+                // succeed. A worker that fails sets the shared ret to false and leaves its message
+                // in localMessage; no worker sets ret back to true.
+                ret = true;
                 Parallel.For(0, simSpecs.Count, index =>
                 {
                     string name = simSpecs.ElementAt(index).Key;
                     SimulationSpec spec = simSpecs.ElementAt(index).Value;
 
+                    bool workerRet = false;
+                    string workerMessage = string.Format("No simulation or estimate found for {0}", name);
                     Guid? simulationID = null;
                     // Fallback used when a name has no estimate. It gives a zero max runtime.
                     ValueTuple<double, double[]> maxRunTimeSim = new ValueTuple<double, double[]>(0.0, new double[6]);
 
                     if (simIDs.TryGetValue(name, out simulationID) && maxRunTimeSims.TryGetValue(name, out maxRunTimeSim)) 
                     {
-                        ret = true;
+                        workerRet = true;
                     }
                     double maxRunTime = 0.0;
-                    if (ret) {
+                    if (workerRet) {
                         maxRunTime = maxRunTimeSim.Item1;
                     }
                     // Placeholder run object. The create call replaces it through its out
@@ -397,23 +406,24 @@ namespace CORE.CFD.Simscale
                     var simulationRun = new SimulationRun("Run 1");
                     Guid? simulationRunID = null;
 
-                    if (ret) {
-                        ret = CreateSimulationRun(simulationRunApi, name, projectId, simulationID, logger, out simulationRun, out simulationRunID, out localMessage);
+                    if (workerRet) {
+                        workerRet = CreateSimulationRun(simulationRunApi, name, projectId, simulationID, logger, out simulationRun, out simulationRunID, out workerMessage);
                     }
-                    if (ret) {
-                        ret = ReadSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, logger, out simulationRun, out localMessage);
+                    if (workerRet) {
+                        workerRet = ReadSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, logger, out simulationRun, out workerMessage);
                     }
-                    if (ret)
+                    if (workerRet)
                     {
                         // The estimated max runtime is passed to the start call as its runtime
                         // limit.
-                        ret = StartSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, maxRunTime, logger, out simulationRun, out localMessage);
+                        workerRet = StartSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, maxRunTime, logger, out simulationRun, out workerMessage);
                     }
 
                     // Recorded even when the run was not created, in which case the ID is null.
                     lock (runIDs)
                     {
                         runIDs[name] = simulationRunID;
+                        if (!workerRet) { localMessage = workerMessage; ret = false; }
                     }
                 });
 
@@ -500,29 +510,34 @@ namespace CORE.CFD.Simscale
                 string localMessage = "";
 
                 // Each worker first requires both IDs for its name, then fetches the run's result
-                // list and downloads it into the case's export area under the spec name.
+                // list and downloads it into the case's export area under the spec name. A worker
+                // that fails sets the shared ret to false and leaves its message in localMessage.
+                ret = true;
                 Parallel.For(0, simSpecs.Count, index =>
                 {
                     string name = simSpecs.ElementAt(index).Key;
                     SimulationSpec spec = simSpecs.ElementAt(index).Value;
 
+                    bool workerRet = false;
+                    string workerMessage = string.Format("No simulation or run found for {0}", name);
                     Guid? simulationID = null;
                     Guid? simulationRunID = null;
                     if (simIDs.TryGetValue(name, out simulationID) && runIDs.TryGetValue(name, out simulationRunID))
                     {
-                        ret = true;
+                        workerRet = true;
                     }
 
                     SimulationRunResults results = null;
 
-                    if (ret) {
-                        ret = GetResults(simulationRunApi, projectId, simulationID, simulationRunID, logger, out results, out localMessage);
+                    if (workerRet) {
+                        workerRet = GetResults(simulationRunApi, projectId, simulationID, simulationRunID, logger, out results, out workerMessage);
                     }
-                    if (ret) { 
+                    if (workerRet) { 
                         // Fully qualified, because this class has its own method called
                         // DownloadResults.
-                        ret = Utilities.Simscale_Results.DownloadResults(caseCompiled, name, results, client, config, logger, out localMessage); 
+                        workerRet = Utilities.Simscale_Results.DownloadResults(caseCompiled, name, results, client, config, logger, out workerMessage); 
                     }
+                    if (!workerRet) { localMessage = workerMessage; ret = false; }
                 });
 
 
@@ -724,56 +739,61 @@ namespace CORE.CFD.Simscale
                 // --------------------- Create, Start and Download the results of Simulations for each of the previously defined specs ----------------------
                 string localMessage = "";
 
-                // Each spec runs the full chain on its own worker. The shared ret flag ties the
-                // workers together in the same way as in LaunchEstimate.
+                // Each spec runs the full chain on its own worker, with its own flag and message as
+                // in LaunchEstimate; a worker that fails sets the shared ret to false and leaves its
+                // message in localMessage.
+                bool specsDefined = ret;
                 Parallel.For(0, simSpecs.Count, index =>
                 {
                     string name = simSpecs.ElementAt(index).Key;
                     SimulationSpec spec = simSpecs.ElementAt(index).Value;
 
+                    bool workerRet = specsDefined;
+                    string workerMessage = "";
                     Guid? simulationID = null;
-                    if (ret) { 
-                        ret = CreateSimulation(simulationApi, projectId, spec, logger, out simulationID, out localMessage); 
+                    if (workerRet) { 
+                        workerRet = CreateSimulation(simulationApi, projectId, spec, logger, out simulationID, out workerMessage); 
                     }
 
-                    if (ret) { 
-                        ret = ReadSimulation(simulationApi, projectId, simulationID, logger, out spec, out localMessage); 
+                    if (workerRet) { 
+                        workerRet = ReadSimulation(simulationApi, projectId, simulationID, logger, out spec, out workerMessage); 
                     }
                     
-                    // This call is not guarded, so it runs even after an earlier step failed. Its
-                    // result replaces ret.
-                    ret = CheckSimulation(simulationApi, projectId, simulationID, logger, out localMessage);
+                    if (workerRet) { 
+                        workerRet = CheckSimulation(simulationApi, projectId, simulationID, logger, out workerMessage); 
+                    }
 
                     double maxRunTime = 0;
                     double[] simCosting = new double[6];
-                    if (ret) { 
-                        ret = EstimateSimulation(simulationApi, projectId, simulationID, logger, out simCosting, out maxRunTime, out localMessage); 
+                    if (workerRet) { 
+                        workerRet = EstimateSimulation(simulationApi, projectId, simulationID, logger, out simCosting, out maxRunTime, out workerMessage); 
                     }
 
                     var simulationRun = new SimulationRun("Run 1");
                     Guid? simulationRunID = null;
 
-                    if (ret) { 
-                        ret = CreateSimulationRun(simulationRunApi, name, projectId, simulationID, logger, out simulationRun, out simulationRunID, out localMessage); 
+                    if (workerRet) { 
+                        workerRet = CreateSimulationRun(simulationRunApi, name, projectId, simulationID, logger, out simulationRun, out simulationRunID, out workerMessage); 
                     }
-                    if (ret) { 
-                        ret = ReadSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, logger, out simulationRun, out localMessage); 
+                    if (workerRet) { 
+                        workerRet = ReadSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, logger, out simulationRun, out workerMessage); 
                     }
 
-                    if (ret)
+                    if (workerRet)
                     {
-                        ret = StartSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, maxRunTime, logger, out simulationRun, out localMessage);
+                        workerRet = StartSimulationRun(simulationRunApi, projectId, simulationID, simulationRunID, maxRunTime, logger, out simulationRun, out workerMessage);
                     }
 
                     SimulationRunResults results = null;
 
-                    if (ret) { 
+                    if (workerRet) { 
                         // Results are requested right after the start call in the same worker.
-                        ret = GetResults(simulationRunApi, projectId, simulationID, simulationRunID, logger, out results, out localMessage); 
+                        workerRet = GetResults(simulationRunApi, projectId, simulationID, simulationRunID, logger, out results, out workerMessage); 
                     }
-                    if (ret) { 
-                        ret = Utilities.Simscale_Results.DownloadResults(caseCompiled, name, results, client, config, logger, out localMessage); 
+                    if (workerRet) { 
+                        workerRet = Utilities.Simscale_Results.DownloadResults(caseCompiled, name, results, client, config, logger, out workerMessage); 
                     }
+                    if (!workerRet) { localMessage = workerMessage; ret = false; }
                 });
 
 

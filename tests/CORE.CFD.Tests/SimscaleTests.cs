@@ -221,6 +221,40 @@ namespace CORE.CFD.Tests
         }
 
         [Fact]
+        public void ASpecWithoutItsRunOrADownloadThatFailsFailsTheJob()
+        {
+            SignIn();
+            // A case whose results are solution fields only: no probes, no forces.
+            CaseCompiled fields = TestModel.Case();
+            fields.PostProcessors.RemoveAll(pp => pp.Type == PostProcessingType.ProbePoints || pp.Type == PostProcessingType.ForcesMoments);
+            TestModel.Export(fields);
+            Log logs = new Log(), central = NewLog();
+            Assert.True(Simscale_Launch.LaunchEstimate(fields, false, logs, central, out var specs, out string projectId, out var simIds,
+                out var maxRunTimes, out string message), message);
+
+            // A spec without an estimate, or without a run, fails the job while the others go on.
+            var withExtra = new Dictionary<string, SimulationSpec> { { "Extra", specs["000"] } };
+            specs.ToList().ForEach(s => withExtra.Add(s.Key, s.Value));
+            Assert.False(Simscale_Launch.RunSimulation(fields, withExtra, projectId, simIds, maxRunTimes, logs, central, out var runIds, out message));
+            Assert.Equal("No simulation or estimate found for Extra", message);
+            Assert.True(Simscale_Launch.RunSimulation(fields, specs, projectId, simIds, maxRunTimes, logs, central, out runIds, out message), message);
+            Assert.False(Simscale_Launch.DownloadResults(fields, withExtra, projectId, simIds, runIds, logs, central, out message));
+            Assert.Equal("No simulation or run found for Extra", message);
+
+            // An archive download that reaches no one fails the job.
+            SignIn(Key, true, Unreachable);
+            try
+            {
+                Assert.False(Simscale_Launch.DownloadResults(fields, specs, projectId, simIds, runIds, logs, central, out message));
+                Assert.StartsWith("Averaged solution download failed: ", message);
+            }
+            finally
+            {
+                SignIn();
+            }
+        }
+
+        [Fact]
         public void ServiceErrorsComeBackReadable()
         {
             Launched l = Launch.Value;
