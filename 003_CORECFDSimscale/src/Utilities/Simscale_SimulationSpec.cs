@@ -204,7 +204,7 @@ namespace CORE.CFD.Simscale.Utilities
                         if (postProcessors.Count > 1)
                         {
                             string iStr = i.ToString();
-                            probeName = probeName + iStr;
+                            probeName = pair.Key + iStr;
                         }
 
                         // The probe's averaging fraction comes from its own post-processor, not
