@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using CORE.CFD.Kernel;
 using CORE.CFD.Kernel.EnsightGold;
@@ -30,7 +31,8 @@ namespace CORE.CFD.Tests
         /// <summary>The launched project's run as 004 opens it: list, deconstruct project, deconstruct run.</summary>
         static List<SimScaleResult> RunResults(string runName, out string spec)
         {
-            SimScaleProject project = Simscale_Projects.ListProjects(Central).Single(p => p.Id == Launch.Value.ProjectId);
+            string projectId = Launch.Value.ProjectId;
+            SimScaleProject project = Simscale_Projects.ListProjects(Central).Single(p => p.Id == projectId);
             Assert.True(Simscale_Projects.DeconstructProject(project, Central, out _, out _, out _, out _, out List<SimScaleSimulationRun> runs, out string message), message);
             Assert.True(Simscale_Projects.DeconstructRun(runs.Single(r => r.Name == runName), Central, out _, out List<SimScaleResult> results, out spec, out message), message);
             return results;
@@ -106,12 +108,41 @@ namespace CORE.CFD.Tests
         public void DownloadOneResultOrReuseItsCopyAndReadTheField()
         {
             SignIn();
-            SimScaleResult result = RunResults("Run - 000", out _).Single(r => r.Category == "AVERAGED_SOLUTION");
+            List<SimScaleResult> run = RunResults("Run - 000", out _);
+            SimScaleResult result = run.Single(r => r.Category == "AVERAGED_SOLUTION"), plot = run.First(r => r.Type == "PLOT");
             var noFilter = new List<string>();
-            Assert.True(Simscale_Projects.DownloadResults(ref result, Central, true, result.Type, result.Name, result.Category, result.Quantity,
-                result.Direction, out string message, noFilter, noFilter), message);
+            string message;
+
+            // A download that reaches no one fails, and leaves no copy that counts as current.
+            SignIn(Key, true, Unreachable);
+            try
+            {
+                Assert.False(Simscale_Projects.DownloadResults(ref result, Central, true, result.Type, result.Name, result.Category, result.Quantity,
+                    result.Direction, out message, noFilter, noFilter), message);
+                Assert.False(Simscale_Projects.DownloadResults(ref plot, Central, true, plot.Type, plot.Name, plot.Category, plot.Quantity,
+                    plot.Direction, out message, noFilter, noFilter), message);
+            }
+            finally
+            {
+                SignIn();
+            }
+            Assert.False(Simscale_Projects.DownloadResults(ref result, Central, false, result.Type, result.Name, result.Category, result.Quantity,
+                result.Direction, out message, noFilter, noFilter), message);
+
+            // An outdated archive longer than the new one is replaced whole (Mono takes the older of
+            // the change and write times as the creation time).
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "GarvelioCFD", "1-Test",
                 "000 - Incompressible LBM", "Run - 000");
+            using (ZipArchive old = ZipFile.Open(Path.Combine(folder, "AVERAGED_SOLUTION.zip"), ZipArchiveMode.Create))
+            using (Stream entry = old.CreateEntry("old.vtu").Open())
+            {
+                byte[] noise = new byte[1 << 20];
+                new Random(1).NextBytes(noise);
+                entry.Write(noise, 0, noise.Length);
+            }
+            File.SetLastWriteTimeUtc(Path.Combine(folder, "AVERAGED_SOLUTION.zip"), DateTime.UtcNow.AddDays(-1));
+            Assert.True(Simscale_Projects.DownloadResults(ref result, Central, true, result.Type, result.Name, result.Category, result.Quantity,
+                result.Direction, out message, noFilter, noFilter), message);
             Assert.Equal(Path.Combine(folder, "AVERAGED_SOLUTION.zip"), result.DownloadPath.Replace('\\', '/'));
 
             // Without downloading, the copy counts as current, also on a clock behind UTC.
@@ -190,6 +221,40 @@ namespace CORE.CFD.Tests
         }
 
         [Fact]
+        public void ASpecWithoutItsRunOrADownloadThatFailsFailsTheJob()
+        {
+            SignIn();
+            // A case whose results are solution fields only: no probes, no forces.
+            CaseCompiled fields = TestModel.Case();
+            fields.PostProcessors.RemoveAll(pp => pp.Type == PostProcessingType.ProbePoints || pp.Type == PostProcessingType.ForcesMoments);
+            TestModel.Export(fields);
+            Log logs = new Log(), central = NewLog();
+            Assert.True(Simscale_Launch.LaunchEstimate(fields, false, logs, central, out var specs, out string projectId, out var simIds,
+                out var maxRunTimes, out string message), message);
+
+            // A spec without an estimate, or without a run, fails the job while the others go on.
+            var withExtra = new Dictionary<string, SimulationSpec> { { "Extra", specs["000"] } };
+            specs.ToList().ForEach(s => withExtra.Add(s.Key, s.Value));
+            Assert.False(Simscale_Launch.RunSimulation(fields, withExtra, projectId, simIds, maxRunTimes, logs, central, out var runIds, out message));
+            Assert.Equal("No simulation or estimate found for Extra", message);
+            Assert.True(Simscale_Launch.RunSimulation(fields, specs, projectId, simIds, maxRunTimes, logs, central, out runIds, out message), message);
+            Assert.False(Simscale_Launch.DownloadResults(fields, withExtra, projectId, simIds, runIds, logs, central, out message));
+            Assert.Equal("No simulation or run found for Extra", message);
+
+            // An archive download that reaches no one fails the job.
+            SignIn(Key, true, Unreachable);
+            try
+            {
+                Assert.False(Simscale_Launch.DownloadResults(fields, specs, projectId, simIds, runIds, logs, central, out message));
+                Assert.StartsWith("Averaged solution download failed: ", message);
+            }
+            finally
+            {
+                SignIn();
+            }
+        }
+
+        [Fact]
         public void ServiceErrorsComeBackReadable()
         {
             Launched l = Launch.Value;
@@ -197,19 +262,61 @@ namespace CORE.CFD.Tests
             Assert.False(Simscale_Launch.RunSimulation(l.Case, l.Specs, "no-such-project", l.SimIds, l.MaxRunTimes, l.Logs, l.CentralLogs,
                 out _, out string message));
             Assert.Equal("Simscale ERROR : Error calling CreateSimulationRun : Project no-such-project was not found", message);
+            // An error text with a message but no severity or code line.
+            Assert.Equal("Simscale  : Error calling GetProject : Forbidden",
+                SimscaleUtilities.FormatSimscaleError("Error calling GetProject: {\n  \"message\": \"Forbidden\"\n}"));
+        }
+
+        [Theory]
+        [InlineData("mergedGeometry.zip", "The geometry import failed!")]
+        [InlineData("mergedGeometry-Scenario1.zip", "The geometry import for Scenario Scenario1 failed!")]
+        [InlineData(null, "Geometry upload failed: ")]
+        public void AnUploadOrImportThatFailsEndsTheEstimate(string unreadable, string failure)
+        {
+            CaseCompiled failing = TestModel.Case();
+            TestModel.Export(failing);
+            if (unreadable != null)
+            {
+                // An archive that the service cannot read fails its import.
+                File.WriteAllText(Path.Combine(failing.ExportPath, "Geometry", unreadable), "not a zip");
+            }
+            // Else the upload reaches no one.
+            SignIn(Key, true, unreadable == null ? Unreachable : Url);
+            try
+            {
+                Assert.False(Simscale_Launch.LaunchEstimate(failing, false, new Log(), NewLog(), out var specs, out _, out _, out _, out string message));
+                Assert.StartsWith(failure, message);
+                Assert.Null(specs);
+            }
+            finally
+            {
+                SignIn();
+            }
         }
 
         [Fact]
         public void DownloadTheResultsOfALaunchedCaseAndLaunchAllInOne()
         {
             Launched l = Launch.Value;
-            SignIn();
-            Assert.True(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, l.Logs, l.CentralLogs, out string message), message);
+            string message;
+            // Downloads that reach no one fail the job instead of being saved as results.
+            SignIn(Key, true, Unreachable);
+            try
+            {
+                Assert.False(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, l.Logs, l.CentralLogs, out message));
+                Assert.StartsWith("Probe point plot statistical data download failed: ", message);
+            }
+            finally
+            {
+                SignIn();
+            }
+            Assert.True(Simscale_Launch.DownloadResults(l.Case, l.Specs, l.ProjectId, l.SimIds, l.RunIds, l.Logs, l.CentralLogs, out message), message);
             Assert.Equal(new[]
             {
-                "averaged_solution.zip", "forcesMomentsPlot_Forces.csv", "forcesMomentsPlot_Moments.csv", "probePointsResults_probes3_StatisticalData.csv",
-                "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv", "probePointsResults_probes3_Uy.csv",
-                "probePointsResults_probes3_Uz.csv", "snapshotResult.zip", "transient_solution.zip",
+                "averaged_solution.zip", "forcesMomentsPlot_extractForcesMoments_Buildings2_Forces.csv", "forcesMomentsPlot_extractForcesMoments_Buildings2_Moments.csv",
+                "forcesMomentsPlot_extractForcesMoments_Tower-1_Forces.csv", "forcesMomentsPlot_extractForcesMoments_Tower-1_Moments.csv",
+                "probePointsResults_probes3_StatisticalData.csv", "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv",
+                "probePointsResults_probes3_Uy.csv", "probePointsResults_probes3_Uz.csv", "snapshotResult.zip", "transient_solution.zip",
             }, Directory.GetFiles(Path.Combine(l.Case.ExportPath + "_RAN", "Scenario1-090")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             // Later, with a new Log as the program makes one: the case log is kept and written to.
             string caseLog = Path.Combine(l.Case.ExportPath, "GarvelioCFD_Simulation_" + Path.GetFileName(l.Case.ExportPath) + ".log");
@@ -232,11 +339,13 @@ namespace CORE.CFD.Tests
                 Directory.GetDirectories(comfortCase.ExportPath + "_RAN").Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal(new[]
             {
-                "averaged_solution_0.zip", "averaged_solution_1.zip", "forcesMomentsPlot_Forces.csv", "forcesMomentsPlot_Moments.csv",
-                "probePointsResults_probes3_StatisticalData0.csv", "probePointsResults_probes3_StatisticalData1.csv",
-                "probePointsResults_probes3_Umag.csv", "probePointsResults_probes3_Ux.csv", "probePointsResults_probes3_Uy.csv",
-                "probePointsResults_probes3_Uz.csv", "statistical_solution_0.zip", "statistical_solution_1.zip", "statistical_solution_2.zip",
-                "transient_solution_0.zip", "transient_solution_1.zip",
+                "averaged_solution_0.zip", "averaged_solution_1.zip", "forcesMomentsPlot_extractForcesMoments_Buildings2_Forces_0.csv",
+                "forcesMomentsPlot_extractForcesMoments_Buildings2_Forces_180.csv", "forcesMomentsPlot_extractForcesMoments_Buildings2_Moments_0.csv",
+                "forcesMomentsPlot_extractForcesMoments_Buildings2_Moments_180.csv", "probePointsResults_probes3_StatisticalData0.csv",
+                "probePointsResults_probes3_StatisticalData1.csv", "probePointsResults_probes3_Umag_0.csv", "probePointsResults_probes3_Umag_180.csv",
+                "probePointsResults_probes3_Ux_0.csv", "probePointsResults_probes3_Ux_180.csv", "probePointsResults_probes3_Uy_0.csv",
+                "probePointsResults_probes3_Uy_180.csv", "probePointsResults_probes3_Uz_0.csv", "probePointsResults_probes3_Uz_180.csv",
+                "statistical_solution_0.zip", "statistical_solution_1.zip", "statistical_solution_2.zip", "transient_solution_0.zip", "transient_solution_1.zip",
             }, Directory.GetFiles(Path.Combine(comfortCase.ExportPath + "_RAN", "PedestrianComfort")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
         }
     }
