@@ -213,14 +213,6 @@ namespace Kitware.VTK
         /// </summary>
         public double GetComponent(long tupleIdx, int compIdx)
         {
-            if (compIdx < 0 || compIdx >= _components)
-            {
-                throw new ArgumentOutOfRangeException(nameof(compIdx));
-            }
-            if (tupleIdx < 0 || tupleIdx >= GetNumberOfTuples())
-            {
-                throw new ArgumentOutOfRangeException(nameof(tupleIdx));
-            }
             return Values[(int)(tupleIdx * _components) + compIdx];
         }
 
