@@ -9,8 +9,8 @@ namespace CORE.CFD.Simscale.Utilities
             bool returnbool = true;
             string overallerrormessage = "";
 
-            EnsightGoldCase VisualiseCase = new EnsightGoldCase(file, folder);
-            returnbool = VisualiseCase.ReadCase(out overallerrormessage);
+            EnsightGoldCase ensightCase = new EnsightGoldCase(file, folder);
+            returnbool = ensightCase.ReadCase(out overallerrormessage);
 
             return returnbool;
         }
