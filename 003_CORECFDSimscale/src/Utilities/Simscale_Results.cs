@@ -134,8 +134,7 @@ namespace CORE.CFD.Simscale.Utilities
                             logger.Error(message);
                             return false;
                         }
-                        var response = restResponse.RawBytes; // raw bytes
-                        resultString = System.Text.Encoding.UTF8.GetString(response);
+                        resultString = System.Text.Encoding.UTF8.GetString(restResponse.RawBytes);
                         string probeFile = table.Name + "_StatisticalData";
                         // The index suffix is added only when there are several tables, so a
                         // single table keeps a name without a number. With two tables named "P",
@@ -186,8 +185,7 @@ namespace CORE.CFD.Simscale.Utilities
                             logger.Error(message);
                             return false;
                         }
-                        var response = restResponse.RawBytes; // raw bytes
-                        resultString = System.Text.Encoding.UTF8.GetString(response);
+                        resultString = System.Text.Encoding.UTF8.GetString(restResponse.RawBytes);
                         // Plots are told apart by name, quantity and, where the result gives one,
                         // direction (one plot per direction in a comfort run).
                         string plotName = probePlot.Name + "_" + probePlot.Quantity;
@@ -254,8 +252,7 @@ namespace CORE.CFD.Simscale.Utilities
                             logger.Error(message);
                             return false;
                         }
-                        var response = restResponse.RawBytes; // raw bytes
-                        resultString = System.Text.Encoding.UTF8.GetString(response);
+                        resultString = System.Text.Encoding.UTF8.GetString(restResponse.RawBytes);
                         // The whole CSV body is written into the info log, not only its name.
                         message = $"Forces and moments plot data as CSV: {resultString}";
                         logger.Info(message);
