@@ -103,13 +103,13 @@ namespace CORE.CFD.Simscale.Utilities
             logger.Info(message);
             return true;
         }
-        public static Boolean EstimateSimulation(SimulationsApi simulationApi, string projectId, Guid? simulationId, Logger logger, out double[] actualRuntime, out double maxRuntime, out String message)
+        public static Boolean EstimateSimulation(SimulationsApi simulationApi, string projectId, Guid? simulationId, Logger logger, out double[] simCosting, out double maxRuntime, out String message)
         {
             // init output variables
             maxRuntime = 0;
             // Layout: [0..2] are the value, minimum and maximum duration in minutes; [3..5] are
             // the value, minimum and maximum compute resource.
-            actualRuntime = new double[6];
+            simCosting = new double[6];
 
             try
             {
@@ -120,15 +120,15 @@ namespace CORE.CFD.Simscale.Utilities
                 maxRuntime = XmlConvert.ToTimeSpan(simulationEstimation.Duration.IntervalMax).TotalSeconds;
 
                 // Estimated durations in minutes and compute resources
-                actualRuntime[0] = XmlConvert.ToTimeSpan(simulationEstimation.Duration.Value).TotalSeconds / 60;
-                actualRuntime[1] = XmlConvert.ToTimeSpan(simulationEstimation.Duration.IntervalMin).TotalSeconds / 60;
-                actualRuntime[2] = maxRuntime / 60;
+                simCosting[0] = XmlConvert.ToTimeSpan(simulationEstimation.Duration.Value).TotalSeconds / 60;
+                simCosting[1] = XmlConvert.ToTimeSpan(simulationEstimation.Duration.IntervalMin).TotalSeconds / 60;
+                simCosting[2] = maxRuntime / 60;
 
                 // The casts throw if the compute resource bounds are null, and that exception is
                 // not an ApiException.
-                actualRuntime[3] = (double)simulationEstimation.ComputeResource.Value;
-                actualRuntime[4] = (double)simulationEstimation.ComputeResource.IntervalMin;
-                actualRuntime[5] = (double)simulationEstimation.ComputeResource.IntervalMax;
+                simCosting[3] = (double)simulationEstimation.ComputeResource.Value;
+                simCosting[4] = (double)simulationEstimation.ComputeResource.IntervalMin;
+                simCosting[5] = (double)simulationEstimation.ComputeResource.IntervalMax;
 
                 // Margin
                 maxRuntime += 10800;
@@ -136,7 +136,7 @@ namespace CORE.CFD.Simscale.Utilities
             catch (ApiException ex)
             {
                 // A 422 response means no estimate is available. The method still succeeds with a
-                // fixed ten-hour timeout, and actualRuntime stays all zeros.
+                // fixed ten-hour timeout, and simCosting stays all zeros.
                 if (ex.ErrorCode == 422)
                 {
                     maxRuntime = 36000;
