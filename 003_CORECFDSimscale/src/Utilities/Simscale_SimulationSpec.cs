@@ -944,16 +944,16 @@ namespace CORE.CFD.Simscale.Utilities
                     new GeographicalLocation(
                         new DimensionalAngle((decimal)48.13512, DimensionalAngle.UnitEnum.DEGREE),
                         new DimensionalAngle((decimal)11.581981, DimensionalAngle.UnitEnum.DEGREE)),
-                    new WindRose((int)numberOfDirections, velocityBucket, "m/s",
+                    new WindRose(numberOfDirections, velocityBucket, "m/s",
                         localTerrainPerDirection, windEngineeringStandardEnum, WindRose.WindDataSourceEnum.USERUPLOAD, 
                         true));
                 List<PedestrianComfortSurface> windComfortSurfaces = comfortSurfaces;
                 WindComfortSimulationControl windComfortSimulationControl = new WindComfortSimulationControl(
                     simTimestep, (decimal)tImultiplier);
-                AdvancedModelling windComforAdvancedModelling = new AdvancedModelling(porousObjects: porousTrees);
+                AdvancedModelling windComfortAdvancedModelling = new AdvancedModelling(porousObjects: porousTrees);
 
                 Analysis analysis = new WindComfort(windComfortSimType, windComfortRegionOfInterest, windComfortWindConditions,
-                        windComfortSurfaces, windComfortSimulationControl, windComforAdvancedModelling,
+                        windComfortSurfaces, windComfortSimulationControl, windComfortAdvancedModelling,
                         new FluidResultControls(null, forcesMomentsResultControls, null, null, probePointsResultControls, null,
                             transientResultControl, statisticalAveragingResultControlV2, null), new WindComfortMesh(windComfortFineness));
 
