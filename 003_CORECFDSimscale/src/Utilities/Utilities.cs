@@ -41,7 +41,7 @@ namespace CORE.CFD.Simscale.Utilities
         /// </summary>
         public static SimScale.Sdk.Client.Configuration CheckAuthAndGetConfig(out string message, NLog.Logger logger)
         {
-            string APIkey = "X-API-KEY";
+            string apiKeyHeader = "X-API-KEY";
             string key = System.Environment.GetEnvironmentVariable("SIMSCALE_API_KEY");
             string url = System.Environment.GetEnvironmentVariable("SIMSCALE_API_URL");
 
@@ -60,7 +60,7 @@ namespace CORE.CFD.Simscale.Utilities
             Configuration config = new Configuration
             {
                 BasePath = url + "/v0",
-                ApiKey = { { APIkey, key } }            //Create API key
+                ApiKey = { { apiKeyHeader, key } }            //Create API key
             };
 
             if (config != null)
