@@ -408,7 +408,6 @@ namespace CORE.CFD.Simscale
                             var result = (SimulationRunResultPlot)simResult;
                             downloadURL = result.Download.Url;
                             name = result.Name;
-                            var resultId = result.ResultId;
                             type = result.Type;
                             category = result.Category;
                             quantity = result.Quantity;
@@ -428,7 +427,6 @@ namespace CORE.CFD.Simscale
                             var result = (SimulationRunResultConvergencePlot)simResult;
                             name = "Convergence Plot";
                             downloadURL = result.Download.Url;
-                            var resultId = result.ResultId;
                             type = result.Type;
                             category = result.Category;
                             modifiedAt = result.ModifiedAt;
@@ -445,7 +443,6 @@ namespace CORE.CFD.Simscale
                             var result = (SimulationRunResultSolution)simResult;
                             name = "Solution Field";
                             downloadURL = result.Download.Url;
-                            var resultId = result.ResultId;
                             type = result.Type;
                             category = result.Category;
                             modifiedAt = result.ModifiedAt;
@@ -462,7 +459,6 @@ namespace CORE.CFD.Simscale
                             var result = (SimulationRunResultTable)simResult;
                             name = result.Name;
                             downloadURL = result.Download.Url;
-                            var resultId = result.ResultId;
                             type = result.Type;
                             category = result.Category;
                             modifiedAt = result.ModifiedAt;
