@@ -22,7 +22,7 @@ using RHCFDVTK = CORE.CFD.Kernel.VTK;
 using RHUTIL = CORE.CFD.RhinoUtil.Utilities;
 
 using RHCore = CORE.Library.Rhinoceros;
-using RhGeo = CORE.Library.Geometries;
+using CoreGeo = CORE.Library.Geometries;
 
 
 namespace CORE.CFD.Rhinoceros {
@@ -131,8 +131,8 @@ namespace CORE.CFD.Rhinoceros {
         }
 
         // Pick result planes origin, can cancel operation as not important...
-        public List<RhGeo.Vertex> SelectPlanesOrigin() {
-            List<RhGeo.Vertex> origins = new List<RhGeo.Vertex>();
+        public List<CoreGeo.Vertex> SelectPlanesOrigin() {
+            List<CoreGeo.Vertex> origins = new List<CoreGeo.Vertex>();
             if (RhinoGet.GetMultipleObjects("Select points for result planes location", false, ObjectType.Point, out ObjRef[] probePoints) != Result.Success) { return null; }
             if (probePoints == null || probePoints.Length < 1) { return null; }
             Point3d point = Point3d.Unset;
@@ -143,7 +143,7 @@ namespace CORE.CFD.Rhinoceros {
             if (origins.Count > 0) { RhinoApp.WriteLine("Successfully selected " + origins.Count + " points."); }
             else {
                 RhinoApp.WriteLine("No points selected, using the global origin...");
-                origins.Add(new RhGeo.Vertex(0.0, 0.0, 0.0));
+                origins.Add(new CoreGeo.Vertex(0.0, 0.0, 0.0));
             }
             return origins;
         }
@@ -169,9 +169,9 @@ namespace CORE.CFD.Rhinoceros {
                 for (int j = 0; j < attributes.Count; j++) {
                     RHCFD.GeometryAttributes attrib = attributes[j];
                     if (id == attrib.Name && !loadedData[j]) {
-                        List<RhGeo.Polyline> edges = new List<RhGeo.Polyline>();
-                        RhGeo.Mesh merged = new RhGeo.Mesh();
-                        List<RhGeo.Mesh> meshes = RHUTIL.LoadMeshesFromLayer(attrib.Name, attrib.Type, attrib.MeshSize, objectTable, ref edges, ref merged, null);
+                        List<CoreGeo.Polyline> edges = new List<CoreGeo.Polyline>();
+                        CoreGeo.Mesh merged = new CoreGeo.Mesh();
+                        List<CoreGeo.Mesh> meshes = RHUTIL.LoadMeshesFromLayer(attrib.Name, attrib.Type, attrib.MeshSize, objectTable, ref edges, ref merged, null);
                         geometryList.Add(new RHCFD.Geometry(attrib, meshes, edges, merged));
                         loadedData[j] = true;
                     }
@@ -190,7 +190,7 @@ namespace CORE.CFD.Rhinoceros {
             List<string> layerIds = new List<string>();
 
             // The polylines for all the the vegetations...
-            List<RhGeo.Polyline> treeExtraAllPolylines = new List<RhGeo.Polyline>();
+            List<CoreGeo.Polyline> treeExtraAllPolylines = new List<CoreGeo.Polyline>();
 
             // Active document...
             RhinoDoc modelManager = RhinoDoc.ActiveDoc;
@@ -215,8 +215,8 @@ namespace CORE.CFD.Rhinoceros {
             bool[] loadedData = new bool[attributes.Count];
 
             double meshSize = 15.0;
-            RhGeo.Mesh treeBounds = new RhGeo.Mesh();
-            RhGeo.Mesh top = new RhGeo.Mesh();
+            CoreGeo.Mesh treeBounds = new CoreGeo.Mesh();
+            CoreGeo.Mesh top = new CoreGeo.Mesh();
             foreach (string id in layerIds) {
                 for (int j = 0; j < attributes.Count; j++) {
                     RHCFD.VegetationAttributes attrib = attributes[j];
@@ -224,15 +224,15 @@ namespace CORE.CFD.Rhinoceros {
                     // appears more than once in layerIds.
                     if (id == attrib.Name && !loadedData[j]) {
                         meshSize = attrib.MeshSize;
-                        treeBounds = new RhGeo.Mesh();
-                        top = new RhGeo.Mesh();
-                        List<RhGeo.Mesh> meshes = new List<RhGeo.Mesh>();
+                        treeBounds = new CoreGeo.Mesh();
+                        top = new CoreGeo.Mesh();
+                        List<CoreGeo.Mesh> meshes = new List<CoreGeo.Mesh>();
                         // treeExtraAllPolylines is passed by ref and never reset, so it collects
                         // outlines from every vegetation layer, and each Vegetation gets the whole
                         // list gathered so far.
                         meshes = RHUTIL.LoadMeshesFromLayer(attrib.Name, attrib.Type, meshSize, objectTable, ref treeExtraAllPolylines, ref treeBounds, null);
 
-                        List<RhGeo.Mesh> topMeshes = new List<RhGeo.Mesh>();
+                        List<CoreGeo.Mesh> topMeshes = new List<CoreGeo.Mesh>();
                         topMeshes = RHUTIL.GenerateVegetationTopSurface(meshes, ref top);
                         RHCFD.Vegetation vegetation = new RHCFD.Vegetation(attrib, meshes, treeExtraAllPolylines, topMeshes, treeBounds, top);
                         if (vegetation != null) {
@@ -290,7 +290,7 @@ namespace CORE.CFD.Rhinoceros {
             foreach (Brep brep in breps) {
                 List<Point3d> samplePoints = new List<Point3d>();
                 BrepEdgeList edges = brep.Edges;
-                List<RhGeo.Polyline> boundaries = new List<RhGeo.Polyline>();
+                List<CoreGeo.Polyline> boundaries = new List<CoreGeo.Polyline>();
                 foreach (BrepEdge edge in edges) {
                     var polyline = ((Curve)edge).ToPolyline(this.tol, angTol, minL, maxL).ToPolyline();
                     boundaries.Add(RHCore.CurveToCore.ToCorePolyline(polyline));
@@ -392,7 +392,7 @@ namespace CORE.CFD.Rhinoceros {
                 // triangulated region.
                 mesh.Compact();
 
-                RhGeo.Mesh comfortMesh = RHCore.MeshToCore.ToCoreMesh(mesh);
+                CoreGeo.Mesh comfortMesh = RHCore.MeshToCore.ToCoreMesh(mesh);
 
                 RHCFD.PostProcessingGeometry postProcessingGeometry = new RHCFD.PostProcessingGeometry(name, type, comfortMesh, boundaries);
                 postProcessingGeometries.Add(postProcessingGeometry);
@@ -401,8 +401,8 @@ namespace CORE.CFD.Rhinoceros {
         }
 
         // Get Forces Point from selection or just as origin if cancelled...
-        public RhGeo.Vertex SelectForcesOrigin() {
-            RhGeo.Vertex forcesPoint = new RhGeo.Vertex(0.0, 0.0, 0.0);
+        public CoreGeo.Vertex SelectForcesOrigin() {
+            CoreGeo.Vertex forcesPoint = new CoreGeo.Vertex(0.0, 0.0, 0.0);
             Point3d point = Point3d.Unset;
             // Cancelling returns null, not the global origin set above.
             if (RhinoGet.GetPoint("Select a point to calculate Forces and Moments", false, out point) != Result.Success) { return null; }
@@ -674,7 +674,7 @@ namespace CORE.CFD.Rhinoceros {
                         vectorValuesZFloat = egVariable.VectorZ[Part.PartNumber][dataObject][Time];
                         if (vectorValuesXFloat.Count == localMesh.Vertices.Count && vectorValuesYFloat.Count == localMesh.Vertices.Count && vectorValuesZFloat.Count == localMesh.Vertices.Count) {
                             for (int i = 0; i < localMesh.Vertices.Count; i++) {
-                                incrementValue = new RhGeo.Vector(vectorValuesXFloat[i], vectorValuesYFloat[i], vectorValuesZFloat[i]).Magnitude;
+                                incrementValue = new CoreGeo.Vector(vectorValuesXFloat[i], vectorValuesYFloat[i], vectorValuesZFloat[i]).Magnitude;
                                 nodeValues.Add(incrementValue);
                             }
                         }
@@ -689,7 +689,7 @@ namespace CORE.CFD.Rhinoceros {
                                 // shifts every later value one vertex earlier in the colouring
                                 // loop.
                                 if (vector.Length == 3) {
-                                    incrementValue = new RhGeo.Vector(vector[0], vector[1], vector[2]).Magnitude;
+                                    incrementValue = new CoreGeo.Vector(vector[0], vector[1], vector[2]).Magnitude;
                                     nodeValues.Add(incrementValue);
                                 }
                             }
@@ -774,7 +774,7 @@ namespace CORE.CFD.Rhinoceros {
                             vectorValuesZFloat = egVariable.VectorZ[Part.PartNumber][dataObject][Time];
                             for (int j = 0; j < egPart.ElementCount[dataObject]; j++) {
                                 meshFace = localMesh.Faces[addedElements];
-                                incrementValue = new RhGeo.Vector(vectorValuesXFloat[j], vectorValuesYFloat[j], vectorValuesZFloat[j]).Magnitude;
+                                incrementValue = new CoreGeo.Vector(vectorValuesXFloat[j], vectorValuesYFloat[j], vectorValuesZFloat[j]).Magnitude;
                                 nodeValues[meshFace.A] += incrementValue; numberOfAddedElements[meshFace.A] += 1;
                                 nodeValues[meshFace.B] += incrementValue; numberOfAddedElements[meshFace.B] += 1;
                                 nodeValues[meshFace.C] += incrementValue; numberOfAddedElements[meshFace.C] += 1;
@@ -796,7 +796,7 @@ namespace CORE.CFD.Rhinoceros {
                         for (int i = 0; i < vectorValuesDouble.Count; i++) {
                             vector = vectorValuesDouble[i];
                             meshFace = localMesh.Faces[i];
-                            incrementValue = new RhGeo.Vector(vector[0], vector[1], vector[2]).Magnitude;
+                            incrementValue = new CoreGeo.Vector(vector[0], vector[1], vector[2]).Magnitude;
                             nodeValues[meshFace.A] += incrementValue; numberOfAddedElements[meshFace.A] += 1;
                             nodeValues[meshFace.B] += incrementValue; numberOfAddedElements[meshFace.B] += 1;
                             nodeValues[meshFace.C] += incrementValue; numberOfAddedElements[meshFace.C] += 1;
@@ -832,7 +832,7 @@ namespace CORE.CFD.Rhinoceros {
                 mesh.VertexColors.CreateMonotoneMesh(geometry.Attributes.SurfaceColour);
                 meshes.Add(mesh);
 
-                foreach (RhGeo.Polyline curve in geometry.Edges) {
+                foreach (CoreGeo.Polyline curve in geometry.Edges) {
                     Polyline polyline = RHCore.CurveToRh.ToRhPolyline(curve);
                     curves.Add(polyline);
                 }
@@ -843,7 +843,7 @@ namespace CORE.CFD.Rhinoceros {
                 mesh.VertexColors.CreateMonotoneMesh(vegetation.Attributes.SurfaceColour);
                 meshes.Add(mesh);
 
-                foreach (RhGeo.Polyline curve in vegetation.Edges) {
+                foreach (CoreGeo.Polyline curve in vegetation.Edges) {
                     Polyline polyline = RHCore.CurveToRh.ToRhPolyline(curve);
                     curves.Add(polyline);
                 }
@@ -880,12 +880,12 @@ namespace CORE.CFD.Rhinoceros {
             RHCFD.Box compDom = domainABL.Geometry.Domains[cnt];
             Point3d[] pts = new Point3d[compDom.Vertices.Length];
             for (int i = 0; i < compDom.Vertices.Length; i++) {
-                RhGeo.Vertex vtx = compDom.Vertices[i].CloneVertex();
+                CoreGeo.Vertex vtx = compDom.Vertices[i].CloneVertex();
                 pts[i] = new Point3d(vtx.X, vtx.Y, vtx.Z);
             }
 
-            RhGeo.Vertex cen = domainABL.Geometry.Origin.CloneVertex();
-            RhGeo.Vector vect = domainABL.Settings.WindDirections[cnt].Direction;
+            CoreGeo.Vertex cen = domainABL.Geometry.Origin.CloneVertex();
+            CoreGeo.Vector vect = domainABL.Settings.WindDirections[cnt].Direction;
             Vector3d wdVectPlane = new Vector3d(vect.X, vect.Y, vect.Z);
             // The box plane uses the wind direction and its horizontal perpendicular, so the
             // domain outline is turned to face the wind; a vertical wind direction gives a zero
@@ -1010,7 +1010,7 @@ namespace CORE.CFD.Rhinoceros {
 
             //recording the index of mesh result
             int tmpIndex = 0;
-            List<RhGeo.Plane> profilePls = new List<RhGeo.Plane>();
+            List<CoreGeo.Plane> profilePls = new List<CoreGeo.Plane>();
             foreach (RHCFD.PostProcessingGeometry probes in postProcessing) {
                 // The planes exist only after Calculate; before it there is nothing to collect.
                 if (probes.Type.Equals(RHCFD.Utilities.PostProcessingType.CuttingPlane) && probes.PlanesX.Count > tmpIndex && probes.PlanesY.Count > tmpIndex) {
@@ -1024,7 +1024,7 @@ namespace CORE.CFD.Rhinoceros {
 
             Plane rhplane = default;
             List<Point3d> pts = new List<Point3d>();
-            foreach (RhGeo.Plane result in profilePls) {
+            foreach (CoreGeo.Plane result in profilePls) {
                 rhplane = RHCore.CoordToRh.ToRhPlane(result);
                 pts.Add(rhplane.Origin);
             }
