@@ -939,11 +939,11 @@ namespace CORE.CFD.Rhinoceros {
             // with the arrow pointing toward +Y.
             Vector3d initVec = new Vector3d(0, -1, 0);
             Vector3d perpVec = Vector3d.CrossProduct(-initVec, Vector3d.ZAxis);
-            Point3d tableReference = pCir.Origin - initVec * radius;
-            Plane font = new Plane(tableReference, -initVec, perpVec);
-            arrows.Add(RHUTIL.DrawArrow(font, 2.25 * textHeight, 1.125 * Convert.ToDouble(thickness), 1.5 * textHeight));
+            Point3d arrowStart = pCir.Origin - initVec * radius;
+            Plane arrowPlane = new Plane(arrowStart, -initVec, perpVec);
+            arrows.Add(RHUTIL.DrawArrow(arrowPlane, 2.25 * textHeight, 1.125 * Convert.ToDouble(thickness), 1.5 * textHeight));
             labels.Add("N");
-            textPlanes.Add(new Plane(tableReference, perpVec, -initVec));
+            textPlanes.Add(new Plane(arrowStart, perpVec, -initVec));
 
             for (int i = 0; i < domainABL.Settings.WindDirections.Count; i++) {
                 vect = domainABL.Settings.WindDirections[i].Direction;
@@ -951,11 +951,11 @@ namespace CORE.CFD.Rhinoceros {
                 perpVec = Vector3d.CrossProduct(initVec, Vector3d.ZAxis);
                 // Each wind arrow is placed on the circle at the side the wind comes from, one
                 // radius back from the centre against its direction.
-                tableReference = pCir.Origin - initVec * radius;
-                font = new Plane(tableReference, initVec, perpVec);
-                arrows.Add(RHUTIL.DrawArrow(font, 1.5 * textHeight, 0.75 * Convert.ToDouble(thickness), textHeight));
+                arrowStart = pCir.Origin - initVec * radius;
+                arrowPlane = new Plane(arrowStart, initVec, perpVec);
+                arrows.Add(RHUTIL.DrawArrow(arrowPlane, 1.5 * textHeight, 0.75 * Convert.ToDouble(thickness), textHeight));
                 labels.Add(domainABL.Settings.WindDirections[i].Angle.ToString());
-                textPlanes.Add(new Plane(tableReference, -perpVec, -initVec));
+                textPlanes.Add(new Plane(arrowStart, -perpVec, -initVec));
             }
 
             foreach (Mesh arr in arrows) {
