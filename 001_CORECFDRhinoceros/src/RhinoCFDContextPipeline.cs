@@ -1029,12 +1029,12 @@ namespace CORE.CFD.Rhinoceros {
                 pts.Add(rhplane.Origin);
             }
 
-            List<GeometryBase> textModels = new List<GeometryBase>();
+            List<GeometryBase> meshesToDisplay = new List<GeometryBase>();
             foreach (Mesh m in meshes) {
-                textModels.Add(m);
+                meshesToDisplay.Add(m);
             }
 
-            Preview(textModels, false);
+            Preview(meshesToDisplay, false);
         }
         #endregion
     }
