@@ -355,16 +355,16 @@ namespace CORE.CFD.Rhinoceros {
                     }
 
                     // Duplicate curves just outside the boundary edges
-                    Curve[] offCurversPos = curve.Offset(Plane.WorldXY, offPoints, offSet, CurveOffsetCornerStyle.Sharp);
-                    foreach (Curve curvePos in offCurversPos) {
+                    Curve[] offCurvesPos = curve.Offset(Plane.WorldXY, offPoints, offSet, CurveOffsetCornerStyle.Sharp);
+                    foreach (Curve curvePos in offCurvesPos) {
                         double[] curveCenterPos = curvePos.DivideByLength(tolerance / 2, true);
                         for (int j = 0; j < curveCenterPos.Length; j++) {
                             Point3d point = curvePos.PointAt(curveCenterPos[j]);
                             samplePoints.Add(point);
                         }
                     }
-                    Curve[] offCurversNeg = curve.Offset(Plane.WorldXY, -offPoints, offSet, CurveOffsetCornerStyle.Sharp);
-                    foreach (Curve curveNeg in offCurversNeg) {
+                    Curve[] offCurvesNeg = curve.Offset(Plane.WorldXY, -offPoints, offSet, CurveOffsetCornerStyle.Sharp);
+                    foreach (Curve curveNeg in offCurvesNeg) {
                         double[] curveCenterNeg = curveNeg.DivideByLength(tolerance / 2, true);
                         for (int j = 0; j < curveCenterNeg.Length; j++) {
                             Point3d point = curveNeg.PointAt(curveCenterNeg[j]);
@@ -381,12 +381,12 @@ namespace CORE.CFD.Rhinoceros {
                 Mesh mesh = new Mesh();
                 List<Face> faces = new List<Face>();
                 faces = Solver.Solve_Faces(list, tol);
-                Mesh mesh3 = Solver.Solve_Mesh(list, tol, ref faces);
+                Mesh delaunayMesh = Solver.Solve_Mesh(list, tol, ref faces);
 
                 // Vertices are added in the same order as samplePoints, because the face indices
                 // returned by the solver refer to that order.
                 mesh.Vertices.AddVertices(samplePoints);
-                mesh.Faces.AddFaces(mesh3.Faces);
+                mesh.Faces.AddFaces(delaunayMesh.Faces);
                 mesh.Normals.ComputeNormals();
                 // Compact drops vertices left unused by any face, such as points outside the
                 // triangulated region.
