@@ -143,7 +143,7 @@ namespace CORE.CFD.Rhinoceros
             foreach (KeyValuePair<Guid, GeometryBase> keyValue in BaseObjects)
             {
                 string s_type = keyValue.Value is Curve ? "Rhino.Geometry.Curve" : keyValue.Value.GetType().FullName;
-                GeometryBase curve = keyValue.Value;
+                GeometryBase geometry = keyValue.Value;
 
                 RhinoViewport vp = e.Display.Viewport;
 
@@ -151,7 +151,7 @@ namespace CORE.CFD.Rhinoceros
                 {
                     case "Rhino.Geometry.Mesh":
 
-                        Mesh mesh = (Mesh)curve;
+                        Mesh mesh = (Mesh)geometry;
                         // In wireframe mode meshes show as white wires regardless of vertex
                         // colours.
                         if (vp.DisplayMode != null && vp.DisplayMode.EnglishName.ToLower() == "wireframe")
@@ -176,7 +176,7 @@ namespace CORE.CFD.Rhinoceros
 
                     case "Rhino.Geometry.NurbsCurve":
                     case "Rhino.Geometry.Curve":
-                        Curve c = (Curve)curve;
+                        Curve c = (Curve)geometry;
 
                         e.Display.DrawCurve(c, e_color, e_thickness);
                         break;
@@ -220,11 +220,11 @@ namespace CORE.CFD.Rhinoceros
             foreach (KeyValuePair<Guid, GeometryBase> keyValue in BaseObjects)
             {
                 string s_type = keyValue.Value is Curve ? "Rhino.Geometry.Curve" : keyValue.Value.GetType().FullName;
-                GeometryBase curve = keyValue.Value;
+                GeometryBase geometry = keyValue.Value;
                 switch (s_type)
                 {
                     case "Rhino.Geometry.Mesh":
-                        Mesh mesh = (Mesh)curve;
+                        Mesh mesh = (Mesh)geometry;
                         // Each successful add triggers a full redraw, so baking many objects
                         // redraws many times.
                         Guid meshID = doc.Objects.AddMesh(mesh);
@@ -238,7 +238,7 @@ namespace CORE.CFD.Rhinoceros
                     case "Rhino.Geometry.Curve":
                         if (!drawMeshesOnly)
                         {
-                            Curve c = (Curve)curve;
+                            Curve c = (Curve)geometry;
 
                             Guid curveID = doc.Objects.AddCurve(c);
                             if (curveID != Guid.Empty)
