@@ -67,10 +67,10 @@ namespace CORE.CFD.Rhinoceros
             // unchanged.
             try
             {
-                PreviewBundle PreviewBundle = new PreviewBundle();
-                PreviewBundle.Add(Geometry);
+                PreviewBundle bundle = new PreviewBundle();
+                bundle.Add(Geometry);
 
-                OutputBundles.Add(PreviewBundle);
+                OutputBundles.Add(bundle);
                 // Set only after the bundle is stored, so a thrown exception leaves the previous
                 // flag in place.
                 showLegend = legend;
@@ -105,10 +105,10 @@ namespace CORE.CFD.Rhinoceros
         {
             try
             {
-                PreviewBundle PreviewBundle = new PreviewBundle();
-                PreviewBundle.Add(Text, Colour);
+                PreviewBundle bundle = new PreviewBundle();
+                bundle.Add(Text, Colour);
 
-                OutputBundles.Add(PreviewBundle);
+                OutputBundles.Add(bundle);
                 showLegend = legend;
             }
             catch (Exception e)
