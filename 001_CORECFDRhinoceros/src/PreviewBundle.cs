@@ -64,22 +64,20 @@ namespace CORE.CFD.Rhinoceros
             // reached in practice.
             Guid newkey = Guid.NewGuid();
 
-            GeometryBase o  = obj;
-
             // Null geometry is ignored without error and does not affect the bounding box.
-            if (o != null)
+            if (obj != null)
             {
                 if (!BaseObjects.ContainsKey(newkey))
                 {
-                    BaseObjects.Add(newkey, o);
+                    BaseObjects.Add(newkey, obj);
                 }
                 else
                 {
-                    BaseObjects[newkey]  = o;
+                    BaseObjects[newkey]  = obj;
                 }
 
                 // update bounding box
-                BoundingBox = BoundingBox.Union(BoundingBox, o.GetBoundingBox(false));
+                BoundingBox = BoundingBox.Union(BoundingBox, obj.GetBoundingBox(false));
             }
         }
         /// <summary>
@@ -89,18 +87,17 @@ namespace CORE.CFD.Rhinoceros
         public void Add(Text3d text, Color colour)
         {
             Guid newkey = Guid.NewGuid();
-            Text3d o = text;
 
             // Null text is ignored, and its colour is not stored either.
-            if (o != null)
+            if (text != null)
             {
                 if (!TextObjects.ContainsKey(newkey))
                 {
-                    TextObjects.Add(newkey, o);
+                    TextObjects.Add(newkey, text);
                 }
                 else
                 {
-                    TextObjects[newkey] = o;
+                    TextObjects[newkey] = text;
                 }
 
                 if(!TextColours.ContainsKey(newkey))
@@ -114,7 +111,7 @@ namespace CORE.CFD.Rhinoceros
 
 
                 // update bounding box
-                BoundingBox = BoundingBox.Union(BoundingBox, o.BoundingBox);
+                BoundingBox = BoundingBox.Union(BoundingBox, text.BoundingBox);
             }
         }
 
