@@ -273,56 +273,56 @@ namespace CORE.CFD.Rhinoceros
 
 
                 // Names matching none of the cases below fall back to the Lawson LDDC labels.
-                List<string> csvlabels = labelLawsonLDDC;
+                List<string> labels = labelLawsonLDDC;
                 string newVariable = variable;
                 // Order matters since matching is by substring; a name fitting several cases takes
                 // the first.
                 if (variable.Contains("LAWSON_LDDC_comfort") == true)
                 {
                     newVariable = "Lawson LDDC Comfort Criteria";
-                    csvlabels = labelLawsonLDDC;
+                    labels = labelLawsonLDDC;
                 }
                 else if (variable.Contains("LAWSON_2001_criterion") == true)
                 {
                     newVariable = "Lawson 2001 Comfort Criteria";
-                    csvlabels = labelLawson2001;
+                    labels = labelLawson2001;
                 }
                 else if (variable.Contains("Lawson_criterion") == true)
                 {
                     newVariable = "Lawson Comfort Criteria";
-                    csvlabels = labelLawson;
+                    labels = labelLawson;
                 }
                 else if (variable.Contains("LAWSON_LDDC_criterion") == true)
                 {
                     newVariable = "London LDDC Comfort Criteria";
-                    csvlabels = labelLondonLDDC;
+                    labels = labelLondonLDDC;
                 }
                 else if (variable.Contains("London_LDDC") == true)
                 {
                     newVariable = "London LDDC Comfort Criteria";
-                    csvlabels = labelLondonLDDC;
+                    labels = labelLondonLDDC;
                 }
                 else if (variable.Contains("Davenport_criterion") == true)
                 {
                     newVariable = "Davenport Comfort Criteria";
-                    csvlabels = labelDavenport;
+                    labels = labelDavenport;
                 }
                 else if (variable.Contains("NEN8100_COMFORT_criterion") == true)
                 {
                     newVariable = "NEN 8100 Comfort Criteria";
-                    csvlabels = labelNEN8100Comfort;
+                    labels = labelNEN8100Comfort;
                 }
                 else if (variable.Contains("NEN8100_DANGER_criterion") == true)
                 {
                     newVariable = "NEN 8100 Danger Criteria";
-                    csvlabels = labelNEN8100Danger;
+                    labels = labelNEN8100Danger;
                 }
 
                 // Draws maxValue + 1 labels from index 0, so maxValue must be a whole number no
                 // larger than the list length minus one, or indexing throws.
                 for (int iLegendValues = 0; iLegendValues < maxValue + 1; iLegendValues++)
                 {
-                    string scaleValue = csvlabels[iLegendValues];
+                    string scaleValue = labels[iLegendValues];
 
                     // Spaces labels evenly over the bar height, e.g. maxValue 5 and height 133
                     // puts one every 26.6 pixels; maxValue 0 divides by zero and places the only
