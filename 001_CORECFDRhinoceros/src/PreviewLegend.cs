@@ -117,7 +117,7 @@ namespace CORE.CFD.Rhinoceros
                 // A viewport under 50 pixels high gives zero height, which the Bitmap constructor
                 // rejects.
                 bmpLegend = new Bitmap(legend_width, legend_height);
-                int lleft = (int)(viewport_width / 2) - bmpLegend.Width / 2;
+                int lleft = viewport_width / 2 - bmpLegend.Width / 2;
                 // Places the bar one bar-height above two bar-heights of space left for the tick
                 // labels below it.
                 int ltop = viewport_height - 3 * viewport_height / 50;
@@ -175,7 +175,7 @@ namespace CORE.CFD.Rhinoceros
                     // longer line.
                     if (iLegendValues % size == 0)
                     {
-                        var p = new Rhino.Geometry.Point2d((double)scaleX, (ltop + (double)legend_height + 1.25 * textSize));
+                        var p = new Rhino.Geometry.Point2d(scaleX, (ltop + (double)legend_height + 1.25 * textSize));
                         e.Display.Draw2dText(scaleValue, color, p, true, textSize);
                         pc2 = new System.Drawing.PointF((float)scaleX, ltop + (float)legend_height + 0.6f * textSize);
                     }
@@ -202,7 +202,7 @@ namespace CORE.CFD.Rhinoceros
 
          
         //TITLE
-        var centerLegend = new Rhino.Geometry.Point2d((double)(lleft + legend_width / 2), (double)((ltop) - 1.25 * textSize));
+        var centerLegend = new Rhino.Geometry.Point2d((double)(lleft + legend_width / 2), ltop - 1.25 * textSize);
         e.Display.Draw2dText(newVariable, color, centerLegend, true, (int)(1.25 * textSize));
 
             }
