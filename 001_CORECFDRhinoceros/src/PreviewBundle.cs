@@ -64,22 +64,20 @@ namespace CORE.CFD.Rhinoceros
             // reached in practice.
             Guid newkey = Guid.NewGuid();
 
-            GeometryBase o  = obj;
-
             // Null geometry is ignored without error and does not affect the bounding box.
-            if (o != null)
+            if (obj != null)
             {
                 if (!BaseObjects.ContainsKey(newkey))
                 {
-                    BaseObjects.Add(newkey, o);
+                    BaseObjects.Add(newkey, obj);
                 }
                 else
                 {
-                    BaseObjects[newkey]  = o;
+                    BaseObjects[newkey]  = obj;
                 }
 
                 // update bounding box
-                BoundingBox = BoundingBox.Union(BoundingBox, o.GetBoundingBox(false));
+                BoundingBox = BoundingBox.Union(BoundingBox, obj.GetBoundingBox(false));
             }
         }
         /// <summary>
@@ -89,18 +87,17 @@ namespace CORE.CFD.Rhinoceros
         public void Add(Text3d text, Color colour)
         {
             Guid newkey = Guid.NewGuid();
-            Text3d o = text;
 
             // Null text is ignored, and its colour is not stored either.
-            if (o != null)
+            if (text != null)
             {
                 if (!TextObjects.ContainsKey(newkey))
                 {
-                    TextObjects.Add(newkey, o);
+                    TextObjects.Add(newkey, text);
                 }
                 else
                 {
-                    TextObjects[newkey] = o;
+                    TextObjects[newkey] = text;
                 }
 
                 if(!TextColours.ContainsKey(newkey))
@@ -114,7 +111,7 @@ namespace CORE.CFD.Rhinoceros
 
 
                 // update bounding box
-                BoundingBox = BoundingBox.Union(BoundingBox, o.BoundingBox);
+                BoundingBox = BoundingBox.Union(BoundingBox, text.BoundingBox);
             }
         }
 
@@ -143,7 +140,7 @@ namespace CORE.CFD.Rhinoceros
             foreach (KeyValuePair<Guid, GeometryBase> keyValue in BaseObjects)
             {
                 string s_type = keyValue.Value is Curve ? "Rhino.Geometry.Curve" : keyValue.Value.GetType().FullName;
-                GeometryBase curve = keyValue.Value;
+                GeometryBase geometry = keyValue.Value;
 
                 RhinoViewport vp = e.Display.Viewport;
 
@@ -151,7 +148,7 @@ namespace CORE.CFD.Rhinoceros
                 {
                     case "Rhino.Geometry.Mesh":
 
-                        Mesh mesh = (Mesh)curve;
+                        Mesh mesh = (Mesh)geometry;
                         // In wireframe mode meshes show as white wires regardless of vertex
                         // colours.
                         if (vp.DisplayMode != null && vp.DisplayMode.EnglishName.ToLower() == "wireframe")
@@ -176,7 +173,7 @@ namespace CORE.CFD.Rhinoceros
 
                     case "Rhino.Geometry.NurbsCurve":
                     case "Rhino.Geometry.Curve":
-                        Curve c = (Curve)curve;
+                        Curve c = (Curve)geometry;
 
                         e.Display.DrawCurve(c, e_color, e_thickness);
                         break;
@@ -220,11 +217,11 @@ namespace CORE.CFD.Rhinoceros
             foreach (KeyValuePair<Guid, GeometryBase> keyValue in BaseObjects)
             {
                 string s_type = keyValue.Value is Curve ? "Rhino.Geometry.Curve" : keyValue.Value.GetType().FullName;
-                GeometryBase curve = keyValue.Value;
+                GeometryBase geometry = keyValue.Value;
                 switch (s_type)
                 {
                     case "Rhino.Geometry.Mesh":
-                        Mesh mesh = (Mesh)curve;
+                        Mesh mesh = (Mesh)geometry;
                         // Each successful add triggers a full redraw, so baking many objects
                         // redraws many times.
                         Guid meshID = doc.Objects.AddMesh(mesh);
@@ -238,7 +235,7 @@ namespace CORE.CFD.Rhinoceros
                     case "Rhino.Geometry.Curve":
                         if (!drawMeshesOnly)
                         {
-                            Curve c = (Curve)curve;
+                            Curve c = (Curve)geometry;
 
                             Guid curveID = doc.Objects.AddCurve(c);
                             if (curveID != Guid.Empty)

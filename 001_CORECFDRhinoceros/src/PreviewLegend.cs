@@ -117,7 +117,7 @@ namespace CORE.CFD.Rhinoceros
                 // A viewport under 50 pixels high gives zero height, which the Bitmap constructor
                 // rejects.
                 bmpLegend = new Bitmap(legend_width, legend_height);
-                int lleft = (int)(viewport_width / 2) - bmpLegend.Width / 2;
+                int lleft = viewport_width / 2 - bmpLegend.Width / 2;
                 // Places the bar one bar-height above two bar-heights of space left for the tick
                 // labels below it.
                 int ltop = viewport_height - 3 * viewport_height / 50;
@@ -175,7 +175,7 @@ namespace CORE.CFD.Rhinoceros
                     // longer line.
                     if (iLegendValues % size == 0)
                     {
-                        var p = new Rhino.Geometry.Point2d((double)scaleX, (ltop + (double)legend_height + 1.25 * textSize));
+                        var p = new Rhino.Geometry.Point2d(scaleX, (ltop + (double)legend_height + 1.25 * textSize));
                         e.Display.Draw2dText(scaleValue, color, p, true, textSize);
                         pc2 = new System.Drawing.PointF((float)scaleX, ltop + (float)legend_height + 0.6f * textSize);
                     }
@@ -202,7 +202,7 @@ namespace CORE.CFD.Rhinoceros
 
          
         //TITLE
-        var centerLegend = new Rhino.Geometry.Point2d((double)(lleft + legend_width / 2), (double)((ltop) - 1.25 * textSize));
+        var centerLegend = new Rhino.Geometry.Point2d((double)(lleft + legend_width / 2), ltop - 1.25 * textSize);
         e.Display.Draw2dText(newVariable, color, centerLegend, true, (int)(1.25 * textSize));
 
             }
@@ -273,56 +273,56 @@ namespace CORE.CFD.Rhinoceros
 
 
                 // Names matching none of the cases below fall back to the Lawson LDDC labels.
-                List<string> csvlabels = labelLawsonLDDC;
+                List<string> labels = labelLawsonLDDC;
                 string newVariable = variable;
                 // Order matters since matching is by substring; a name fitting several cases takes
                 // the first.
                 if (variable.Contains("LAWSON_LDDC_comfort") == true)
                 {
                     newVariable = "Lawson LDDC Comfort Criteria";
-                    csvlabels = labelLawsonLDDC;
+                    labels = labelLawsonLDDC;
                 }
                 else if (variable.Contains("LAWSON_2001_criterion") == true)
                 {
                     newVariable = "Lawson 2001 Comfort Criteria";
-                    csvlabels = labelLawson2001;
+                    labels = labelLawson2001;
                 }
                 else if (variable.Contains("Lawson_criterion") == true)
                 {
                     newVariable = "Lawson Comfort Criteria";
-                    csvlabels = labelLawson;
+                    labels = labelLawson;
                 }
                 else if (variable.Contains("LAWSON_LDDC_criterion") == true)
                 {
                     newVariable = "London LDDC Comfort Criteria";
-                    csvlabels = labelLondonLDDC;
+                    labels = labelLondonLDDC;
                 }
                 else if (variable.Contains("London_LDDC") == true)
                 {
                     newVariable = "London LDDC Comfort Criteria";
-                    csvlabels = labelLondonLDDC;
+                    labels = labelLondonLDDC;
                 }
                 else if (variable.Contains("Davenport_criterion") == true)
                 {
                     newVariable = "Davenport Comfort Criteria";
-                    csvlabels = labelDavenport;
+                    labels = labelDavenport;
                 }
                 else if (variable.Contains("NEN8100_COMFORT_criterion") == true)
                 {
                     newVariable = "NEN 8100 Comfort Criteria";
-                    csvlabels = labelNEN8100Comfort;
+                    labels = labelNEN8100Comfort;
                 }
                 else if (variable.Contains("NEN8100_DANGER_criterion") == true)
                 {
                     newVariable = "NEN 8100 Danger Criteria";
-                    csvlabels = labelNEN8100Danger;
+                    labels = labelNEN8100Danger;
                 }
 
                 // Draws maxValue + 1 labels from index 0, so maxValue must be a whole number no
                 // larger than the list length minus one, or indexing throws.
                 for (int iLegendValues = 0; iLegendValues < maxValue + 1; iLegendValues++)
                 {
-                    string scaleValue = csvlabels[iLegendValues];
+                    string scaleValue = labels[iLegendValues];
 
                     // Spaces labels evenly over the bar height, e.g. maxValue 5 and height 133
                     // puts one every 26.6 pixels; maxValue 0 divides by zero and places the only
