@@ -25,16 +25,16 @@ namespace CORE.CFD.ViewModels;
 /// </summary>
 public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
 {
-    private CFDMainCaseViewModel cy;
-    private ObservableCollection<ProjectTileViewModel> cz;
-    private SimScaleProject da;
-    private List<SimScaleSimulationSetup> db;
-    private List<SimScaleSimulationRun> dc;
-    private Dictionary<Guid?, List<SimScaleResult>> dd;
-    private ProjectTreeViewModel de;
+    private CFDMainCaseViewModel cfdMainCase;
+    private ObservableCollection<ProjectTileViewModel> projects;
+    private SimScaleProject selectedProject;
+    private List<SimScaleSimulationSetup> selectedProjectSetups;
+    private List<SimScaleSimulationRun> selectedProjectRuns;
+    private Dictionary<Guid?, List<SimScaleResult>> selectedProjectResults;
+    private ProjectTreeViewModel selectedProjectTree;
 
     private string message = "";
-    private BaseViewModel df;
+    private BaseViewModel currentPage;
     private readonly string LicensePath = "https://www.vendor.example/nuada-cfd-eula";
 
     private readonly string EULA_TT_Path =
@@ -47,14 +47,14 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     private readonly string DocumentationPath = "https://docs.vendor.example/nuada-cfd/";
     private readonly string mailTo_Link;
     private readonly string feedback_Link = "https://www.simscale.com/forum/c/nuada-cfd-rhino-plugin-support";
-    private EnsightGoldCase dg;
-    private VTKCase dh;
-    private HeaderViewModel di;
-    private ICommand dj;
-    private FooterViewModel dk;
-    private ICommand dl;
-    private Stack<BaseViewModel> dm;
-    private Stack<BaseViewModel> dn;
+    private EnsightGoldCase ensightCase;
+    private VTKCase vtkCase;
+    private HeaderViewModel headerControl;
+    private ICommand goToProjectsCentralCommand;
+    private FooterViewModel footerControl;
+    private ICommand goToNewProjectCommand;
+    private Stack<BaseViewModel> visitedPages;
+    private Stack<BaseViewModel> backedPages;
 
     /// <summary>
     /// Header and footer are built before CurrentPage is ever set, so ShowHeader and ShowFooter
@@ -89,105 +89,105 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
 
     public CFDMainCaseViewModel CFDMainCase
     {
-        get => cy;
+        get => cfdMainCase;
         set
         {
-            if (Equals(cy, value))
+            if (Equals(cfdMainCase, value))
             {
                 return;
             }
 
-            cy = value;
+            cfdMainCase = value;
             RaisePropertyChanged(nameof(CFDMainCase));
         }
     }
 
     public ObservableCollection<ProjectTileViewModel> Projects
     {
-        get => cz;
+        get => projects;
         set
         {
-            if (Equals(cz, value))
+            if (Equals(projects, value))
             {
                 return;
             }
 
-            cz = value;
+            projects = value;
             RaisePropertyChanged(nameof(Projects));
         }
     }
 
     public SimScaleProject SelectedProject
     {
-        get => da;
+        get => selectedProject;
         set
         {
-            if (Equals(da, value))
+            if (Equals(selectedProject, value))
             {
                 return;
             }
 
-            da = value;
+            selectedProject = value;
             RaisePropertyChanged(nameof(SelectedProject));
         }
     }
 
     public List<SimScaleSimulationSetup> SelectedProjectSetups
     {
-        get => db;
+        get => selectedProjectSetups;
         set
         {
-            if (Equals(db, value))
+            if (Equals(selectedProjectSetups, value))
             {
                 return;
             }
 
-            db = value;
+            selectedProjectSetups = value;
             RaisePropertyChanged(nameof(SelectedProjectSetups));
         }
     }
 
     public List<SimScaleSimulationRun> SelectedProjectRuns
     {
-        get => dc;
+        get => selectedProjectRuns;
         set
         {
-            if (Equals(dc, value))
+            if (Equals(selectedProjectRuns, value))
             {
                 return;
             }
 
-            dc = value;
+            selectedProjectRuns = value;
             RaisePropertyChanged(nameof(SelectedProjectRuns));
         }
     }
 
     public Dictionary<Guid?, List<SimScaleResult>> SelectedProjectResults
     {
-        get => dd;
+        get => selectedProjectResults;
         set
         {
-            if (Equals(dd, value))
+            if (Equals(selectedProjectResults, value))
             {
                 return;
             }
 
-            dd = value;
+            selectedProjectResults = value;
             RaisePropertyChanged(nameof(SelectedProjectResults));
         }
     }
 
     public ProjectTreeViewModel SelectedProjectTree
     {
-        get => de;
+        get => selectedProjectTree;
         set
         {
-            if (Equals(de, value))
+            if (Equals(selectedProjectTree, value))
             {
                 return;
             }
 
-            de = value;
+            selectedProjectTree = value;
             RaisePropertyChanged(nameof(SelectedProjectTree));
         }
     }
@@ -209,15 +209,15 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
 
     public BaseViewModel CurrentPage
     {
-        get => df;
+        get => currentPage;
         set
         {
-            if (Equals(df, value))
+            if (Equals(currentPage, value))
             {
                 return;
             }
 
-            df = value;
+            currentPage = value;
             // Header and footer visibility derive from the page type, so they are raised along
             // with CurrentPage; dropping these leaves them stale in the view.
             RaisePropertyChanged(nameof(ShowHeader));
@@ -230,137 +230,137 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
 
     public EnsightGoldCase EnsightCase
     {
-        get => dg;
+        get => ensightCase;
         set
         {
-            if (Equals(dg, value))
+            if (Equals(ensightCase, value))
             {
                 return;
             }
 
-            dg = value;
+            ensightCase = value;
             RaisePropertyChanged(nameof(EnsightCase));
         }
     }
 
     public VTKCase VTKCase
     {
-        get => dh;
+        get => vtkCase;
         set
         {
-            if (Equals(dh, value))
+            if (Equals(vtkCase, value))
             {
                 return;
             }
 
-            dh = value;
+            vtkCase = value;
             RaisePropertyChanged(nameof(VTKCase));
         }
     }
 
     public HeaderViewModel HeaderControl
     {
-        get => di;
+        get => headerControl;
         set
         {
-            if (Equals(di, value))
+            if (Equals(headerControl, value))
             {
                 return;
             }
 
-            di = value;
+            headerControl = value;
             RaisePropertyChanged(nameof(HeaderControl));
         }
     }
 
     public ICommand GoToProjectsCentralCommand
     {
-        get => dj;
+        get => goToProjectsCentralCommand;
         set
         {
-            if (Equals(dj, value))
+            if (Equals(goToProjectsCentralCommand, value))
             {
                 return;
             }
 
-            dj = value;
+            goToProjectsCentralCommand = value;
             RaisePropertyChanged(nameof(GoToProjectsCentralCommand));
         }
     }
 
     public FooterViewModel FooterControl
     {
-        get => dk;
+        get => footerControl;
         set
         {
-            if (Equals(dk, value))
+            if (Equals(footerControl, value))
             {
                 return;
             }
 
-            dk = value;
+            footerControl = value;
             RaisePropertyChanged(nameof(FooterControl));
         }
     }
 
     public ICommand GoToNewProjectCommand
     {
-        get => dl;
+        get => goToNewProjectCommand;
         set
         {
-            if (Equals(dl, value))
+            if (Equals(goToNewProjectCommand, value))
             {
                 return;
             }
 
-            dl = value;
+            goToNewProjectCommand = value;
             RaisePropertyChanged(nameof(GoToNewProjectCommand));
         }
     }
 
     private Stack<BaseViewModel> VisitedPages
     {
-        get => dm;
+        get => visitedPages;
         set
         {
-            if (Equals(dm, value))
+            if (Equals(visitedPages, value))
             {
                 return;
             }
 
-            dm = value;
+            visitedPages = value;
             RaisePropertyChanged(nameof(VisitedPages));
         }
     }
 
     private Stack<BaseViewModel> BackedPages
     {
-        get => dn;
+        get => backedPages;
         set
         {
-            if (Equals(dn, value))
+            if (Equals(backedPages, value))
             {
                 return;
             }
 
-            dn = value;
+            backedPages = value;
             RaisePropertyChanged(nameof(BackedPages));
         }
     }
 
-    private bool dp;
+    private bool isUserLoggedIn;
 
     public bool IsUserLoggedIn
     {
-        get => dp;
+        get => isUserLoggedIn;
         set
         {
-            if (dp == value)
+            if (isUserLoggedIn == value)
             {
                 return;
             }
 
-            dp = value;
+            isUserLoggedIn = value;
             RaisePropertyChanged(nameof(IsUserLoggedIn));
         }
     }
