@@ -764,14 +764,14 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
     /// </summary>
     private string templateEmail()
     {
-        var dude = "mailto:sales@simscale.com?subject=Nuada.CFD API Key&body=" +
+        var mailtoLink = "mailto:sales@simscale.com?subject=Nuada.CFD API Key&body=" +
                    "Hi there! " + Environment.NewLine +
                    "I would like to receive an API Key for access to the Nuada.CFD app. Please get in touch." +
                    Environment.NewLine +
                    "Thanks!" +
                    "&cc=team@vendor.example";
 
-        return dude;
+        return mailtoLink;
     }
 
     /// <summary>
