@@ -16,13 +16,13 @@ namespace CORE.CFD.ViewModels;
 /// </summary>
 public class HeaderViewModel : BaseViewModel
 {
-    private ICommand dx;
-    private ICommand dy;
-    private ICommand dz;
-    private ICommand ea;
-    private ICommand eb;
-    private ICommand ec;
-    private ICommand ed;
+    private ICommand goBackCommand;
+    private ICommand goForwardCommand;
+    private ICommand newProjectCommand;
+    private ICommand goToProjectsCommand;
+    private ICommand logoutCommand;
+    private ICommand feedbackCommand;
+    private ICommand documentationCommand;
 
     private ICFDContextPipeline _pipeline;
 
@@ -40,105 +40,105 @@ public class HeaderViewModel : BaseViewModel
 
     public ICommand GoBackCommand
     {
-        get => dx;
+        get => goBackCommand;
         set
         {
-            if (Equals(dx, value))
+            if (Equals(goBackCommand, value))
             {
                 return;
             }
 
-            dx = value;
+            goBackCommand = value;
             RaisePropertyChanged(nameof(GoBackCommand));
         }
     }
 
     public ICommand GoForwardCommand
     {
-        get => dy;
+        get => goForwardCommand;
         set
         {
-            if (Equals(dy, value))
+            if (Equals(goForwardCommand, value))
             {
                 return;
             }
 
-            dy = value;
+            goForwardCommand = value;
             RaisePropertyChanged(nameof(GoForwardCommand));
         }
     }
 
     public ICommand NewProjectCommand
     {
-        get => dz;
+        get => newProjectCommand;
         set
         {
-            if (Equals(dz, value))
+            if (Equals(newProjectCommand, value))
             {
                 return;
             }
 
-            dz = value;
+            newProjectCommand = value;
             RaisePropertyChanged(nameof(NewProjectCommand));
         }
     }
 
     public ICommand GoToProjectsCommand
     {
-        get => ea;
+        get => goToProjectsCommand;
         set
         {
-            if (Equals(ea, value))
+            if (Equals(goToProjectsCommand, value))
             {
                 return;
             }
 
-            ea = value;
+            goToProjectsCommand = value;
             RaisePropertyChanged(nameof(GoToProjectsCommand));
         }
     }
 
     public ICommand LogoutCommand
     {
-        get => eb;
+        get => logoutCommand;
         set
         {
-            if (Equals(eb, value))
+            if (Equals(logoutCommand, value))
             {
                 return;
             }
 
-            eb = value;
+            logoutCommand = value;
             RaisePropertyChanged(nameof(LogoutCommand));
         }
     }
 
     public ICommand FeedbackCommand
     {
-        get => ec;
+        get => feedbackCommand;
         set
         {
-            if (Equals(ec, value))
+            if (Equals(feedbackCommand, value))
             {
                 return;
             }
 
-            ec = value;
+            feedbackCommand = value;
             RaisePropertyChanged(nameof(FeedbackCommand));
         }
     }
 
     public ICommand DocumentationCommand
     {
-        get => ed;
+        get => documentationCommand;
         set
         {
-            if (Equals(ed, value))
+            if (Equals(documentationCommand, value))
             {
                 return;
             }
 
-            ed = value;
+            documentationCommand = value;
             RaisePropertyChanged(nameof(DocumentationCommand));
         }
     }
