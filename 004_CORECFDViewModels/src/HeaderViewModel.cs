@@ -150,8 +150,8 @@ public class HeaderViewModel : BaseViewModel
     {
         get
         {
-            var platform = _pipeline.GetPlatformIcon();
-            if (platform != null) return platform;
+            var platformIcon = _pipeline.GetPlatformIcon();
+            if (platformIcon != null) return platformIcon;
             return Resources.Icon32px;
         }
     }
