@@ -66,17 +66,17 @@ namespace CORE.CFD.ViewModels
         /// <summary>
         /// Stores the value of IsEnabled.
         /// </summary>
-        private bool _visiblity;
+        private bool _isEnabled;
 
         public bool IsEnabled
         {
-            get { return _visiblity; }
+            get { return _isEnabled; }
             set
             {
-                if (_visiblity == value)
+                if (_isEnabled == value)
                     return;
 
-                _visiblity = value;
+                _isEnabled = value;
                 RaisePropertyChanged("IsEnabled");
             }
         }
