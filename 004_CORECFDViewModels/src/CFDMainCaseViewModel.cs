@@ -1238,8 +1238,8 @@ namespace CORE.CFD.ViewModels
                 // CollectVegetationAttributes.
                 if (layerGroup != LayerGroup.Vegetation)
                 {
-                    Double mer = 0.05;
-                    Int32 occ = 2;
+                    Double wallRoughness = 0.05;
+                    Int32 refinementLevel = 2;
                     Int32 tessellation = 1;
                     Color col1 = Color.Red;
                     Color col2 = Color.Red;
@@ -1250,16 +1250,16 @@ namespace CORE.CFD.ViewModels
                     // above.
                     if (layerGroup == LayerGroup.Proposed || layerGroup == LayerGroup.Existing)
                     {
-                        mer = 0.001;
-                        occ = 4;
+                        wallRoughness = 0.001;
+                        refinementLevel = 4;
                         tessellation = 2;
                         col2 = Color.FromArgb(50, 50, 50);
                         col1 = Color.White;
                     }
                     else if (layerGroup == LayerGroup.Context)
                     {
-                        mer = 0.005;
-                        occ = 3;
+                        wallRoughness = 0.005;
+                        refinementLevel = 3;
                         col2 = Color.FromArgb(180, 180, 180);
                         col1 = Color.FromArgb(235, 235, 235);
                         alpha = 25;
@@ -1269,7 +1269,7 @@ namespace CORE.CFD.ViewModels
                         // Ground defaults to a negative value here. The two name checks below can
                         // override it, and the water check runs last, so it wins when a name
                         // matches both.
-                        mer = -1;
+                        wallRoughness = -1;
                         col2 = Color.FromArgb(150, 150, 150);
                         col1 = Color.FromArgb(220, 220, 220);
                         alpha = 50;
@@ -1277,20 +1277,20 @@ namespace CORE.CFD.ViewModels
                         // or "WATER" would not match.
                         if (name.Contains("Explicit") || name.Contains("explicit"))
                         {
-                            mer = 0.1;
-                            occ = 3;
+                            wallRoughness = 0.1;
+                            refinementLevel = 3;
                             col2 = Color.FromArgb(140, 140, 140);
                             col1 = Color.FromArgb(210, 210, 210);
                         }
                         if (name.Contains("Water") || name.Contains("water") ||
                             name.Contains("Sea") || name.Contains("sea") || name.Contains("Lake") || name.Contains("lake"))
                         {
-                            mer = 0.05;
+                            wallRoughness = 0.05;
                             col2 = Color.FromArgb(150, 150, 255);
                             col1 = Color.FromArgb(200, 200, 255);
                         }
                     }
-                    geometryAttributes = new CFD.Kernel.GeometryAttributes(name, grp, mer, occ, tessellation, col1, col2, alpha);
+                    geometryAttributes = new CFD.Kernel.GeometryAttributes(name, grp, wallRoughness, refinementLevel, tessellation, col1, col2, alpha);
                     list.Add(geometryAttributes);
                 }
             }
@@ -1337,8 +1337,8 @@ namespace CORE.CFD.ViewModels
                     String grp = layerGroup.ToString();
                     if (layerGroup != LayerGroup.Vegetation)
                     {
-                        Double mer = 0.05;
-                        Int32 occ = 2;
+                        Double wallRoughness = 0.05;
+                        Int32 refinementLevel = 2;
                         Int32 tessellation = 1;
                         Color col1 = Color.Red;
                         Color col2 = Color.Red;
@@ -1348,13 +1348,13 @@ namespace CORE.CFD.ViewModels
                         // a scenario keeps the coarse defaults and red colours.
                         if (layerGroup == LayerGroup.AdditionalScenario)
                         {
-                            mer = 0.001;
-                            occ = 4;
+                            wallRoughness = 0.001;
+                            refinementLevel = 4;
                             tessellation = 2;
                             col2 = Color.FromArgb(50, 50, 50);
                             col1 = Color.White;
                         }
-                        GeometryAttributes geomAtt = new CFD.Kernel.GeometryAttributes(name, grp, mer, occ, tessellation, col1, col2, alpha);
+                        GeometryAttributes geomAtt = new CFD.Kernel.GeometryAttributes(name, grp, wallRoughness, refinementLevel, tessellation, col1, col2, alpha);
                         geometryAttributes.Add(geomAtt);
                     }
                     // The entry is reassigned on every layer of the scenario. A scenario with no
