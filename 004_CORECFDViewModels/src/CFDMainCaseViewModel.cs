@@ -1614,7 +1614,7 @@ namespace CORE.CFD.ViewModels
 
             // The standard is passed by its enum name, so renaming a WindEngineeringStandard
             // member changes the value sent.
-            SolverSettings sol = new SolverSettings(solver, this.SelectedWindEngineeringStandard.ToString(), deltaT, (Int32)timeSteps, startTime, endTime, averagingTimeInferface, resultCaptureSubdivisions);
+            SolverSettings sol = new SolverSettings(solver, this.SelectedWindEngineeringStandard.ToString(), deltaT, timeSteps, startTime, endTime, averagingTimeInferface, resultCaptureSubdivisions);
 
             return sol;
         }
