@@ -137,11 +137,11 @@ namespace CORE.CFD.ViewModels
       {
         // SelectedExiProp is converted to LayerGroup by its name. Enum.Parse throws
         // ArgumentException if that name is not a LayerGroup member.
-        var ExiProp = (LayerGroup)Enum.Parse(typeof(LayerGroup), IoC.Application.CFDMainCase.SelectedExiProp.ToString());
+        var selectedGroup = (LayerGroup)Enum.Parse(typeof(LayerGroup), IoC.Application.CFDMainCase.SelectedExiProp.ToString());
 
         // Only layers that are both selected and in the chosen existing or proposed group count
         // towards this check.
-        if (System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.SelectedLayers, l => l.IsSelected), l => l.Group == ExiProp)).Count == 0)
+        if (System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.SelectedLayers, l => l.IsSelected), l => l.Group == selectedGroup)).Count == 0)
         {
           this.warningMessage = string.Format(
             "Please go back and make sure the layer for the {0} is selected.",
