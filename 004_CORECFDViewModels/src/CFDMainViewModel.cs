@@ -498,8 +498,7 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         if (VisitedPages.Count > 0)
         {
             BackedPages.Push(CurrentPage);
-            var page = VisitedPages.Pop();
-            CurrentPage = page;
+            CurrentPage = VisitedPages.Pop();
         }
     }
 
@@ -511,8 +510,7 @@ public class CFDMainViewModel : BaseViewModel, ICFDMainViewModel
         if (BackedPages.Count > 0)
         {
             VisitedPages.Push(CurrentPage);
-            var page = BackedPages.Pop();
-            CurrentPage = page;
+            CurrentPage = BackedPages.Pop();
         }
     }
 

@@ -478,7 +478,6 @@ namespace CORE.CFD.ViewModels
                     {
                         sectorData = values[g];
                         // j is the nr of the key, so if j=0, we start building a new list with each first item of the multiple datalists
-                        var nr = j;
                         if (j >= sectorData.Count)
                         {
                             warningMessage = String.Format("Mismatch between the nr of bins and wind data! {0} nr bins expected, but found {1}", j, sectorData.Count);
@@ -488,7 +487,7 @@ namespace CORE.CFD.ViewModels
                             return false;
                         }
 
-                        sectorRow.Add(sectorData[nr]);
+                        sectorRow.Add(sectorData[j]);
                     }
 
                     // Every bucket must hold one value per selected direction; with 12 directions,

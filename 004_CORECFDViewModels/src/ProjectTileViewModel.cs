@@ -164,8 +164,7 @@ namespace CORE.CFD.ViewModels
             Name = name;
             // ProjectNr is the text before the first '-', trimmed: "1234 - Office" gives "1234". A
             // name without '-' yields the whole name, and a null name throws.
-            var projectNr = name.Split('-')[0].Trim();
-            ProjectNr = projectNr;
+            ProjectNr = name.Split('-')[0].Trim();
             Description = description;
         }
 
