@@ -1053,7 +1053,7 @@ namespace CORE.CFD.ViewModels
 
         private void SetDirectionControl()
         {
-            ShowDirectionControl = selectedSimType.Equals(SimulationType.StructuralLoading) ? true : false;
+            ShowDirectionControl = selectedSimType.Equals(SimulationType.StructuralLoading);
         }
 
         public Boolean GenerateCaseCompiled(Logger logger, out String message)

@@ -141,7 +141,7 @@ namespace CORE.CFD.ViewModels
 
         // Only layers that are both selected and in the chosen existing or proposed group count
         // towards this check.
-        if (System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.SelectedLayers, l => l.IsSelected), l => l.Group == selectedGroup)).Count == 0)
+        if (IoC.Application.CFDMainCase.SelectedLayers.Where(l => l.IsSelected).Where(l => l.Group == selectedGroup).ToList().Count == 0)
         {
           this.warningMessage = string.Format(
             "Please go back and make sure the layer for the {0} is selected.",
@@ -150,7 +150,7 @@ namespace CORE.CFD.ViewModels
 
         // This check runs second, so when nothing is selected its message replaces the
         // group-specific one.
-        if (System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.SelectedLayers, l => l.IsSelected)).Count == 0)
+        if (IoC.Application.CFDMainCase.SelectedLayers.Where(l => l.IsSelected).ToList().Count == 0)
         {
           this.warningMessage = "Please go back and make sure to select at least one layer.";
         }

@@ -305,7 +305,7 @@ namespace CORE.CFD.ViewModels
 
       // Pages 10 and 11 are the launch pages and show the simulation button. Page 11 also hides
       // the page count.
-      this.ShowSimulationButton = this.PageNumber == 10 || this.PageNumber == 11 ? true : false;
+      this.ShowSimulationButton = this.PageNumber == 10 || this.PageNumber == 11;
       this.ShowPageNumberString = this.PageNumber == 11 ? false : true;
 
       this.ContinueCommand = new RelayCommand(this.ContinuePage);
@@ -389,7 +389,7 @@ namespace CORE.CFD.ViewModels
           {
             string directionList = "Selected Directions to simulate: ";
             int order = 0;
-            foreach(var direction in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.Directions, a => a.IsSelected)))
+            foreach(var direction in IoC.Application.CFDMainCase.Directions.Where(a => a.IsSelected).ToList())
             {
               if (order > 0)
                 directionList += ", ";
@@ -412,7 +412,7 @@ namespace CORE.CFD.ViewModels
 
             this.logger.Info(string.Format(
               "Successfully Read Wind Data File: {0}",
-              System.Linq.Enumerable.FirstOrDefault(IoC.Application.CFDMainCase.WindDataPaths)));
+              IoC.Application.CFDMainCase.WindDataPaths.FirstOrDefault()));
           }
 
           IoC.Application.GoToPage<NewProjectSettings05ViewModel>();
@@ -423,7 +423,7 @@ namespace CORE.CFD.ViewModels
           // on this flag.
           if (IoC.Application.CFDMainCase.DirectionalTerrainConditions)
           {
-            foreach (var selectedDirection in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.Directions, d => d.IsSelected)))
+            foreach (var selectedDirection in IoC.Application.CFDMainCase.Directions.Where(d => d.IsSelected).ToList())
             {
               this.logger.Info(string.Format(
                 "Terrain Condition for Direction {0}: {1}",
@@ -453,7 +453,7 @@ namespace CORE.CFD.ViewModels
         else if (this.PageNumber == 6)
         {
           this.logger.Info("Selected Layers for visualising Pedestrian Wind Comfort Results:");
-          foreach (var comfortLayer in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.ComfortLayers, l => l.IsSelected)))
+          foreach (var comfortLayer in IoC.Application.CFDMainCase.ComfortLayers.Where(l => l.IsSelected).ToList())
           {
             this.logger.Info(string.Format(
               " - Selected Layer name: {0}", comfortLayer.Name));
@@ -474,7 +474,7 @@ namespace CORE.CFD.ViewModels
         else if (this.PageNumber == 7)
         {
           this.logger.Info("Selected Layers for Calculating Forces and Moments:");
-          foreach (var selectedLayer in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.ForcesMomentsLayers, l => l.IsSelected)))
+          foreach (var selectedLayer in IoC.Application.CFDMainCase.ForcesMomentsLayers.Where(l => l.IsSelected).ToList())
           {
             this.logger.Info(string.Format(
               " - Selected Layer name: {0}", selectedLayer.Name));
@@ -491,7 +491,7 @@ namespace CORE.CFD.ViewModels
         else if (this.PageNumber == 8)
         {
           this.logger.Info("Selected Layers for visualising Surface Results:");
-          foreach (var surfaceLayer in System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.SurfaceResultLayers, l => l.IsSelected)))
+          foreach (var surfaceLayer in IoC.Application.CFDMainCase.SurfaceResultLayers.Where(l => l.IsSelected).ToList())
           {
             this.logger.Info(string.Format(
               " - Selected Layer name: {0}", surfaceLayer.Name));
@@ -608,25 +608,25 @@ namespace CORE.CFD.ViewModels
       switch (IoC.Application.SelectedLayerGroup)
       {
         case LayerGroup.Proposed:
-          System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.DefaultLayers, a => a.LayerGroup == LayerGroup.Proposed))
+          IoC.Application.CFDMainCase.DefaultLayers.Where(a => a.LayerGroup == LayerGroup.Proposed).ToList()
             .Find(b => b.Name == ExportLayerGroupString).Layers = ExportLayers;
 
           this.RaisePropertyChanged("DefaultLayers");
           break;
         case LayerGroup.Existing:
-          System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.DefaultLayers, a => a.LayerGroup == LayerGroup.Existing))
+          IoC.Application.CFDMainCase.DefaultLayers.Where(a => a.LayerGroup == LayerGroup.Existing).ToList()
             .Find(b => b.Name == ExportLayerGroupString).Layers = ExportLayers;
 
           this.RaisePropertyChanged("DefaultLayers");
           break;
         case LayerGroup.Context:
-          System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.DefaultLayers, a => a.LayerGroup == LayerGroup.Context))
+          IoC.Application.CFDMainCase.DefaultLayers.Where(a => a.LayerGroup == LayerGroup.Context).ToList()
             .Find(b => b.Name == ExportLayerGroupString).Layers = ExportLayers;
 
           this.RaisePropertyChanged("DefaultLayers");
           break;
         case LayerGroup.Ground:
-          System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.DefaultLayers, a => a.LayerGroup == LayerGroup.Ground))
+          IoC.Application.CFDMainCase.DefaultLayers.Where(a => a.LayerGroup == LayerGroup.Ground).ToList()
             .Find(b => b.Name == ExportLayerGroupString).Layers = ExportLayers;
 
           this.RaisePropertyChanged("DefaultLayers");
@@ -634,14 +634,14 @@ namespace CORE.CFD.ViewModels
         case LayerGroup.Vegetation:
           // Vegetation tiles live in a separate collection and take VegetationLayers instead of
           // Layers.
-          System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.DefaultVegetationLayers, a => a.LayerGroup == LayerGroup.Vegetation))
+          IoC.Application.CFDMainCase.DefaultVegetationLayers.Where(a => a.LayerGroup == LayerGroup.Vegetation).ToList()
             .Find(b => b.Name == ExportLayerGroupString).VegetationLayers = ExportLayersVegetation;
 
           this.RaisePropertyChanged("DefaultVegetationLayers");
           break;
         case LayerGroup.AdditionalScenario:
           // Additional scenarios are looked up in AdditionalScenarios, not DefaultLayers.
-          System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(IoC.Application.CFDMainCase.AdditionalScenarios, a => a.LayerGroup == LayerGroup.AdditionalScenario))
+          IoC.Application.CFDMainCase.AdditionalScenarios.Where(a => a.LayerGroup == LayerGroup.AdditionalScenario).ToList()
             .Find(b => b.Name == ExportLayerGroupString).Layers = ExportLayers;
 
           this.RaisePropertyChanged("AdditionalScenarios");

@@ -590,7 +590,7 @@ namespace CORE.CFD.ViewModels {
                 return;
             int currentTime = selectedVariable.CurrentTime;
             int newTime = Math.Min(selectedVariable.MaxTime, ++currentTime);
-            selectedVariable.CurrentTime = newTime; ;
+            selectedVariable.CurrentTime = newTime;
             VisualiseResult();
         }
 
@@ -601,7 +601,7 @@ namespace CORE.CFD.ViewModels {
             // Clamped so stepping back never goes below step 0. GoNext likewise never passes
             // MaxTime.
             int newTime = Math.Max(0, --currentTime);
-            selectedVariable.CurrentTime = newTime; ;
+            selectedVariable.CurrentTime = newTime;
             VisualiseResult();
         }
 
