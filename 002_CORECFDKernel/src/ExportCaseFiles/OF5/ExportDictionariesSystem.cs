@@ -51,16 +51,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             // Exactly eight corners are written, so Vertices must hold at least eight entries or
             // this throws IndexOutOfRangeException. Coordinates are written with a decimal point
             // whatever the machine's culture.
-            string enu = "        (" + vertices[0].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[1].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[2].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[3].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[4].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[5].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[6].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
-            enu += "        (" + vertices[7].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Z.ToString(CultureInfo.InvariantCulture) + ")";
+            string newText = "        (" + vertices[0].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[0].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[1].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[1].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[2].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[2].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[3].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[3].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[4].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[4].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[5].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[5].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[6].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[6].Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+            newText += "        (" + vertices[7].X.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Y.ToString(CultureInfo.InvariantCulture) + "  " + vertices[7].Z.ToString(CultureInfo.InvariantCulture) + ")";
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
             //Sizing
 
@@ -69,9 +69,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             string cellH = Math.Round(caseCompiled.Domain.Height / caseCompiled.Domain.Settings.CellSize).ToString(CultureInfo.InvariantCulture);
 
             old = "XX YY ZZ";
-            enu = cellL + " " + cellW + " " + cellH;
+            newText = cellL + " " + cellW + " " + cellH;
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
             return Utilities.WriteFile(text.ToString(), outputPath); 
@@ -94,49 +94,49 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             // Each controlDict key is matched together with its template default value, so the
             // template's values and spacing must stay exactly as written here.
-            string enu = caseCompiled.SolverSettings.Application.ToString();
+            string value = caseCompiled.SolverSettings.Application.ToString();
 
             string old = "application     simpleFoam;";
 
-            string foam = "application     " + enu + ";";
+            string newText = "application     " + value + ";";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
 
-            enu = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
+            value = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
 
             old = "endTime         2000;";
 
-            foam = "endTime         " + enu + ";";
+            newText = "endTime         " + value + ";";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
 
-            enu = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
+            value = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
 
             old = "deltaT          1;";
 
-            foam = "deltaT          " + enu + ";";
+            newText = "deltaT          " + value + ";";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
 
-            enu = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
+            value = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
 
             old = "writeInterval   100;";
 
-            foam = "writeInterval   " + enu + ";";
+            newText = "writeInterval   " + value + ";";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
 
-            enu = caseCompiled.SolverSettings.PurgeWrite.ToString();
+            value = caseCompiled.SolverSettings.PurgeWrite.ToString();
 
             old = "purgeWrite      3;";
 
-            foam = "purgeWrite      " + enu + ";";
+            newText = "purgeWrite      " + value + ";";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
 
 
@@ -158,18 +158,18 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             //# of subDomains
 
-            string enu = (Environment.ProcessorCount - 1).ToString();
+            string value = (Environment.ProcessorCount - 1).ToString();
             string old = "numberOfSubdomains  36;";
-            string foam = "numberOfSubdomains  " + enu + ";";
+            string newText = "numberOfSubdomains  " + value + ";";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
             // The simple-decomposition split puts all subdomains along x. The count must equal
             // numberOfSubdomains, so both replacements use the same value.
             old = "36 1 1";
-            foam = enu + " 1 1";
+            newText = value + " 1 1";
 
-            text.Replace(old, foam);
+            text.Replace(old, newText);
 
             return Utilities.WriteFile(text.ToString(), outputPath);
 
@@ -241,7 +241,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             string old = "    //Insert all geometry, vegetation and subDiv boxes here...";
 
-            string enu = "";
+            string newText = "";
 
             foreach (var geom in caseCompiled.Geometries)
             {
@@ -257,12 +257,12 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     continue;
                 }
 
-                enu += "    " + name + ".stl" + "\n";
-                enu += "    {" + "\n";
-                enu += "        type triSurfaceMesh;" + "\n";
-                enu += "        name " + name + ";" + "\n";
-                enu += "    }" + "\n";
-                enu += "" + "\n";
+                newText += "    " + name + ".stl" + "\n";
+                newText += "    {" + "\n";
+                newText += "        type triSurfaceMesh;" + "\n";
+                newText += "        name " + name + ";" + "\n";
+                newText += "    }" + "\n";
+                newText += "" + "\n";
             }
 
             if (caseCompiled.Vegetations != null && caseCompiled.Vegetations.Count > 0)
@@ -277,12 +277,12 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     }
 
                     // The STL export names a vegetation file <name>_<type>.stl.
-                    enu += "    " + name + "_" + vegetation.Attributes.Type + ".stl" + "\n";
-                    enu += "    {" + "\n";
-                    enu += "        type triSurfaceMesh;" + "\n";
-                    enu += "        name " + name + ";" + "\n";
-                    enu += "    }" + "\n";
-                    enu += "" + "\n";
+                    newText += "    " + name + "_" + vegetation.Attributes.Type + ".stl" + "\n";
+                    newText += "    {" + "\n";
+                    newText += "        type triSurfaceMesh;" + "\n";
+                    newText += "        name " + name + ";" + "\n";
+                    newText += "    }" + "\n";
+                    newText += "" + "\n";
 
                 }
             }
@@ -315,13 +315,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     //move to correct UTM
                     max += caseCompiled.Domain.Geometry.MoveVector;
 
-                    enu += "    " + name + "" + "\n";
-                    enu += "    {" + "\n";
-                    enu += "        type searchableBox;" + "\n";
-                    enu += "        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                    enu += "        max (" + max.X.ToString(CultureInfo.InvariantCulture) + "  " + max.Y.ToString(CultureInfo.InvariantCulture) + "  " + max.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                    enu += "    }" + "\n";
-                    enu += "" + "\n";
+                    newText += "    " + name + "" + "\n";
+                    newText += "    {" + "\n";
+                    newText += "        type searchableBox;" + "\n";
+                    newText += "        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                    newText += "        max (" + max.X.ToString(CultureInfo.InvariantCulture) + "  " + max.Y.ToString(CultureInfo.InvariantCulture) + "  " + max.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                    newText += "    }" + "\n";
+                    newText += "" + "\n";
 
 
 
@@ -329,7 +329,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
 
@@ -339,7 +339,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             old = "       //Insert feature edge refinements here...";
 
-            enu = "";
+            newText = "";
 
             foreach (var geom in caseCompiled.Geometries)
             {
@@ -361,17 +361,17 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     ruleOfThreeLevel = 2;
                 }
 
-                enu += "       {" + "\n";
-                enu += "       file \"" + name + ".eMesh\";" + "\n";
-                enu += "       level " + ruleOfThreeLevel.ToString() + ";" + "\n";
-                enu += "       }" + "\n";
-                enu += "" + "\n";
+                newText += "       {" + "\n";
+                newText += "       file \"" + name + ".eMesh\";" + "\n";
+                newText += "       level " + ruleOfThreeLevel.ToString() + ";" + "\n";
+                newText += "       }" + "\n";
+                newText += "" + "\n";
 
 
 
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
             //     surface wise refinement
@@ -382,7 +382,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             old = "        //Insert Refinement surfaces here...";
 
-            enu = "";
+            newText = "";
 
             foreach (var geom in caseCompiled.Geometries)
             {
@@ -395,20 +395,20 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
                 ruleOfThreeLevel = geom.Attributes.RefinementLevel;
 
-                enu += "        " + name + "" + "\n";
-                enu += "        {" + "\n";
-                enu += "            // Surface-wise min and max refinement level" + "\n";
-                enu += "            level (" + ruleOfThreeLevel.ToString() + " " + (ruleOfThreeLevel + ruleOfThreeGap).ToString() + ");" + "\n";
-                enu += "" + "\n";
-                enu += "            //- Optional increment (on top of max level) in small gaps" + "\n";
-                enu += "            gapLevelIncrement 2;" + "\n";
-                enu += "        }" + "\n";
-                enu += "" + "\n";
+                newText += "        " + name + "" + "\n";
+                newText += "        {" + "\n";
+                newText += "            // Surface-wise min and max refinement level" + "\n";
+                newText += "            level (" + ruleOfThreeLevel.ToString() + " " + (ruleOfThreeLevel + ruleOfThreeGap).ToString() + ");" + "\n";
+                newText += "" + "\n";
+                newText += "            //- Optional increment (on top of max level) in small gaps" + "\n";
+                newText += "            gapLevelIncrement 2;" + "\n";
+                newText += "        }" + "\n";
+                newText += "" + "\n";
 
 
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
             //   volumetric refinement
 
@@ -422,7 +422,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             old = "        //Insert Refinement regions here...";
 
-            enu = "";
+            newText = "";
 
             if (caseCompiled.Domain.Geometry.RefinementGeometries != null
                 && caseCompiled.Domain.Geometry.RefinementGeometries.Count > index
@@ -441,9 +441,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     boxMaxDist = rf.RefinementInfo.DistanceForMaxLevel;
                     mode = rf.RefinementInfo.Mode;
 
-                    enu += "        " + name + "" + "\n";
-                    enu += "        {" + "\n";
-                    enu += "            mode " + mode.ToString() + ";" + "\n";
+                    newText += "        " + name + "" + "\n";
+                    newText += "        {" + "\n";
+                    newText += "            mode " + mode.ToString() + ";" + "\n";
 
                     // Inside and outside modes write a single level pair (min max). Distance mode
                     // writes (distance level) pairs, the max level at its distance first, so the
@@ -452,16 +452,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     if (mode == Utilities.RefinementMode.inside || mode == Utilities.RefinementMode.outside)
                     {
                         //levels ((1E15 4)); 
-                        enu += "            levels ((" + boxMinLevel.ToString() + " " + boxMaxLevel.ToString() + "));" + "\n";
+                        newText += "            levels ((" + boxMinLevel.ToString() + " " + boxMaxLevel.ToString() + "));" + "\n";
                     }
                     else if (mode == Utilities.RefinementMode.distance)
                     {
                         //levels ((200.0 2) (500.0 1)); 
-                        enu += "            levels ((" + boxMaxDist.ToString(CultureInfo.InvariantCulture) + " " + boxMaxLevel.ToString() + ") (" + boxMinDist.ToString(CultureInfo.InvariantCulture) + " " + boxMinLevel.ToString() + "));" + "\n";
+                        newText += "            levels ((" + boxMaxDist.ToString(CultureInfo.InvariantCulture) + " " + boxMaxLevel.ToString() + ") (" + boxMinDist.ToString(CultureInfo.InvariantCulture) + " " + boxMinLevel.ToString() + "));" + "\n";
                     }
 
-                    enu += "        }" + "\n";
-                    enu += "" + "\n";
+                    newText += "        }" + "\n";
+                    newText += "" + "\n";
 
                 }
 
@@ -483,16 +483,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     // settings above.
                     mode = Utilities.RefinementMode.distance;
 
-                    enu += "        " + name + "" + "\n";
-                    enu += "        {" + "\n";
-                    enu += "            mode " + mode.ToString() + ";" + "\n";
-                    enu += "            levels ((1.0 5) (2.5 4) (5.0 3));" + "\n";
-                    enu += "        }" + "\n";
-                    enu += "" + "\n";
+                    newText += "        " + name + "" + "\n";
+                    newText += "        {" + "\n";
+                    newText += "            mode " + mode.ToString() + ";" + "\n";
+                    newText += "            levels ((1.0 5) (2.5 4) (5.0 3));" + "\n";
+                    newText += "        }" + "\n";
+                    newText += "" + "\n";
                 }
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
 
@@ -508,9 +508,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             old = "    locationInMesh (0.5   0.5   99.0);";
 
-            enu = "    locationInMesh (" + pointInside.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInside.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInside.Z.ToString(CultureInfo.InvariantCulture) + ");";
+            newText = "    locationInMesh (" + pointInside.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInside.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInside.Z.ToString(CultureInfo.InvariantCulture) + ");";
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
 
@@ -524,7 +524,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             old = "        //Insert Nr of Surface Layers here... ";
 
-            enu = "";
+            newText = "";
 
             foreach (var geom in caseCompiled.Geometries)
             {
@@ -535,23 +535,23 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     continue;
                 }
 
-                enu += "        " + name + "" + "\n";
-                enu += "        {" + "\n";
-                enu += "            nSurfaceLayers " + nrLayers.ToString() + ";" + "\n";
-                enu += "        }" + "\n";
-                enu += "" + "\n";
+                newText += "        " + name + "" + "\n";
+                newText += "        {" + "\n";
+                newText += "            nSurfaceLayers " + nrLayers.ToString() + ";" + "\n";
+                newText += "        }" + "\n";
+                newText += "" + "\n";
 
             }
 
 
             // The ground patch Bottom always gets layers, even if every geometry was excluded.
-            enu += "        Bottom" + "\n";
-            enu += "        {" + "\n";
-            enu += "            nSurfaceLayers " + nrLayers.ToString() + ";" + "\n";
-            enu += "        }" + "\n";
-            enu += "" + "\n";
+            newText += "        Bottom" + "\n";
+            newText += "        {" + "\n";
+            newText += "            nSurfaceLayers " + nrLayers.ToString() + ";" + "\n";
+            newText += "        }" + "\n";
+            newText += "" + "\n";
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
             return Utilities.WriteFile(text.ToString(), outputPath);
@@ -575,7 +575,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             string old = "//...insert all Geometry Names here...";
 
-            string enu = "";
+            string newText = "";
 
             string name = "";
 
@@ -590,28 +590,28 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     continue;
                 }
 
-                enu += name + "\n";
-                enu += "{" + "\n";
-                enu += "    // How to obtain raw features (extractFromFile || extractFromSurface)" + "\n";
-                enu += "    extractionMethod extractFromSurface;" + "\n";
-                enu += "    extractFromSurfaceCoeffs" + "\n";
-                enu += "    {" + "\n";
-                enu += "        // Mark edges whose adjacent surface normals are at an angle less" + "\n";
-                enu += "        // than includedAngle as features" + "\n";
-                enu += "        // - 0  : selects no edges" + "\n";
-                enu += "        // - 180: selects all edges" + "\n";
-                enu += "        includedAngle   150;" + "\n";
-                enu += "    }" + "\n";
-                enu += "" + "\n";
-                enu += "    // Write options" + "\n";
-                enu += "    // Write features to obj format for postprocessing" + "\n";
-                enu += "    writeObj no;" + "\n";
-                enu += "}" + "\n";
-                enu += "" + "\n";
+                newText += name + "\n";
+                newText += "{" + "\n";
+                newText += "    // How to obtain raw features (extractFromFile || extractFromSurface)" + "\n";
+                newText += "    extractionMethod extractFromSurface;" + "\n";
+                newText += "    extractFromSurfaceCoeffs" + "\n";
+                newText += "    {" + "\n";
+                newText += "        // Mark edges whose adjacent surface normals are at an angle less" + "\n";
+                newText += "        // than includedAngle as features" + "\n";
+                newText += "        // - 0  : selects no edges" + "\n";
+                newText += "        // - 180: selects all edges" + "\n";
+                newText += "        includedAngle   150;" + "\n";
+                newText += "    }" + "\n";
+                newText += "" + "\n";
+                newText += "    // Write options" + "\n";
+                newText += "    // Write features to obj format for postprocessing" + "\n";
+                newText += "    writeObj no;" + "\n";
+                newText += "}" + "\n";
+                newText += "" + "\n";
 
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
             return Utilities.WriteFile(text.ToString(), outputPath);
 
@@ -639,7 +639,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             // produce a set, and each set is named after its post-processor.
             string old = "//Include any Sets of Comfort Points in here...";
 
-            string enu = "";
+            string newText = "";
 
             string set = "";
 
@@ -652,12 +652,12 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
                         set = pp.Name;
 
-                        enu += "" + set + "" + "\n";
-                        enu += "    {" + "\n";
-                        enu += "        type    points;" + "\n";
-                        enu += "        ordered false;" + "\n";
-                        enu += "        axis    xyz;" + "\n";
-                        enu += "        points  (" + "\n";
+                        newText += "" + set + "" + "\n";
+                        newText += "    {" + "\n";
+                        newText += "        type    points;" + "\n";
+                        newText += "        ordered false;" + "\n";
+                        newText += "        axis    xyz;" + "\n";
+                        newText += "        points  (" + "\n";
 
                         Vertex v = new Vertex();
 
@@ -670,18 +670,18 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             // post-processor's stored points are not changed.
                             v += caseCompiled.Domain.Geometry.MoveVector;
 
-                            enu += "           ( " + v.X.ToString(CultureInfo.InvariantCulture) + "  " + v.Y.ToString(CultureInfo.InvariantCulture) + "  " + v.Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+                            newText += "           ( " + v.X.ToString(CultureInfo.InvariantCulture) + "  " + v.Y.ToString(CultureInfo.InvariantCulture) + "  " + v.Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
                         }
 
 
-                        enu += "        );" + "\n";
-                        enu += "    }" + "\n";
-                        enu += "" + "\n";
+                        newText += "        );" + "\n";
+                        newText += "    }" + "\n";
+                        newText += "" + "\n";
                     }
                 }
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
             return Utilities.WriteFile(text.ToString(), outputPath);
 
@@ -703,7 +703,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             string old = "//Include any surfaces to extract values from...";
 
-            string enu = "";
+            string newText = "";
 
             string surf = "";
 
@@ -751,19 +751,19 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             if (i < 10) { ind = "0" + ind; }
                             if (i < 100) { ind = "0" + ind; }
 
-                            enu += surf + "_X_" + ind + "" + "\n";
-                            enu += "    {" + "\n";
-                            enu += "        type            cuttingPlane;" + "\n";
-                            enu += "        planeType\t    pointAndNormal;" + "\n";
-                            enu += "        pointAndNormalDict" + "\n";
-                            enu += "        {" + "\n";
-                            enu += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        }" + "\n";
-                            enu += "        interpolate     true;" + "\n";
-                            enu += "        triangulate     true;" + "\n";
-                            enu += "    }" + "\n";
-                            enu += "" + "\n";
+                            newText += surf + "_X_" + ind + "" + "\n";
+                            newText += "    {" + "\n";
+                            newText += "        type            cuttingPlane;" + "\n";
+                            newText += "        planeType\t    pointAndNormal;" + "\n";
+                            newText += "        pointAndNormalDict" + "\n";
+                            newText += "        {" + "\n";
+                            newText += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        }" + "\n";
+                            newText += "        interpolate     true;" + "\n";
+                            newText += "        triangulate     true;" + "\n";
+                            newText += "    }" + "\n";
+                            newText += "" + "\n";
                         }
                     }
 
@@ -784,19 +784,19 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             if (i < 10) { ind = "0" + ind; }
                             if (i < 100) { ind = "0" + ind; }
 
-                            enu += surf + "_Y_" + ind + "" + "\n";
-                            enu += "    {" + "\n";
-                            enu += "        type            cuttingPlane;" + "\n";
-                            enu += "        planeType\t    pointAndNormal;" + "\n";
-                            enu += "        pointAndNormalDict" + "\n";
-                            enu += "        {" + "\n";
-                            enu += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        }" + "\n";
-                            enu += "        interpolate     true;" + "\n";
-                            enu += "        triangulate     true;" + "\n";
-                            enu += "    }" + "\n";
-                            enu += "" + "\n";
+                            newText += surf + "_Y_" + ind + "" + "\n";
+                            newText += "    {" + "\n";
+                            newText += "        type            cuttingPlane;" + "\n";
+                            newText += "        planeType\t    pointAndNormal;" + "\n";
+                            newText += "        pointAndNormalDict" + "\n";
+                            newText += "        {" + "\n";
+                            newText += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        }" + "\n";
+                            newText += "        interpolate     true;" + "\n";
+                            newText += "        triangulate     true;" + "\n";
+                            newText += "    }" + "\n";
+                            newText += "" + "\n";
                         }
                     }
 
@@ -816,19 +816,19 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             if (i < 10) { ind = "0" + ind; }
                             if (i < 100) { ind = "0" + ind; }
 
-                            enu += surf + "_Z_" + ind + "" + "\n";
-                            enu += "    {" + "\n";
-                            enu += "        type            cuttingPlane;" + "\n";
-                            enu += "        planeType\t    pointAndNormal;" + "\n";
-                            enu += "        pointAndNormalDict" + "\n";
-                            enu += "        {" + "\n";
-                            enu += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        }" + "\n";
-                            enu += "        interpolate     true;" + "\n";
-                            enu += "        triangulate     true;" + "\n";
-                            enu += "    }" + "\n";
-                            enu += "" + "\n";
+                            newText += surf + "_Z_" + ind + "" + "\n";
+                            newText += "    {" + "\n";
+                            newText += "        type            cuttingPlane;" + "\n";
+                            newText += "        planeType\t    pointAndNormal;" + "\n";
+                            newText += "        pointAndNormalDict" + "\n";
+                            newText += "        {" + "\n";
+                            newText += "        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        normalVector    (" + p.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        }" + "\n";
+                            newText += "        interpolate     true;" + "\n";
+                            newText += "        triangulate     true;" + "\n";
+                            newText += "    }" + "\n";
+                            newText += "" + "\n";
                         }
                     }
                 }
@@ -868,16 +868,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
                         if (count > 0)
                         {
-                            enu += surf + "" + "\n";
-                            enu += "    {" + "\n";
-                            enu += "        type            patchInternalField;" + "\n";
-                            enu += "        patches         (" + patch + ");" + "\n";
-                            enu += "        offsetMode      uniform;" + "\n";
-                            enu += "        offset          (" + pp.OffsetDirection.X.ToString(CultureInfo.InvariantCulture) + " " + pp.OffsetDirection.Y.ToString(CultureInfo.InvariantCulture) + " " + pp.OffsetDirection.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
-                            enu += "        interpolate     true;" + "\n";
-                            enu += "        triangulate     true;" + "\n";
-                            enu += "    }" + "\n";
-                            enu += "" + "\n";
+                            newText += surf + "" + "\n";
+                            newText += "    {" + "\n";
+                            newText += "        type            patchInternalField;" + "\n";
+                            newText += "        patches         (" + patch + ");" + "\n";
+                            newText += "        offsetMode      uniform;" + "\n";
+                            newText += "        offset          (" + pp.OffsetDirection.X.ToString(CultureInfo.InvariantCulture) + " " + pp.OffsetDirection.Y.ToString(CultureInfo.InvariantCulture) + " " + pp.OffsetDirection.Z.ToString(CultureInfo.InvariantCulture) + ");" + "\n";
+                            newText += "        interpolate     true;" + "\n";
+                            newText += "        triangulate     true;" + "\n";
+                            newText += "    }" + "\n";
+                            newText += "" + "\n";
                         }
                     }
                 }
@@ -887,14 +887,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
             old = "//Insert fields to sample...";
 
-            enu = fields;
+            newText = fields;
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
 
@@ -916,7 +916,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             string old = "//Insert all the seed points here...";
 
-            string enu = "";
+            string newText = "";
 
             Vertex v = new Vertex();
 
@@ -936,14 +936,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                             //move to correct UTM
                             v += caseCompiled.Domain.Geometry.MoveVector;
 
-                            enu += "        (" + v.X.ToString(CultureInfo.InvariantCulture) + " " + v.Y.ToString(CultureInfo.InvariantCulture) + " " + v.Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
+                            newText += "        (" + v.X.ToString(CultureInfo.InvariantCulture) + " " + v.Y.ToString(CultureInfo.InvariantCulture) + " " + v.Z.ToString(CultureInfo.InvariantCulture) + ")" + "\n";
 
                         }
                     }
                 }
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
             return Utilities.WriteFile(text.ToString(), outputPath);
 
@@ -967,9 +967,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             // This replaces every occurrence of "  5.0" in the template, not one specific key.
             string old = "  5.0";
 
-            string enu = "  7.0";
+            string newText = "  7.0";
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
 
 
@@ -977,7 +977,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
 
 
-            enu = "";
+            newText = "";
 
             string name = "";
 
@@ -1004,39 +1004,39 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     // Each vegetation item produces two actions. The first builds a cellSet from
                     // the STL, and the second turns that set into a cellZone with the same name.
                     // They must stay in this order, because the zone reads the set.
-                    enu += "    {" + "\n";
-                    enu += "        name    " + name + ";" + "\n";
-                    enu += "        type    cellSet;" + "\n";
-                    enu += "        action  new;" + "\n";
-                    enu += "        source  surfaceToCell;" + "\n";
-                    enu += "        sourceInfo" + "\n";
-                    enu += "        {" + "\n";
-                    enu += "            file                   \"constant/triSurface/" + name + "_" + vegetation.Attributes.Type + ".stl\";" + "\n";
-                    enu += "            useSurfaceOrientation  false;" + "\n";
-                    enu += "            outsidePoints          ((" + pointInside.X.ToString(CultureInfo.InvariantCulture) + " " + pointInside.Y.ToString(CultureInfo.InvariantCulture) + " " + pointInside.Z.ToString(CultureInfo.InvariantCulture) + "));" + "\n";
-                    enu += "            includeCut             true;" + "\n";
-                    enu += "            includeInside          true;" + "\n";
-                    enu += "            includeOutside         false;" + "\n";
-                    enu += "            nearDistance           -1;" + "\n";
-                    enu += "            curvature              -100;" + "\n";
-                    enu += "        }" + "\n";
-                    enu += "    }" + "\n";
-                    enu += "" + "\n";
-                    enu += "    {" + "\n";
-                    enu += "        name    " + name + ";" + "\n";
-                    enu += "        type    cellZoneSet;" + "\n";
-                    enu += "        action  new;" + "\n";
-                    enu += "        source  setToCellZone;" + "\n";
-                    enu += "        sourceInfo" + "\n";
-                    enu += "        {" + "\n";
-                    enu += "            set " + name + ";" + "\n";
-                    enu += "        }" + "\n";
-                    enu += "    }" + "\n";
-                    enu += "" + "\n";
+                    newText += "    {" + "\n";
+                    newText += "        name    " + name + ";" + "\n";
+                    newText += "        type    cellSet;" + "\n";
+                    newText += "        action  new;" + "\n";
+                    newText += "        source  surfaceToCell;" + "\n";
+                    newText += "        sourceInfo" + "\n";
+                    newText += "        {" + "\n";
+                    newText += "            file                   \"constant/triSurface/" + name + "_" + vegetation.Attributes.Type + ".stl\";" + "\n";
+                    newText += "            useSurfaceOrientation  false;" + "\n";
+                    newText += "            outsidePoints          ((" + pointInside.X.ToString(CultureInfo.InvariantCulture) + " " + pointInside.Y.ToString(CultureInfo.InvariantCulture) + " " + pointInside.Z.ToString(CultureInfo.InvariantCulture) + "));" + "\n";
+                    newText += "            includeCut             true;" + "\n";
+                    newText += "            includeInside          true;" + "\n";
+                    newText += "            includeOutside         false;" + "\n";
+                    newText += "            nearDistance           -1;" + "\n";
+                    newText += "            curvature              -100;" + "\n";
+                    newText += "        }" + "\n";
+                    newText += "    }" + "\n";
+                    newText += "" + "\n";
+                    newText += "    {" + "\n";
+                    newText += "        name    " + name + ";" + "\n";
+                    newText += "        type    cellZoneSet;" + "\n";
+                    newText += "        action  new;" + "\n";
+                    newText += "        source  setToCellZone;" + "\n";
+                    newText += "        sourceInfo" + "\n";
+                    newText += "        {" + "\n";
+                    newText += "            set " + name + ";" + "\n";
+                    newText += "        }" + "\n";
+                    newText += "    }" + "\n";
+                    newText += "" + "\n";
                 }
             }
 
-            text.Replace(old, enu);
+            text.Replace(old, newText);
 
             return Utilities.WriteFile(text.ToString(), outputPath);
 
