@@ -335,7 +335,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
 
             //2.  Where we would normally see features.file eMeshes.  Now incorporated into "object" iteration
-            int ruleOfThreeLevel = 3;
+            int refinementLevel = 3;
 
             old = "       //Insert feature edge refinements here...";
 
@@ -350,20 +350,20 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     continue;
                 }
 
-                ruleOfThreeLevel = 3;
+                refinementLevel = 3;
                 if (geom.Attributes.Type.Contains("Existing") || geom.Attributes.Type.Contains("Proposed") || geom.Attributes.Type.Contains("Context"))
                 {
-                    ruleOfThreeLevel = 4;
+                    refinementLevel = 4;
                 }
 
                 if (caseCompiled.Domain.Settings.Resolution == Utilities.Resolution.Low)
                 {
-                    ruleOfThreeLevel = 2;
+                    refinementLevel = 2;
                 }
 
                 newText += "       {" + "\n";
                 newText += "       file \"" + name + ".eMesh\";" + "\n";
-                newText += "       level " + ruleOfThreeLevel.ToString() + ";" + "\n";
+                newText += "       level " + refinementLevel.ToString() + ";" + "\n";
                 newText += "       }" + "\n";
                 newText += "" + "\n";
 
@@ -376,9 +376,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
 
             //     surface wise refinement
 
-            int ruleOfThreeGap = 1;
+            int maxLevelIncrement = 1;
 
-            ruleOfThreeLevel = 3;
+            refinementLevel = 3;
 
             old = "        //Insert Refinement surfaces here...";
 
@@ -393,12 +393,12 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     continue;
                 }
 
-                ruleOfThreeLevel = geom.Attributes.RefinementLevel;
+                refinementLevel = geom.Attributes.RefinementLevel;
 
                 newText += "        " + name + "" + "\n";
                 newText += "        {" + "\n";
                 newText += "            // Surface-wise min and max refinement level" + "\n";
-                newText += "            level (" + ruleOfThreeLevel.ToString() + " " + (ruleOfThreeLevel + ruleOfThreeGap).ToString() + ");" + "\n";
+                newText += "            level (" + refinementLevel.ToString() + " " + (refinementLevel + maxLevelIncrement).ToString() + ");" + "\n";
                 newText += "" + "\n";
                 newText += "            //- Optional increment (on top of max level) in small gaps" + "\n";
                 newText += "            gapLevelIncrement 2;" + "\n";

@@ -333,7 +333,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             string data3 = data2.Replace(oldS[0], newS[0]);
 
             // Insert refinements surfaces
-            int level1 = 1;
+            int maxLevelIncrement = 1;
             level = 3;
 
             oldS = new string[] { "        //Insert Refinement surfaces here..." };
@@ -350,7 +350,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     rows.Add("        " + name1 + "\n");
                     rows.Add("        {\n");
                     rows.Add("            // Surface-wise min and max refinement level\n");
-                    rows.Add("            level (" + level + " " + (level + level1) + ");\n");
+                    rows.Add("            level (" + level + " " + (level + maxLevelIncrement) + ");\n");
                     rows.Add("\n");
                     rows.Add("            //- Optional increment (on top of max level) in small gaps\n");
                     rows.Add("            gapLevelIncrement 2;\n");
@@ -369,8 +369,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             string data4 = data3.Replace(oldS[0], newS[0]);
 
             // Insert refinements regions
-            int level2 = 3;
-            int level3 = 4;
+            int boxMinLevel = 3;
+            int boxMaxLevel = 4;
             double distMin = 1.0;
             double distMax = 3.0;
             Utilities.RefinementMode refinementMode = Utilities.RefinementMode.inside;
@@ -386,8 +386,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                 foreach (RefinementGeometry refinementGeometry in caseCompiled.Domain.Geometry.RefinementGeometries[index])
                 {
                     name1 = refinementGeometry.Name;
-                    level2 = refinementGeometry.RefinementInfo.MinRefinementLevel;
-                    level3 = refinementGeometry.RefinementInfo.MaxRefinementLevel;
+                    boxMinLevel = refinementGeometry.RefinementInfo.MinRefinementLevel;
+                    boxMaxLevel = refinementGeometry.RefinementInfo.MaxRefinementLevel;
                     distMin = refinementGeometry.RefinementInfo.DistanceForMinLevel;
                     distMax = refinementGeometry.RefinementInfo.DistanceForMaxLevel;
                     refinementMode = refinementGeometry.RefinementInfo.Mode;
@@ -401,11 +401,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     // level at distMin after it. Any other mode gets a mode line but no levels.
                     if (refinementMode == Utilities.RefinementMode.inside || refinementMode == Utilities.RefinementMode.outside)
                     {
-                        rows.Add("            levels ((" + level2 + " " + level3 + "));\n");
+                        rows.Add("            levels ((" + boxMinLevel + " " + boxMaxLevel + "));\n");
                     }
                     else if (refinementMode == Utilities.RefinementMode.distance)
                     {
-                        rows.Add("            levels ((" + distMax.ToString(CultureInfo.InvariantCulture) + " " + level3 + ") (" + distMin.ToString(CultureInfo.InvariantCulture) + " " + level2 + "));\n");
+                        rows.Add("            levels ((" + distMax.ToString(CultureInfo.InvariantCulture) + " " + boxMaxLevel + ") (" + distMin.ToString(CultureInfo.InvariantCulture) + " " + boxMinLevel + "));\n");
                     }
 
                     rows.Add("        }\n");

@@ -499,7 +499,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 
             // The maximum surface level is always the per-geometry level plus 1. For example,
             // level 3 becomes (3 4).
-            int refinementLevelMax = 1;
+            int maxLevelIncrement = 1;
             int refinementLevel = 3;
 
             // Feature Edge Refinement
@@ -565,7 +565,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     listOfLines.Add("        " + name + "\n");
                     listOfLines.Add("        {\n");
                     listOfLines.Add("            // Surface-wise min and max refinement level\n");
-                    listOfLines.Add("            level (" + refinementLevel.ToString() + " " + (refinementLevel + refinementLevelMax).ToString() + ");\n");
+                    listOfLines.Add("            level (" + refinementLevel.ToString() + " " + (refinementLevel + maxLevelIncrement).ToString() + ");\n");
                     listOfLines.Add("\n");
                     listOfLines.Add("            //- Optional increment (on top of max level) in small gaps\n");
                     listOfLines.Add("            gapLevelIncrement 1;\n");
