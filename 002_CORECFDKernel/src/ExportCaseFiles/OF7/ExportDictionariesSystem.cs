@@ -217,7 +217,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             string data1 = data.Replace(oldS[0], newS[0]);
 
             // Insert geometry, Vegetation and subDiv boxes
-            string name1 = "";
+            string geometryName = "";
             oldS = new string[] { "    //Insert all geometry, vegetation and subDiv boxes here..." };
             List<string> rows = new List<string>();
             Vertex min = new Vertex();
@@ -225,14 +225,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
-                    rows.Add("    " + name1 + ".stl\n");
+                    rows.Add("    " + geometryName + ".stl\n");
                     rows.Add("    {\n");
                     rows.Add("        type triSurfaceMesh;\n");
-                    rows.Add("        name " + name1 + ";\n");
+                    rows.Add("        name " + geometryName + ";\n");
                     rows.Add("    }\n");
                     rows.Add("\n");
                 }
@@ -242,14 +242,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (Vegetation vegetation in caseCompiled.Vegetations)
                 {
-                    name1 = vegetation.Attributes.Name;
+                    geometryName = vegetation.Attributes.Name;
 
-                    if (!name1.Contains(exiPropExclude))
+                    if (!geometryName.Contains(exiPropExclude))
                     {
-                        rows.Add("    " + name1 + ".stl\n");
+                        rows.Add("    " + geometryName + ".stl\n");
                         rows.Add("    {\n");
                         rows.Add("        type triSurfaceMesh;\n");
-                        rows.Add("        name " + name1 + ";\n");
+                        rows.Add("        name " + geometryName + ";\n");
                         rows.Add("    }\n");
                         rows.Add("\n");
                     }
@@ -265,13 +265,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (RefinementGeometry refinementGeometry in caseCompiled.Domain.Geometry.RefinementGeometries[index])
                 {
-                    name1 = refinementGeometry.Name;
+                    geometryName = refinementGeometry.Name;
                     min = refinementGeometry.Box.Min;
                     min += caseCompiled.Domain.Geometry.MoveVector;
                     max = refinementGeometry.Box.Max;
                     max += caseCompiled.Domain.Geometry.MoveVector;
 
-                    rows.Add("    " + name1 + "\n");
+                    rows.Add("    " + geometryName + "\n");
                     rows.Add("    {\n");
                     rows.Add("        type searchableBox;\n");
                     rows.Add("        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
@@ -298,9 +298,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
                     level = 3;
                     if (geometry.Attributes.Type.Contains(Utilities.TypeNames[0]) ||
@@ -316,7 +316,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     }
 
                     rows.Add("       {\n");
-                    rows.Add("       file \"" + name1 + ".eMesh\";\n");
+                    rows.Add("       file \"" + geometryName + ".eMesh\";\n");
                     rows.Add("       level " + level + ";\n");
                     rows.Add("       }\n");
                     rows.Add("\n");
@@ -341,13 +341,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
                     level = geometry.Attributes.RefinementLevel;
 
-                    rows.Add("        " + name1 + "\n");
+                    rows.Add("        " + geometryName + "\n");
                     rows.Add("        {\n");
                     rows.Add("            // Surface-wise min and max refinement level\n");
                     rows.Add("            level (" + level + " " + (level + maxLevelIncrement) + ");\n");
@@ -385,14 +385,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (RefinementGeometry refinementGeometry in caseCompiled.Domain.Geometry.RefinementGeometries[index])
                 {
-                    name1 = refinementGeometry.Name;
+                    geometryName = refinementGeometry.Name;
                     boxMinLevel = refinementGeometry.RefinementInfo.MinRefinementLevel;
                     boxMaxLevel = refinementGeometry.RefinementInfo.MaxRefinementLevel;
                     distMin = refinementGeometry.RefinementInfo.DistanceForMinLevel;
                     distMax = refinementGeometry.RefinementInfo.DistanceForMaxLevel;
                     refinementMode = refinementGeometry.RefinementInfo.Mode;
 
-                    rows.Add("        " + name1 + "\n");
+                    rows.Add("        " + geometryName + "\n");
                     rows.Add("        {\n");
                     rows.Add("            mode " + refinementMode.ToString() + ";\n");
 
@@ -417,13 +417,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (Vegetation vegetation in caseCompiled.Vegetations)
                 {
-                    name1 = vegetation.Attributes.Name;
+                    geometryName = vegetation.Attributes.Name;
 
-                    if (!name1.Contains(exiPropExclude))
+                    if (!geometryName.Contains(exiPropExclude))
                     {
                         refinementMode = Utilities.RefinementMode.distance;
 
-                        rows.Add("        " + name1 + "\n");
+                        rows.Add("        " + geometryName + "\n");
                         rows.Add("        {\n");
                         rows.Add("            mode " + refinementMode.ToString() + ";\n");
                         // Vegetation always uses distance refinement with fixed levels that
@@ -468,11 +468,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
-                    rows.Add("        " + name1 + "\n");
+                    rows.Add("        " + geometryName + "\n");
                     rows.Add("        {\n");
                     rows.Add("            nSurfaceLayers " + nrLayers + ";\n");
                     rows.Add("        }\n");
@@ -610,9 +610,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             StringBuilder sb1 = new StringBuilder();
-            foreach (string vertex in rows)
+            foreach (string row in rows)
             {
-                sb1.Append(vertex);
+                sb1.Append(row);
             }
 
             newS = new string[] { sb1.ToString() };
@@ -640,10 +640,10 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             oldS = new string[] { "//Include any surfaces to extract values from..." };
             List<string> rows = new List<string>();
             string postProcessorName = "";
-            string s2 = "";
+            string paddedIndex = "";
             int nr = 0;
             Plane plane = new Plane();
-            Vertex point1 = new Vertex();
+            Vertex origin = new Vertex();
             string fields = "";
 
             foreach (PostProcessingGeometry postProcessingGeometry in caseCompiled.PostProcessors)
@@ -664,29 +664,29 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             plane = postProcessingGeometry.PlanesX[index][j];
 
-                            point1 = plane.Origin;
-                            point1 += caseCompiled.Domain.Geometry.MoveVector;
+                            origin = plane.Origin;
+                            origin += caseCompiled.Domain.Geometry.MoveVector;
 
                             // This pads the index to three digits, for example 7 becomes "007" and
                             // 42 becomes "042". From 100 on no padding is added, and the names
                             // then no longer sort in numeric order.
-                            s2 = j.ToString();
+                            paddedIndex = j.ToString();
                             if (j < 10)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
                             if (j < 100)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
 
-                            rows.Add(postProcessorName + "_X_" + s2 + "\n");
+                            rows.Add(postProcessorName + "_X_" + paddedIndex + "\n");
                             rows.Add("    {\n");
                             rows.Add("        type            cuttingPlane;\n");
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
@@ -702,26 +702,26 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             plane = postProcessingGeometry.PlanesY[index][j];
 
-                            point1 = plane.Origin;
-                            point1 += caseCompiled.Domain.Geometry.MoveVector;
+                            origin = plane.Origin;
+                            origin += caseCompiled.Domain.Geometry.MoveVector;
 
-                            s2 = j.ToString();
+                            paddedIndex = j.ToString();
                             if (j < 10)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
                             if (j < 100)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
 
-                            rows.Add(postProcessorName + "_Y_" + s2 + "\n");
+                            rows.Add(postProcessorName + "_Y_" + paddedIndex + "\n");
                             rows.Add("    {\n");
                             rows.Add("        type            cuttingPlane;\n");
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
@@ -737,26 +737,26 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             plane = postProcessingGeometry.PlanesZ[j];
 
-                            point1 = plane.Origin;
-                            point1 += caseCompiled.Domain.Geometry.MoveVector;
+                            origin = plane.Origin;
+                            origin += caseCompiled.Domain.Geometry.MoveVector;
 
-                            s2 = j.ToString();
+                            paddedIndex = j.ToString();
                             if (j < 10)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
                             if (j < 100)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
 
-                            rows.Add(postProcessorName + "_Z_" + s2 + "\n");
+                            rows.Add(postProcessorName + "_Z_" + paddedIndex + "\n");
                             rows.Add("    {\n");
                             rows.Add("        type            cuttingPlane;\n");
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
@@ -782,7 +782,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     if (postProcessingGeometry.Surface != "")
                     {
                         nr = 0;
-                        string name1 = "";
+                        string patchNames = "";
 
                         Vector dir = postProcessingGeometry.OffsetDirection;
                         // A null OffsetDirection becomes a default Vector, so a non-zero Offset
@@ -800,9 +800,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                             {
                                 if (nr > 0)
                                 {
-                                    name1 = name1 + " ";
+                                    patchNames = patchNames + " ";
                                 }
-                                name1 = name1 + geometry.Attributes.Name;
+                                patchNames = patchNames + geometry.Attributes.Name;
                                 nr++;
                             }
                         }
@@ -811,7 +811,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             if (postProcessingGeometry.Offset == 0)
                             {
-                                string[] names = name1.Split(' ');
+                                string[] names = patchNames.Split(' ');
                                 for (int l = 0; l < names.Length; l++)
                                 {
                                     rows.Add(postProcessorName + "_" + names[l] + "\n");
@@ -828,7 +828,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                                 rows.Add(postProcessorName + "\n");
                                 rows.Add("    {\n");
                                 rows.Add("        type            patchInternalField;\n");
-                                rows.Add("        patches         (" + name1 + ");\n");
+                                rows.Add("        patches         (" + patchNames + ");\n");
                                 rows.Add("        offsetMode      uniform;\n");
                                 rows.Add("        offset          (" + dir.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                                 rows.Add("        interpolate     true;\n");
