@@ -90,39 +90,39 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert application;
             string application = caseCompiled.SolverSettings.Application.ToString();
             oldS = new string[] { "application     simpleFoam;" };
             newS = new string[] { "application     " + application + ";" };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert EnderTime
             string endTime = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "endTime         2000;" };
             newS = new string[] { "endTime         " + endTime + ";" };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert DeltaT
             string deltaT = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "deltaT          1;" };
             newS = new string[] { "deltaT          " + deltaT + ";" };
-            string data4 = data3.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert WriteInterval
             string writeInterval = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "writeInterval   100;" };
             newS = new string[] { "writeInterval   " + writeInterval + ";" };
-            string data5 = data4.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert PurgeWrite
             string purgeWrite = caseCompiled.SolverSettings.PurgeWrite.ToString();
             oldS = new string[] { "purgeWrite      3;" };
             newS = new string[] { "purgeWrite      " + purgeWrite + ";" };
-            string data6 = data5.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert libs;
             oldS = new string[] { "//libs (\"libatmosphericModels.so\");" };
             newS = new string[] { "libs (\"libatmosphericModels.so\");" };
-            string data7 = data6.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data7, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region DecomposeParDict
@@ -134,7 +134,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert NrProcessors;
             string nrProcessors = caseCompiled.SolverSettings.NrProcessors.ToString();
@@ -143,14 +143,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // 1.
             oldS = new string[] { "numberOfSubdomains  36;" };
             newS = new string[] { "numberOfSubdomains  " + nrProcessors + ";" };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert MethodConfiguration
             oldS = new string[] { "36 1 1" };
             newS = new string[] { nrProcessors + " 1 1" };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data3, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region FvSchemes
@@ -162,9 +162,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data1, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region FvSolution
@@ -176,9 +176,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data1, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region MeshQualityDict
@@ -190,14 +190,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Update include file
             oldS = new string[] { "#includeEtc \"caseDicts/meshQualityDict\"" };
             newS = new string[] { "#includeEtc \"caseDicts/mesh/generation/meshQualityDict\"" };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region snappyHexMeshDict
@@ -214,7 +214,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert geometry, Vegetation and subDiv boxes
             string geometryName = "";
@@ -288,7 +288,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert edge refinements
             int level = 3;
@@ -330,7 +330,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb2.ToString() };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert refinements surfaces
             int maxLevelIncrement = 1;
@@ -366,7 +366,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb3.ToString() };
-            string data4 = data3.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert refinements regions
             int boxMinLevel = 3;
@@ -443,7 +443,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb4.ToString() };
-            string data5 = data4.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert LocationInMesh
             Vertex pointInsideDomain = caseCompiled.Domain.Geometry.PointInsideDomain;
@@ -454,7 +454,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             oldS = new string[] { "    locationInMesh (0.5   0.5   99.0);" };
             newS = new string[] { "    locationInMesh (" + pointInsideDomain.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInsideDomain.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInsideDomain.Z.ToString(CultureInfo.InvariantCulture) + ");" };
-            string data6 = data5.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert SurfaceLayers
             int nrLayers = 5;
@@ -494,9 +494,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb5.ToString() };
-            string data7 = data6.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data7, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region SurfaceFeatureExtractDict
@@ -512,7 +512,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert Geometry names
             oldS = new string[] { "//...insert all Geometry Names here..." };
@@ -553,9 +553,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region Sets
@@ -571,7 +571,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert postprocessors points
             oldS = new string[] { "//Include any Sets of Comfort Points in here..." };
@@ -616,9 +616,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region  Surfaces
@@ -634,7 +634,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert postprocessors surfaces
             oldS = new string[] { "//Include any surfaces to extract values from..." };
@@ -848,14 +848,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert fields
             oldS = new string[] { "//Insert fields to sample..." };
             newS = new string[] { fields };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data3, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region StreamLines
@@ -867,7 +867,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert seedPoints streamLines
             oldS = new string[] { "//Insert all the seed points here..." };
@@ -901,9 +901,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region TopoSetDict
@@ -920,7 +920,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert porous zones
             oldS = new string[] { "// Include any Vegetation as porous zone here..." };
             List<string> rows = new List<string>();
@@ -978,9 +978,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region Applications
