@@ -39,7 +39,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             repText = @"";
             string vegName = "";
             string LAD = "";
-            int cellIndex = 0;
+            int patchCount = 0;
 
             // Wind direction vector
             CORE.Library.Geometries.Vector flowDir = new CORE.Library.Geometries.Vector(); 
@@ -64,7 +64,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     flowDirCross = flowDir.CrossProduct(CORE.Library.Geometries.Vector.ZBasis);
                     
                     // Collect the ground patches below the vegetation space.
-                    cellIndex = 0;
+                    patchCount = 0;
                     string groundPatches = "";
                     string groundType = "Ground";
                     if (vegName.Contains("Roof") || vegName.Contains("Balcony") || vegName.Contains("Terrace"))
@@ -76,21 +76,21 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     {
                         if (geom.Attributes.Type.Contains(groundType))
                         {
-                            if (cellIndex > 0)
+                            if (patchCount > 0)
                             {
                                 groundPatches += " ";
                             }
                             groundPatches += geom.Attributes.Name;
-                            cellIndex++;
+                            patchCount++;
                         }
                     }
-                    if (cellIndex == 0)
+                    if (patchCount == 0)
                     {
                         groundPatches = "Bottom";
-                        cellIndex++;
+                        patchCount++;
                     }
 
-                    if (cellIndex > 0)
+                    if (patchCount > 0)
                     {
                         repText = repText + vegName + "\n";
                         repText += @"{" + "\n";
