@@ -102,33 +102,33 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             toReplace = "  dev";
             contents = contents.Replace(toFind, toReplace);
             
-            string nn = caseCompiled.SolverSettings.Application.ToString();
+            string value = caseCompiled.SolverSettings.Application.ToString();
             toFind = "application     simpleFoam;";
-            toReplace = "application     " + nn + ";";
+            toReplace = "application     " + value + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //endTime
-            nn = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
+            value = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
             toFind = "endTime         2000;";
-            toReplace = "endTime         " + nn + ";";
+            toReplace = "endTime         " + value + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //deltaT
-            nn = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
+            value = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
             toFind = "deltaT          1;";
-            toReplace = "deltaT          " + nn + ";";
+            toReplace = "deltaT          " + value + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //writeInterval
-            nn = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
+            value = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
             toFind = "writeInterval   100;";
-            toReplace = "writeInterval   " + nn + ";";
+            toReplace = "writeInterval   " + value + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //purgeWrite
-            nn = caseCompiled.SolverSettings.PurgeWrite.ToString();
+            value = caseCompiled.SolverSettings.PurgeWrite.ToString();
             toFind = "purgeWrite      3;";
-            toReplace = "purgeWrite      " + nn + ";";
+            toReplace = "purgeWrite      " + value + ";";
             contents = contents.Replace(toFind, toReplace);
 
             //libs
@@ -180,15 +180,15 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             string toFind = "  5.0";
             string toReplace = "  dev";
             contents = contents.Replace(toFind, toReplace);
-            string nn = caseCompiled.SolverSettings.NrProcessors.ToString();
+            string value = caseCompiled.SolverSettings.NrProcessors.ToString();
             toFind = "numberOfSubdomains  36;";
-            toReplace = "numberOfSubdomains  " + nn + ";";
+            toReplace = "numberOfSubdomains  " + value + ";";
             string newContents = contents.Replace(toFind, toReplace);
 
 
             // The domain is split only along X, in nr × 1 × 1 pieces.
             toFind = "36 1 1";
-            toReplace = nn + " 1 1";
+            toReplace = value + " 1 1";
             newContents = newContents.Replace(toFind, toReplace);
             return Utilities.WriteFile(newContents, filePath);
         }
@@ -786,7 +786,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             toReplace = "";
 
             string nameCheck = "";
-            string nn = "";
+            string surfaceNames = "";
             int j = 0;
             foreach (Geometry geo in caseCompiled.Geometries)
             {
@@ -795,7 +795,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 // which the list syntax tolerates.
                 if(j > 0)
                 {
-                    nn = nn + " ";
+                    surfaceNames = surfaceNames + " ";
                 }
 
                 nameCheck = "\"" + geo.Attributes.Name + ".stl\"";
@@ -804,13 +804,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 // suffix.
                 if(!nameCheck.Contains(exiPropExclude))
                 {
-                    nn = nn + nameCheck;
+                    surfaceNames = surfaceNames + nameCheck;
                     j++;
                 }
             }
 
 
-            listOfLines.Add("surfaces (" + nn + ");\n");
+            listOfLines.Add("surfaces (" + surfaceNames + ");\n");
             listOfLines.Add("\n");
             listOfLines.Add("// Identify a feature when angle between faces < includedAngle\n");
             // Edges are features when the angle between faces is below 150 degrees. Open edges are
@@ -940,11 +940,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             toReplace = "";
 
             string name = "";
-            string p = "";
+            string paddedIndex = "";
 
             int nrSurface = 0;
 
-            Plane p1 = new Plane();
+            Plane plane = new Plane();
             Vertex vertex = new Vertex();
 
 
@@ -972,27 +972,27 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     {
                         for (int i = 0; i < geo.PlanesX[index].Count; i++)
                         {
-                            p1 = geo.PlanesX[index][i];
+                            plane = geo.PlanesX[index][i];
 
-                            vertex = p1.Origin;
+                            vertex = plane.Origin;
                             vertex = vertex + caseCompiled.Domain.Geometry.MoveVector;
 
                             // Plane indices are zero-padded to three digits so that names sort in
                             // order. For example, 7 becomes 007 and 42 becomes 042. At 100 or
                             // more, no padding is added.
-                            p = i.ToString();
+                            paddedIndex = i.ToString();
                             if (i < 10)
-                                p = "0" + p;
+                                paddedIndex = "0" + paddedIndex;
                             if (i < 100)
-                                p = "0" + p;
-                            listOfLines.Add(name + "_X_" + p + "\n");
+                                paddedIndex = "0" + paddedIndex;
+                            listOfLines.Add(name + "_X_" + paddedIndex + "\n");
                             listOfLines.Add("    {\n");
                             listOfLines.Add("        type            cuttingPlane;\n");
                             listOfLines.Add("        planeType\t    pointAndNormal;\n");
                             listOfLines.Add("        pointAndNormalDict\n");
                             listOfLines.Add("        {\n");
                             listOfLines.Add("        basePoint       (" + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
-                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            listOfLines.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             listOfLines.Add("        }\n");
                             listOfLines.Add("        interpolate     true;\n");
                             listOfLines.Add("        filtering       none;\n");
@@ -1005,24 +1005,24 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     {
                         for (int i = 0; i < geo.PlanesY[index].Count; i++)
                         {
-                            p1 = geo.PlanesY[index][i];
+                            plane = geo.PlanesY[index][i];
 
-                            vertex = p1.Origin;
+                            vertex = plane.Origin;
                             vertex = vertex + caseCompiled.Domain.Geometry.MoveVector;
 
-                            p = i.ToString();
+                            paddedIndex = i.ToString();
                             if (i < 10)
-                                p = "0" + p;
+                                paddedIndex = "0" + paddedIndex;
                             if (i < 100)
-                                p = "0" + p;
-                            listOfLines.Add(name + "_Y_" + p + "\n");
+                                paddedIndex = "0" + paddedIndex;
+                            listOfLines.Add(name + "_Y_" + paddedIndex + "\n");
                             listOfLines.Add("    {\n");
                             listOfLines.Add("        type            cuttingPlane;\n");
                             listOfLines.Add("        planeType\t    pointAndNormal;\n");
                             listOfLines.Add("        pointAndNormalDict\n");
                             listOfLines.Add("        {\n");
                             listOfLines.Add("        basePoint       (" + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
-                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            listOfLines.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             listOfLines.Add("        }\n");
                             listOfLines.Add("        interpolate     true;\n");
                             listOfLines.Add("        filtering       none;\n");
@@ -1037,24 +1037,24 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     {
                         for (int i = 0; i < geo.PlanesZ.Count; i++)
                         {
-                            p1 = geo.PlanesZ[i];
+                            plane = geo.PlanesZ[i];
 
-                            vertex = p1.Origin;
+                            vertex = plane.Origin;
                             vertex = vertex + caseCompiled.Domain.Geometry.MoveVector;
 
-                            p = i.ToString();
+                            paddedIndex = i.ToString();
                             if (i < 10)
-                                p = "0" + p;
+                                paddedIndex = "0" + paddedIndex;
                             if (i < 100)
-                                p = "0" + p;
-                            listOfLines.Add(name + "_Z_" + p + "\n");
+                                paddedIndex = "0" + paddedIndex;
+                            listOfLines.Add(name + "_Z_" + paddedIndex + "\n");
                             listOfLines.Add("    {\n");
                             listOfLines.Add("        type            cuttingPlane;\n");
                             listOfLines.Add("        planeType\t    pointAndNormal;\n");
                             listOfLines.Add("        pointAndNormalDict\n");
                             listOfLines.Add("        {\n");
                             listOfLines.Add("        basePoint       (" + vertex.X.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Y.ToString(CultureInfo.InvariantCulture) + "  " + vertex.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
-                            listOfLines.Add("        normalVector    (" + p1.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + p1.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            listOfLines.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             listOfLines.Add("        }\n");
                             listOfLines.Add("        interpolate     true;\n");
                             listOfLines.Add("        filtering       none;\n");
@@ -1113,13 +1113,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                             if (geo.Offset == 0.0)
                             {
                                 allNames = names.Split(' ');
-                                foreach (string nn in allNames)
+                                foreach (string patchName in allNames)
                                 {
 
-                                    listOfLines.Add(name + "_" + nn + "\n");
+                                    listOfLines.Add(name + "_" + patchName + "\n");
                                     listOfLines.Add("    {\n");
                                     listOfLines.Add("        type            patch;\n");
-                                    listOfLines.Add("        patches         (" + nn + ");\n");
+                                    listOfLines.Add("        patches         (" + patchName + ");\n");
                                     listOfLines.Add("        triangulate     true;\n");
                                     listOfLines.Add("    }\n");
                                     listOfLines.Add("\n");
@@ -1470,9 +1470,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                 // stays and the new steps follow it.
                 lines.Add(toFind + "\n");
                 lines.Add("runParallel topoSet\n");
-                foreach (string nn in lines)
+                foreach (string line in lines)
                 {
-                    stringBuilder.Append(nn);
+                    stringBuilder.Append(line);
                 }
                 s = stringBuilder.ToString();
                 contents = contents.Replace(toFind, s);
@@ -1485,7 +1485,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 
             lines = new List<string>();
 
-            List<string> lines2 = new List<string>();
+            List<string> processorRemovalLines = new List<string>();
 
             lines.Add(toFind + "\n");
             lines.Add("\n");
@@ -1493,7 +1493,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             {
                 // The commands that delete whole processor directories are collected here but
                 // inserted later, after reconstructPar.
-                lines2.Add("rm -rf ./processor" + i.ToString() + "\n");
+                processorRemovalLines.Add("rm -rf ./processor" + i.ToString() + "\n");
                 lines.Add("rm -rf ./processor" + i.ToString() + "/0\n");
             }
             for (int i = 0; i < caseCompiled.SolverSettings.NrProcessors; i++)
@@ -1513,9 +1513,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             }
 
             stringBuilder = new StringBuilder();
-            foreach (string nn in lines)
+            foreach (string line in lines)
             {
-                stringBuilder.Append(nn);
+                stringBuilder.Append(line);
             }
             s = stringBuilder.ToString();
             contents = contents.Replace(toFind, s);
@@ -1528,9 +1528,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
             stringBuilder = new StringBuilder();
             stringBuilder.Append(toFind + "\n");
             stringBuilder.Append("\n");
-            foreach (string nn in lines2)
+            foreach (string line in processorRemovalLines)
             {
-                stringBuilder.Append(nn);
+                stringBuilder.Append(line);
             }
             s = stringBuilder.ToString();
             // The processor directories are removed only once the latest time has been
