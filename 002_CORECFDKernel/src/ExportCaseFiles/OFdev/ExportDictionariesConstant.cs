@@ -51,7 +51,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     crossDir = dir.CrossProduct(Vector.ZBasis);
                     faceCount = 0;
 
-                    string geoName = "";
+                    string groundPatches = "";
 
                     //Retrieve Ground or Proposed Faces
                     string checkName = "Ground";
@@ -64,8 +64,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     {
                         if (geo.Attributes.Type.Contains(checkName))
                         {
-                            if (faceCount > 0) { geoName += " "; }
-                            geoName += geo.Attributes.Name;
+                            if (faceCount > 0) { groundPatches += " "; }
+                            groundPatches += geo.Attributes.Name;
                             faceCount++;
                         }
                     }
@@ -73,7 +73,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                     // faceCount is at least 1 and the check below always passes.
                     if (faceCount == 0)
                     {
-                        geoName = "Bottom";
+                        groundPatches = "Bottom";
                         faceCount++;
                     }
 
@@ -101,7 +101,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
                         // The top-surface STL file name must follow the same <name>_<type> pattern
                         // as the cell zone.
                         replaceString += "        topSurface " + vegName + "_TopSurface.stl;\n";
-                        replaceString += "        groundPatches (" + geoName + ");\n";
+                        replaceString += "        groundPatches (" + groundPatches + ");\n";
                         replaceString += "\n";
                         replaceString += "        coordinateSystem\n";
                         replaceString += "        {\n";
@@ -289,13 +289,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 
         public static bool boundaryU(CaseCompiled caseCompiled, WindDirection dir, int index, BoundaryCondition boundaryCondition, string location)
         {
-            var fileNameP = "UBoundary";
+            var templateName = "UBoundary";
             // The template is UBoundary, but the output file is named U, as the mapped-inlet
             // layout requires.
-            string fileName = fileNameP.Replace("Boundary", "");
+            string fileName = templateName.Replace("Boundary", "");
             string filePath = System.IO.Path.Combine(location, fileName);
             //file template
-            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(fileNameP));
+            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(templateName));
 
             string searchString = "  5.0";
             string replaceString = "  dev";
@@ -338,11 +338,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 
         public static bool boundaryK(CaseCompiled caseCompiled, WindDirection dir, int index, BoundaryCondition boundaryCondition, string location)
         {
-            var fileNameP = "kBoundary";
-            string fileName = fileNameP.Replace("Boundary", "");
+            var templateName = "kBoundary";
+            string fileName = templateName.Replace("Boundary", "");
             string filePath = System.IO.Path.Combine(location, fileName);
             //file template
-            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(fileNameP));
+            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(templateName));
 
             string searchString = "  5.0";
             string replaceString = "  dev";
@@ -381,11 +381,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
 
         public static bool boundaryEpsilon(CaseCompiled caseCompiled, WindDirection dir, int index, BoundaryCondition boundaryCondition, string location)
         {
-            var fileNameP = "epsilonBoundary";
-            string fileName = fileNameP.Replace("Boundary", "");
+            var templateName = "epsilonBoundary";
+            string fileName = templateName.Replace("Boundary", "");
             string filePath = System.IO.Path.Combine(location, fileName);
             //file template
-            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(fileNameP));
+            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(templateName));
 
             string searchString = "  5.0";
             string replaceString = "  dev";
