@@ -22,8 +22,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
             string newWord = "";
             string physicalTagName = "";
             string lad = "";
-            Vector xbuf = new Vector();
-            Vector ybuf = new Vector();
+            Vector flowDir = new Vector();
+            Vector flowDirCross = new Vector();
 
             // With no vegetation the marker is left in the template as is; the file is still
             // written.
@@ -40,10 +40,10 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                         lad = veg.Attributes.SummerLAD.ToString(CultureInfo.InvariantCulture);
                     }
 
-                    xbuf = caseCompiled.Domain.Settings.WindDirections[index].Direction;
+                    flowDir = caseCompiled.Domain.Settings.WindDirections[index].Direction;
                     // e2 is horizontal and at right angles to the wind, since it is the wind
                     // crossed with +Z; for wind (1 0 0) it gives (0 -1 0).
-                    ybuf = xbuf.CrossProduct(Vector.ZBasis);
+                    flowDirCross = flowDir.CrossProduct(Vector.ZBasis);
 
                     newWord = newWord + physicalTagName + "\n";
                     newWord += "{\n";
@@ -72,8 +72,8 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF5
                     newWord += "                coordinateRotation\n";
                     newWord += "                {\n";
                     newWord += "                    type  axesRotation;\n";
-                    newWord = newWord + "                    e1    (" + xbuf.X.ToString(CultureInfo.InvariantCulture) + " " + xbuf.Y.ToString(CultureInfo.InvariantCulture) + " " + xbuf.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
-                    newWord = newWord + "                    e2    (" + ybuf.X.ToString(CultureInfo.InvariantCulture) + " " + ybuf.Y.ToString(CultureInfo.InvariantCulture) + " " + ybuf.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
+                    newWord = newWord + "                    e1    (" + flowDir.X.ToString(CultureInfo.InvariantCulture) + " " + flowDir.Y.ToString(CultureInfo.InvariantCulture) + " " + flowDir.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
+                    newWord = newWord + "                    e2    (" + flowDirCross.X.ToString(CultureInfo.InvariantCulture) + " " + flowDirCross.Y.ToString(CultureInfo.InvariantCulture) + " " + flowDirCross.Z.ToString(CultureInfo.InvariantCulture) + ");\n";
                     newWord += "                }\n";
                     newWord += "            }\n";
                     newWord += "        }\n";
