@@ -356,11 +356,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OFdev
         /// </summary>
         public static bool T(CaseCompiled caseCompiled, string exiPropExclude, string location, int index, string boundaryName)
         {
-            string tempName = "T1";
+            string templateName = "T1";
             string fileName = "T" + index.ToString();
             string filePath = System.IO.Path.Combine(location, fileName);
             //file template
-            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(tempName));
+            System.Text.StringBuilder dataOutput = new System.Text.StringBuilder(Utilities.ReadResource(templateName));
 
             string searchString = "  5.0";
             string replaceString = "  dev";
