@@ -90,39 +90,39 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert application;
             string application = caseCompiled.SolverSettings.Application.ToString();
             oldS = new string[] { "application     simpleFoam;" };
             newS = new string[] { "application     " + application + ";" };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert EnderTime
             string endTime = caseCompiled.SolverSettings.EndTime.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "endTime         2000;" };
             newS = new string[] { "endTime         " + endTime + ";" };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert DeltaT
             string deltaT = caseCompiled.SolverSettings.DeltaT.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "deltaT          1;" };
             newS = new string[] { "deltaT          " + deltaT + ";" };
-            string data4 = data3.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert WriteInterval
             string writeInterval = caseCompiled.SolverSettings.WriteInterval.ToString(CultureInfo.InvariantCulture);
             oldS = new string[] { "writeInterval   100;" };
             newS = new string[] { "writeInterval   " + writeInterval + ";" };
-            string data5 = data4.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert PurgeWrite
             string purgeWrite = caseCompiled.SolverSettings.PurgeWrite.ToString();
             oldS = new string[] { "purgeWrite      3;" };
             newS = new string[] { "purgeWrite      " + purgeWrite + ";" };
-            string data6 = data5.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert libs;
             oldS = new string[] { "//libs (\"libatmosphericModels.so\");" };
             newS = new string[] { "libs (\"libatmosphericModels.so\");" };
-            string data7 = data6.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data7, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region DecomposeParDict
@@ -134,7 +134,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert NrProcessors;
             string nrProcessors = caseCompiled.SolverSettings.NrProcessors.ToString();
@@ -143,14 +143,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // 1.
             oldS = new string[] { "numberOfSubdomains  36;" };
             newS = new string[] { "numberOfSubdomains  " + nrProcessors + ";" };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert MethodConfiguration
             oldS = new string[] { "36 1 1" };
             newS = new string[] { nrProcessors + " 1 1" };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data3, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region FvSchemes
@@ -162,9 +162,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data1, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region FvSolution
@@ -176,9 +176,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data1, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region MeshQualityDict
@@ -190,14 +190,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Update include file
             oldS = new string[] { "#includeEtc \"caseDicts/meshQualityDict\"" };
             newS = new string[] { "#includeEtc \"caseDicts/mesh/generation/meshQualityDict\"" };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region snappyHexMeshDict
@@ -214,10 +214,10 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert geometry, Vegetation and subDiv boxes
-            string name1 = "";
+            string geometryName = "";
             oldS = new string[] { "    //Insert all geometry, vegetation and subDiv boxes here..." };
             List<string> rows = new List<string>();
             Vertex min = new Vertex();
@@ -225,14 +225,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
-                    rows.Add("    " + name1 + ".stl\n");
+                    rows.Add("    " + geometryName + ".stl\n");
                     rows.Add("    {\n");
                     rows.Add("        type triSurfaceMesh;\n");
-                    rows.Add("        name " + name1 + ";\n");
+                    rows.Add("        name " + geometryName + ";\n");
                     rows.Add("    }\n");
                     rows.Add("\n");
                 }
@@ -242,14 +242,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (Vegetation vegetation in caseCompiled.Vegetations)
                 {
-                    name1 = vegetation.Attributes.Name;
+                    geometryName = vegetation.Attributes.Name;
 
-                    if (!name1.Contains(exiPropExclude))
+                    if (!geometryName.Contains(exiPropExclude))
                     {
-                        rows.Add("    " + name1 + ".stl\n");
+                        rows.Add("    " + geometryName + ".stl\n");
                         rows.Add("    {\n");
                         rows.Add("        type triSurfaceMesh;\n");
-                        rows.Add("        name " + name1 + ";\n");
+                        rows.Add("        name " + geometryName + ";\n");
                         rows.Add("    }\n");
                         rows.Add("\n");
                     }
@@ -265,13 +265,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (RefinementGeometry refinementGeometry in caseCompiled.Domain.Geometry.RefinementGeometries[index])
                 {
-                    name1 = refinementGeometry.Name;
+                    geometryName = refinementGeometry.Name;
                     min = refinementGeometry.Box.Min;
                     min += caseCompiled.Domain.Geometry.MoveVector;
                     max = refinementGeometry.Box.Max;
                     max += caseCompiled.Domain.Geometry.MoveVector;
 
-                    rows.Add("    " + name1 + "\n");
+                    rows.Add("    " + geometryName + "\n");
                     rows.Add("    {\n");
                     rows.Add("        type searchableBox;\n");
                     rows.Add("        min (" + min.X.ToString(CultureInfo.InvariantCulture) + "  " + min.Y.ToString(CultureInfo.InvariantCulture) + "  " + min.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
@@ -288,7 +288,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert edge refinements
             int level = 3;
@@ -298,9 +298,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
                     level = 3;
                     if (geometry.Attributes.Type.Contains(Utilities.TypeNames[0]) ||
@@ -316,7 +316,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     }
 
                     rows.Add("       {\n");
-                    rows.Add("       file \"" + name1 + ".eMesh\";\n");
+                    rows.Add("       file \"" + geometryName + ".eMesh\";\n");
                     rows.Add("       level " + level + ";\n");
                     rows.Add("       }\n");
                     rows.Add("\n");
@@ -330,10 +330,10 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb2.ToString() };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert refinements surfaces
-            int level1 = 1;
+            int maxLevelIncrement = 1;
             level = 3;
 
             oldS = new string[] { "        //Insert Refinement surfaces here..." };
@@ -341,16 +341,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
                     level = geometry.Attributes.RefinementLevel;
 
-                    rows.Add("        " + name1 + "\n");
+                    rows.Add("        " + geometryName + "\n");
                     rows.Add("        {\n");
                     rows.Add("            // Surface-wise min and max refinement level\n");
-                    rows.Add("            level (" + level + " " + (level + level1) + ");\n");
+                    rows.Add("            level (" + level + " " + (level + maxLevelIncrement) + ");\n");
                     rows.Add("\n");
                     rows.Add("            //- Optional increment (on top of max level) in small gaps\n");
                     rows.Add("            gapLevelIncrement 2;\n");
@@ -366,11 +366,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb3.ToString() };
-            string data4 = data3.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert refinements regions
-            int level2 = 3;
-            int level3 = 4;
+            int boxMinLevel = 3;
+            int boxMaxLevel = 4;
             double distMin = 1.0;
             double distMax = 3.0;
             Utilities.RefinementMode refinementMode = Utilities.RefinementMode.inside;
@@ -385,14 +385,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (RefinementGeometry refinementGeometry in caseCompiled.Domain.Geometry.RefinementGeometries[index])
                 {
-                    name1 = refinementGeometry.Name;
-                    level2 = refinementGeometry.RefinementInfo.MinRefinementLevel;
-                    level3 = refinementGeometry.RefinementInfo.MaxRefinementLevel;
+                    geometryName = refinementGeometry.Name;
+                    boxMinLevel = refinementGeometry.RefinementInfo.MinRefinementLevel;
+                    boxMaxLevel = refinementGeometry.RefinementInfo.MaxRefinementLevel;
                     distMin = refinementGeometry.RefinementInfo.DistanceForMinLevel;
                     distMax = refinementGeometry.RefinementInfo.DistanceForMaxLevel;
                     refinementMode = refinementGeometry.RefinementInfo.Mode;
 
-                    rows.Add("        " + name1 + "\n");
+                    rows.Add("        " + geometryName + "\n");
                     rows.Add("        {\n");
                     rows.Add("            mode " + refinementMode.ToString() + ";\n");
 
@@ -401,11 +401,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     // level at distMin after it. Any other mode gets a mode line but no levels.
                     if (refinementMode == Utilities.RefinementMode.inside || refinementMode == Utilities.RefinementMode.outside)
                     {
-                        rows.Add("            levels ((" + level2 + " " + level3 + "));\n");
+                        rows.Add("            levels ((" + boxMinLevel + " " + boxMaxLevel + "));\n");
                     }
                     else if (refinementMode == Utilities.RefinementMode.distance)
                     {
-                        rows.Add("            levels ((" + distMax.ToString(CultureInfo.InvariantCulture) + " " + level3 + ") (" + distMin.ToString(CultureInfo.InvariantCulture) + " " + level2 + "));\n");
+                        rows.Add("            levels ((" + distMax.ToString(CultureInfo.InvariantCulture) + " " + boxMaxLevel + ") (" + distMin.ToString(CultureInfo.InvariantCulture) + " " + boxMinLevel + "));\n");
                     }
 
                     rows.Add("        }\n");
@@ -417,13 +417,13 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             {
                 foreach (Vegetation vegetation in caseCompiled.Vegetations)
                 {
-                    name1 = vegetation.Attributes.Name;
+                    geometryName = vegetation.Attributes.Name;
 
-                    if (!name1.Contains(exiPropExclude))
+                    if (!geometryName.Contains(exiPropExclude))
                     {
                         refinementMode = Utilities.RefinementMode.distance;
 
-                        rows.Add("        " + name1 + "\n");
+                        rows.Add("        " + geometryName + "\n");
                         rows.Add("        {\n");
                         rows.Add("            mode " + refinementMode.ToString() + ";\n");
                         // Vegetation always uses distance refinement with fixed levels that
@@ -443,7 +443,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb4.ToString() };
-            string data5 = data4.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert LocationInMesh
             Vertex pointInsideDomain = caseCompiled.Domain.Geometry.PointInsideDomain;
@@ -454,7 +454,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             oldS = new string[] { "    locationInMesh (0.5   0.5   99.0);" };
             newS = new string[] { "    locationInMesh (" + pointInsideDomain.X.ToString(CultureInfo.InvariantCulture) + "  " + pointInsideDomain.Y.ToString(CultureInfo.InvariantCulture) + "  " + pointInsideDomain.Z.ToString(CultureInfo.InvariantCulture) + ");" };
-            string data6 = data5.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert SurfaceLayers
             int nrLayers = 5;
@@ -468,11 +468,11 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
 
             foreach (Geometry geometry in caseCompiled.Geometries)
             {
-                name1 = geometry.Attributes.Name;
+                geometryName = geometry.Attributes.Name;
 
-                if (!name1.Contains(exiPropExclude))
+                if (!geometryName.Contains(exiPropExclude))
                 {
-                    rows.Add("        " + name1 + "\n");
+                    rows.Add("        " + geometryName + "\n");
                     rows.Add("        {\n");
                     rows.Add("            nSurfaceLayers " + nrLayers + ";\n");
                     rows.Add("        }\n");
@@ -494,9 +494,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb5.ToString() };
-            string data7 = data6.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data7, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region SurfaceFeatureExtractDict
@@ -512,7 +512,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert Geometry names
             oldS = new string[] { "//...insert all Geometry Names here..." };
@@ -553,9 +553,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region Sets
@@ -571,7 +571,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert postprocessors points
             oldS = new string[] { "//Include any Sets of Comfort Points in here..." };
@@ -610,15 +610,15 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             StringBuilder sb1 = new StringBuilder();
-            foreach (string vertex in rows)
+            foreach (string row in rows)
             {
-                sb1.Append(vertex);
+                sb1.Append(row);
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region  Surfaces
@@ -634,16 +634,16 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert postprocessors surfaces
             oldS = new string[] { "//Include any surfaces to extract values from..." };
             List<string> rows = new List<string>();
             string postProcessorName = "";
-            string s2 = "";
+            string paddedIndex = "";
             int nr = 0;
             Plane plane = new Plane();
-            Vertex point1 = new Vertex();
+            Vertex origin = new Vertex();
             string fields = "";
 
             foreach (PostProcessingGeometry postProcessingGeometry in caseCompiled.PostProcessors)
@@ -664,29 +664,29 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             plane = postProcessingGeometry.PlanesX[index][j];
 
-                            point1 = plane.Origin;
-                            point1 += caseCompiled.Domain.Geometry.MoveVector;
+                            origin = plane.Origin;
+                            origin += caseCompiled.Domain.Geometry.MoveVector;
 
                             // This pads the index to three digits, for example 7 becomes "007" and
                             // 42 becomes "042". From 100 on no padding is added, and the names
                             // then no longer sort in numeric order.
-                            s2 = j.ToString();
+                            paddedIndex = j.ToString();
                             if (j < 10)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
                             if (j < 100)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
 
-                            rows.Add(postProcessorName + "_X_" + s2 + "\n");
+                            rows.Add(postProcessorName + "_X_" + paddedIndex + "\n");
                             rows.Add("    {\n");
                             rows.Add("        type            cuttingPlane;\n");
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
@@ -702,26 +702,26 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             plane = postProcessingGeometry.PlanesY[index][j];
 
-                            point1 = plane.Origin;
-                            point1 += caseCompiled.Domain.Geometry.MoveVector;
+                            origin = plane.Origin;
+                            origin += caseCompiled.Domain.Geometry.MoveVector;
 
-                            s2 = j.ToString();
+                            paddedIndex = j.ToString();
                             if (j < 10)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
                             if (j < 100)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
 
-                            rows.Add(postProcessorName + "_Y_" + s2 + "\n");
+                            rows.Add(postProcessorName + "_Y_" + paddedIndex + "\n");
                             rows.Add("    {\n");
                             rows.Add("        type            cuttingPlane;\n");
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
@@ -737,26 +737,26 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             plane = postProcessingGeometry.PlanesZ[j];
 
-                            point1 = plane.Origin;
-                            point1 += caseCompiled.Domain.Geometry.MoveVector;
+                            origin = plane.Origin;
+                            origin += caseCompiled.Domain.Geometry.MoveVector;
 
-                            s2 = j.ToString();
+                            paddedIndex = j.ToString();
                             if (j < 10)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
                             if (j < 100)
                             {
-                                s2 = "0" + s2;
+                                paddedIndex = "0" + paddedIndex;
                             }
 
-                            rows.Add(postProcessorName + "_Z_" + s2 + "\n");
+                            rows.Add(postProcessorName + "_Z_" + paddedIndex + "\n");
                             rows.Add("    {\n");
                             rows.Add("        type            cuttingPlane;\n");
                             rows.Add("        planeType\t    pointAndNormal;\n");
                             rows.Add("        pointAndNormalDict\n");
                             rows.Add("        {\n");
-                            rows.Add("        basePoint       (" + point1.X.ToString(CultureInfo.InvariantCulture) + "  " + point1.Y.ToString(CultureInfo.InvariantCulture) + "  " + point1.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
+                            rows.Add("        basePoint       (" + origin.X.ToString(CultureInfo.InvariantCulture) + "  " + origin.Y.ToString(CultureInfo.InvariantCulture) + "  " + origin.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        normalVector    (" + plane.Normal.X.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Y.ToString(CultureInfo.InvariantCulture) + "  " + plane.Normal.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                             rows.Add("        }\n");
                             rows.Add("        interpolate     true;\n");
@@ -782,7 +782,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                     if (postProcessingGeometry.Surface != "")
                     {
                         nr = 0;
-                        string name1 = "";
+                        string patchNames = "";
 
                         Vector dir = postProcessingGeometry.OffsetDirection;
                         // A null OffsetDirection becomes a default Vector, so a non-zero Offset
@@ -800,9 +800,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                             {
                                 if (nr > 0)
                                 {
-                                    name1 = name1 + " ";
+                                    patchNames = patchNames + " ";
                                 }
-                                name1 = name1 + geometry.Attributes.Name;
+                                patchNames = patchNames + geometry.Attributes.Name;
                                 nr++;
                             }
                         }
@@ -811,7 +811,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                         {
                             if (postProcessingGeometry.Offset == 0)
                             {
-                                string[] names = name1.Split(' ');
+                                string[] names = patchNames.Split(' ');
                                 for (int l = 0; l < names.Length; l++)
                                 {
                                     rows.Add(postProcessorName + "_" + names[l] + "\n");
@@ -828,7 +828,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
                                 rows.Add(postProcessorName + "\n");
                                 rows.Add("    {\n");
                                 rows.Add("        type            patchInternalField;\n");
-                                rows.Add("        patches         (" + name1 + ");\n");
+                                rows.Add("        patches         (" + patchNames + ");\n");
                                 rows.Add("        offsetMode      uniform;\n");
                                 rows.Add("        offset          (" + dir.X.ToString(CultureInfo.InvariantCulture) + " " + dir.Y.ToString(CultureInfo.InvariantCulture) + " " + dir.Z.ToString(CultureInfo.InvariantCulture) + ");\n");
                                 rows.Add("        interpolate     true;\n");
@@ -848,14 +848,14 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert fields
             oldS = new string[] { "//Insert fields to sample..." };
             newS = new string[] { fields };
-            string data3 = data2.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data3, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region StreamLines
@@ -867,7 +867,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
             // Insert seedPoints streamLines
             oldS = new string[] { "//Insert all the seed points here..." };
@@ -901,9 +901,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region TopoSetDict
@@ -920,7 +920,7 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             // update version;
             string[] oldS = new string[] { "  5.0" };
             string[] newS = new string[] { "  7.0" };
-            string data1 = data.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
             // Insert porous zones
             oldS = new string[] { "// Include any Vegetation as porous zone here..." };
             List<string> rows = new List<string>();
@@ -978,9 +978,9 @@ namespace CORE.CFD.Kernel.ExportCaseFiles.OF7
             }
 
             newS = new string[] { sb1.ToString() };
-            string data2 = data1.Replace(oldS[0], newS[0]);
+            data = data.Replace(oldS[0], newS[0]);
 
-            return Utilities.WriteFile(data2, path);
+            return Utilities.WriteFile(data, path);
         }
         #endregion
         #region Applications
