@@ -6,7 +6,6 @@ using g3;
 
 namespace CORE.CFD.Kernel
 {
-    #region ByCADIdentify submodule under extension root
     /// <summary>
     /// Boundary Condition class. Contains a name and the type of boundary condition, wall roughness (default - 0), z0 for walls - modifiable by wind speed,
     /// Vref (default = 10), Href (default = 10), z0ref (default = 0.03), groundHeight (default = 0), inlet profiles per Wind Direction (Vertex, TKE Value) and
@@ -428,5 +427,4 @@ namespace CORE.CFD.Kernel
             return result;
         }
     }
-    #endregion
 }

@@ -8,7 +8,6 @@ using g3;
 namespace CORE.CFD.Kernel
 {
 
-    #region ByCADIdentify submodule under extension root
     /// <summary>
     /// The RegBox extended box class with data attributes
     /// </summary>
@@ -327,5 +326,4 @@ namespace CORE.CFD.Kernel
             return true;
         }
     }
-    #endregion
 }

@@ -4,7 +4,6 @@ using CORE.Library.Geometries;
 
 namespace CORE.CFD.Kernel
 {
-    #region ByCADIdentify submodule under extension root
     /// <summary>
     /// The Camera class. Name it thus "Name" String. Camera location is a Vertex. Direction is a vector
     /// That makes up the view. Camera's lensLength is a double for how long it's value to use.
@@ -137,5 +136,4 @@ namespace CORE.CFD.Kernel
             _viewName = name;
         }
     }
-        #endregion
 }

@@ -5,7 +5,6 @@ using CORE.Library.Geometries;
 
 namespace CORE.CFD.Kernel
 {
-    #region ByCADIdentify submodule under extension root
     /// <summary>
     /// The CaseCompiled class. Contains a list of Geometries that exist in the Case (must be at least one Geometry Object), the
     /// Domain and Solver Settings, the CaseName, ResultsPath (optional), ExportPath, Vegetations, Post Processors and Additional Scenarios
@@ -237,5 +236,4 @@ namespace CORE.CFD.Kernel
             return result;
         }
     }
-    #endregion
 }
