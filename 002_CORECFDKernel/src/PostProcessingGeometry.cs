@@ -907,7 +907,7 @@ namespace CORE.CFD.Kernel
 
             List<WindDirection> wds = caseCompiled.Domain.Settings.WindDirections;
             double angleDeg = 0;
-            g3.Vector3d bottomLeftVander = new g3.Vector3d(caseCompiled.Domain.Geometry.Origin.X, caseCompiled.Domain.Geometry.Origin.Y, caseCompiled.Domain.Geometry.Origin.Z);
+            g3.Vector3d domainOrigin = new g3.Vector3d(caseCompiled.Domain.Geometry.Origin.X, caseCompiled.Domain.Geometry.Origin.Y, caseCompiled.Domain.Geometry.Origin.Z);
             g3.Vector3d target = new g3.Vector3d();
             for (int j = 0; j < wds.Count; j++)
             {
@@ -918,7 +918,7 @@ namespace CORE.CFD.Kernel
                     target = vs[i];
                     // Seeds are rotated about the origin by the negative wind angle, matching the
                     // cutting planes, and each wind direction gets its own list in the same order.
-                    target = g3.MeshTransforms.Rotate(target, bottomLeftVander, g3.Quaterniond.AxisAngleD(new g3.Vector3d(0, 0, 1), -angleDeg));
+                    target = g3.MeshTransforms.Rotate(target, domainOrigin, g3.Quaterniond.AxisAngleD(new g3.Vector3d(0, 0, 1), -angleDeg));
                     tempLine.Add(new Vertex(target.x, target.y, target.z));
                 }
 
