@@ -77,7 +77,7 @@ namespace CORE.CFD.Kernel.Meshing
             _v1 = v1;
             // The direction is the full span from start to end, not a unit vector, so
             // interpolation reaches p1 when the parameter equals v1.
-            _dir = (Vector)(p1 - p0);
+            _dir = p1 - p0;
             _interval = new Interval(v0, v1);
         }
 
