@@ -653,7 +653,7 @@ namespace CORE.CFD.Kernel
                     result.AddVertex(new Vertex(pt.x, pt.y, pt.z));
                 }
                 // A normal is always added, so the Core mesh gets one normal per vertex.
-                Vector3d norm = (Vector3d)input.GetVertexNormal(i);
+                Vector3d norm = input.GetVertexNormal(i);
                 result.AddNormal(new Vector(norm.x, norm.y, norm.z));
             }
 
