@@ -321,16 +321,16 @@ namespace CORE.CFD.Kernel
                     for (int i = 0; i < contextMLMeshes.Count; i++)
                     {
                         g3.DMesh3 x = contextMLMeshes[i];
-                        double minDistnace = Double.MaxValue;
+                        double minDistance = Double.MaxValue;
 
                         foreach (var vtx in x.Vertices())
                         {
-                            double Distnace = ptxVector.Distance(vtx);
-                            if (Distnace < minDistnace)
-                                minDistnace = Distnace;
+                            double distance = ptxVector.Distance(vtx);
+                            if (distance < minDistance)
+                                minDistance = distance;
                         }
 
-                        distances[i] = minDistnace;
+                        distances[i] = minDistance;
                         ids[i] = i;
                     }
 
@@ -346,18 +346,18 @@ namespace CORE.CFD.Kernel
             for (int i = 0; i < contextMLMeshes.Count; i++)
             {
                 g3.DMesh3 x = contextMLMeshes[i];
-                double minDistnace = Double.MaxValue;
+                double minDistance = Double.MaxValue;
 
                 foreach (var vtx in x.Vertices())
                 {
-                    double Distnace = centerPoint.Distance(vtx);
-                    if (Distnace < minDistnace)
-                        minDistnace = Distnace;
+                    double distance = centerPoint.Distance(vtx);
+                    if (distance < minDistance)
+                        minDistance = distance;
                 }
 
                 // Any context mesh whose nearest vertex lies beyond the search radius from the
                 // ground point is left out of the domain.
-                if (minDistnace > minRadius && !buildingsToExclude.Contains(i))
+                if (minDistance > minRadius && !buildingsToExclude.Contains(i))
                     buildingsToExclude.Add(i);
             }
 
