@@ -476,9 +476,8 @@ namespace CORE.CFD.Kernel
             double combinedMaxHeight = fullZExtent;
             double projectedArea = maxHullArea;
 
-            // Despite its name, this ratio is an average frontal width (area divided by height),
-            // and it is stored as FrontalWidth.
-            double ratio = projectedArea / combinedMaxHeight;
+            // The average frontal width (area divided by height), stored as FrontalWidth.
+            double averageFrontalWidth = projectedArea / combinedMaxHeight;
             // Width is chosen so that the blocked area divided by the tunnel section equals the
             // blockage ratio. For example, an area of 3000, a ratio of 0.03 and a height of 200
             // give a width of 500.
@@ -488,7 +487,7 @@ namespace CORE.CFD.Kernel
 
             Vertex origin = new Vertex(centerPoint.x, centerPoint.y, centerPoint.z);
 
-            DomainABL Domain = new DomainABL(origin, height, width, upstream, downstream, combinedMaxHeight, ratio, boundaryConditions, domainABLSettings, null);
+            DomainABL Domain = new DomainABL(origin, height, width, upstream, downstream, combinedMaxHeight, averageFrontalWidth, boundaryConditions, domainABLSettings, null);
             Domain.Geometry.Min = new Vertex(contextMeshMinBounds.x, contextMeshMinBounds.y, contextMeshMinBounds.z);
             Domain.Geometry.Max = new Vertex(contextMeshMaxBounds.x, contextMeshMaxBounds.y, contextMeshMaxBounds.z);
 
