@@ -547,7 +547,7 @@ namespace CORE.CFD.Kernel
                         double refhmin = combinedMesh.CachedBounds.Width;
                         double refhmax = combinedMesh.CachedBounds.Height;
                         double refhg = Math.Max(refhmin, refhmax);
-                        var refhzmin = combinedMesh.CachedBounds.Max.z;
+                        var refhzmax = combinedMesh.CachedBounds.Max.z;
 
                         minPoint = new g3.Vector3d(origin.X, origin.Y, origin.Z);
                         // The box base is set at z = 0, not at the ground level found above.
@@ -567,7 +567,7 @@ namespace CORE.CFD.Kernel
 
                         refHeight += refhg;
                         refLength += refhg;
-                        refWidth += refhzmin;
+                        refWidth += refhzmax;
 
                         // Boxes that include context geometry are capped at 1.5 times the search
                         // radius, so they stay within the included surroundings.
