@@ -346,13 +346,13 @@ namespace CORE.CFD.Kernel
 
                             for (int y = 0; y < numPointsAlongWidth; y++)
                             {
-                                double spacingAlongWidth = 0.0;
+                                double heightAboveGround = 0.0;
                                 domainInlet = new Dictionary<Vertex, double[]>();
 
                                 if (Type == Utilities.BoundaryType.atmBoundaryLayerInletWithTerrain)
                                 {
                                     //find points within inlet plane to provide velocity profiles for terrain
-                                    z = spacingAlongWidth+groundHeight;
+                                    z = heightAboveGround+groundHeight;
                                     // Columns are spaced evenly from the smaller corner coordinate
                                     // between corners 0 and 2. For example, X of 0 and 100 with 10
                                     // columns puts columns at 0, 10, ..., 90; the far corner
@@ -394,21 +394,21 @@ namespace CORE.CFD.Kernel
                                 // plus ground height.
                                 for (int i = 0; i < 50; i++)
                                 {
-                                    profile = Utilities.LogLawKE(z0Other,spacingAlongWidth, _vref, _href, _z0ref);
+                                    profile = Utilities.LogLawKE(z0Other,heightAboveGround, _vref, _href, _z0ref);
                                     // Stored values are Vx, Vz, k and epsilon, read from profile
                                     // entries 0, 5, 1 and 2.
-                                    domainInlet.Add(new Vertex(x,yProj,z+spacingAlongWidth), new double[]{profile[0],profile[5],profile[1],profile[2]}); //Vx, Vz, k, e
-                                    if (spacingAlongWidth >= height + groundHeight)
+                                    domainInlet.Add(new Vertex(x,yProj,z+heightAboveGround), new double[]{profile[0],profile[5],profile[1],profile[2]}); //Vx, Vz, k, e
+                                    if (heightAboveGround >= height + groundHeight)
                                     {
                                         break;
                                     }
                                     if (i == 0)
                                     {
-                                        spacingAlongWidth += 0.01;
+                                        heightAboveGround += 0.01;
                                     }
                                     else
                                     {
-                                        spacingAlongWidth = spacingAlongWidth * 2;
+                                        heightAboveGround = heightAboveGround * 2;
                                     }
                                 }
                                 inletDirectional.Add(domainInlet);
