@@ -134,13 +134,13 @@ namespace CORE.CFD.Kernel.Meshing
             //Colour and convert meshes
             for (int i = 0; i < meshes.Length; i++)
             {
-                DMesh3 mesh_2 = Utilities.ToDMesh(meshes[i]);
-                mesh_2.EnableVertexColors(new Vector3f(legcolours[i].R, legcolours[i].G, legcolours[i].B));
+                DMesh3 bandMesh = Utilities.ToDMesh(meshes[i]);
+                bandMesh.EnableVertexColors(new Vector3f(legcolours[i].R, legcolours[i].G, legcolours[i].B));
                 // Empty bands are dropped, so the result can hold fewer meshes than colours, and
                 // its indices need not match the colour indices.
-                if (mesh_2.TriangleCount > 0)
+                if (bandMesh.TriangleCount > 0)
                 {
-                    contoured.Add(Utilities.ToCoreMesh(mesh_2));
+                    contoured.Add(Utilities.ToCoreMesh(bandMesh));
                 }
 
             }
