@@ -58,7 +58,7 @@ namespace CORE.CFD.Kernel.VTK
 
             VTKPart part = new VTKPart();
             int noOfPoints = 0;
-            int num2 = 0;
+            int noOfTuples = 0;
 
             foreach (BlockDataSet db in Case.BlockData)
             {
@@ -131,8 +131,8 @@ namespace CORE.CFD.Kernel.VTK
                             values = new List<double>();
                             vectors = new List<double[]>();
 
-                            num2 = (int)array.GetNumberOfTuples();
-                            for (int p = 0; p < num2; p++)
+                            noOfTuples = (int)array.GetNumberOfTuples();
+                            for (int p = 0; p < noOfTuples; p++)
                             {
                                 if (pSize == 1)
                                 {
@@ -191,8 +191,8 @@ namespace CORE.CFD.Kernel.VTK
                             values_ = new List<double>();
                             vectors_ = new List<double[]>();
 
-                            num2 = (int)array.GetNumberOfTuples();
-                            for (int p = 0; p < num2; p++)
+                            noOfTuples = (int)array.GetNumberOfTuples();
+                            for (int p = 0; p < noOfTuples; p++)
                             {
                                 if (pSize == 1)
                                 {
