@@ -155,7 +155,7 @@ namespace CORE.CFD.Kernel.VTK
             // Every Block that holds a DataSet under any vtkMultiBlockDataSet is collected, nested
             // ones included, in document order.
             XmlNodeList xn = xml_doc.DocumentElement.SelectNodes("descendant::vtkMultiBlockDataSet");
-            var doc = new List<BlockDataSet>();
+            var blocks = new List<BlockDataSet>();
 
             foreach (var node in xn)
             {
@@ -169,12 +169,12 @@ namespace CORE.CFD.Kernel.VTK
                     string name = block.Attributes["name"].Value;
                     string file = block.SelectSingleNode("descendant::DataSet").Attributes["file"].Value;
                     BlockDataSet blockData = new BlockDataSet(index, name, file);
-                    doc.Add(blockData);
+                    blocks.Add(blockData);
                 }
             }
             // The block list is replaced only after every block parsed, so a throw while reading
             // blocks leaves the previous list in place.
-            this.blockDataSets = doc;
+            this.blockDataSets = blocks;
             return noErrors;
         }
 
