@@ -63,7 +63,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                     bool read = true;
                     int count = 0;
                     // first Line is the description line: "description line"
-                    string geometryType = "off";
+                    string nodeIDs = "off";
                     string elementIDs = "off";
                     float[] xyzMinMax = new float[6];
                     int partNumber = 0;
@@ -116,7 +116,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                             // The mode is the last space-separated word of the line, for example
                             // "off", "given", "ignore" or "assign". Only "given" and "ignore" mean
                             // that id blocks are present in the file.
-                            geometryType = lineParts[lineParts.Length - 1];
+                            nodeIDs = lineParts[lineParts.Length - 1];
                         }
                         if (count == 4)
                         {
@@ -168,14 +168,14 @@ namespace CORE.CFD.Kernel.EnsightGold
                             // before the arrays are allocated, so a corrupt count fails with
                             // InvalidDataException instead of a huge allocation. Each node takes
                             // 12 bytes, or 16 when ids are present.
-                            EnsureCountFits(reader, nn, 3L * sizeof(float) + ((geometryType.Equals("given") || geometryType.Equals("ignore")) ? sizeof(int) : 0));
+                            EnsureCountFits(reader, nn, 3L * sizeof(float) + ((nodeIDs.Equals("given") || nodeIDs.Equals("ignore")) ? sizeof(int) : 0));
                             xrd = new float[nn];
                             yrd = new float[nn];
                             zrd = new float[nn];
                             // Node ids come before all coordinates. After them the coordinates are
                             // stored as separate blocks: all x, then all y, then all z, not
                             // interleaved per node.
-                            if (geometryType.Equals("given") || geometryType.Equals("ignore"))
+                            if (nodeIDs.Equals("given") || nodeIDs.Equals("ignore"))
                             {
                                 nids = new int[nn];
                                 for (int i = 0; i < nn; i++)
