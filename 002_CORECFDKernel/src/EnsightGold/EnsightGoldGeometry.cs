@@ -73,7 +73,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                     float[] zrd;
                     int[] nids;
                     int n = 0;
-                    int partElementNrFor3D = 1;
+                    int nodesPerElement = 1;
                     string line = "";
                     int[] elementIDArr;
                     int[] combIDArr;
@@ -225,15 +225,15 @@ namespace CORE.CFD.Kernel.EnsightGold
                             // The element type name in the record must parse as an ElementType,
                             // otherwise Enum.Parse throws and the read fails. Its numeric value is
                             // used as the number of nodes per element.
-                            partElementNrFor3D = (int)((Enums.ElementType)Enum.Parse(typeof(Enums.ElementType), line));
+                            nodesPerElement = (int)((Enums.ElementType)Enum.Parse(typeof(Enums.ElementType), line));
                             n = reader.ReadInt32();
                             // The check allows nodes-per-element times 4 bytes for each element,
                             // plus 4 bytes for the id when element ids are present. For example,
                             // 1000 hexa8 elements with ids need 1000 × 36 = 36000 bytes.
-                            EnsureCountFits(reader, n, (long)partElementNrFor3D * sizeof(int) + ((elementIDs.Equals("given") || elementIDs.Equals("ignore")) ? sizeof(int) : 0));
+                            EnsureCountFits(reader, n, (long)nodesPerElement * sizeof(int) + ((elementIDs.Equals("given") || elementIDs.Equals("ignore")) ? sizeof(int) : 0));
 
                             // read ids (if given)
-                            combIDArr = new int[n * partElementNrFor3D];
+                            combIDArr = new int[n * nodesPerElement];
                             if (elementIDs.Equals("given") || elementIDs.Equals("ignore"))
                             {
                                 elementIDArr = new int[n];
@@ -246,7 +246,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                                 part.ElementIDs = part.ElementIDs ?? new Dictionary<string, List<int>>();
                                 part.ElementIDs[line] = elementIDArr.ToList();
                             }
-                            for (int i = 0; i < n * partElementNrFor3D; i++)
+                            for (int i = 0; i < n * nodesPerElement; i++)
                             {
                                 combIDArr[i] = reader.ReadInt32();
                             }
