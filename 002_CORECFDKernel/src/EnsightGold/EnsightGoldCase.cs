@@ -478,8 +478,8 @@ namespace CORE.CFD.Kernel.EnsightGold
         /// </summary>
         /// <param name="line"></param>
         /// <param name="type"></param>
-        /// <param name="variableDict"></param>
-        private void ReadVariableLine(string line, string type, ref List<Variable> variableDict)
+        /// <param name="variableList"></param>
+        private void ReadVariableLine(string line, string type, ref List<Variable> variableList)
         {
             string variableName = "";
             string filename = "";
@@ -561,7 +561,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                 }
                 // A variable is added for every line that has a colon, even when fewer than two
                 // fields were found; in that case it is a default-constructed variable.
-                variableDict.Add(v);
+                variableList.Add(v);
             }
 
         }
