@@ -321,16 +321,16 @@ namespace CORE.CFD.Kernel
                     for (int i = 0; i < contextMLMeshes.Count; i++)
                     {
                         g3.DMesh3 x = contextMLMeshes[i];
-                        double minDistnace = Double.MaxValue;
+                        double minDistance = Double.MaxValue;
 
                         foreach (var vtx in x.Vertices())
                         {
-                            double Distnace = ptxVector.Distance(vtx);
-                            if (Distnace < minDistnace)
-                                minDistnace = Distnace;
+                            double distance = ptxVector.Distance(vtx);
+                            if (distance < minDistance)
+                                minDistance = distance;
                         }
 
-                        distances[i] = minDistnace;
+                        distances[i] = minDistance;
                         ids[i] = i;
                     }
 
@@ -346,18 +346,18 @@ namespace CORE.CFD.Kernel
             for (int i = 0; i < contextMLMeshes.Count; i++)
             {
                 g3.DMesh3 x = contextMLMeshes[i];
-                double minDistnace = Double.MaxValue;
+                double minDistance = Double.MaxValue;
 
                 foreach (var vtx in x.Vertices())
                 {
-                    double Distnace = centerPoint.Distance(vtx);
-                    if (Distnace < minDistnace)
-                        minDistnace = Distnace;
+                    double distance = centerPoint.Distance(vtx);
+                    if (distance < minDistance)
+                        minDistance = distance;
                 }
 
                 // Any context mesh whose nearest vertex lies beyond the search radius from the
                 // ground point is left out of the domain.
-                if (minDistnace > minRadius && !buildingsToExclude.Contains(i))
+                if (minDistance > minRadius && !buildingsToExclude.Contains(i))
                     buildingsToExclude.Add(i);
             }
 
@@ -476,9 +476,8 @@ namespace CORE.CFD.Kernel
             double combinedMaxHeight = fullZExtent;
             double projectedArea = maxHullArea;
 
-            // Despite its name, this ratio is an average frontal width (area divided by height),
-            // and it is stored as FrontalWidth.
-            double ratio = projectedArea / combinedMaxHeight;
+            // The average frontal width (area divided by height), stored as FrontalWidth.
+            double averageFrontalWidth = projectedArea / combinedMaxHeight;
             // Width is chosen so that the blocked area divided by the tunnel section equals the
             // blockage ratio. For example, an area of 3000, a ratio of 0.03 and a height of 200
             // give a width of 500.
@@ -488,7 +487,7 @@ namespace CORE.CFD.Kernel
 
             Vertex origin = new Vertex(centerPoint.x, centerPoint.y, centerPoint.z);
 
-            DomainABL Domain = new DomainABL(origin, height, width, upstream, downstream, combinedMaxHeight, ratio, boundaryConditions, domainABLSettings, null);
+            DomainABL Domain = new DomainABL(origin, height, width, upstream, downstream, combinedMaxHeight, averageFrontalWidth, boundaryConditions, domainABLSettings, null);
             Domain.Geometry.Min = new Vertex(contextMeshMinBounds.x, contextMeshMinBounds.y, contextMeshMinBounds.z);
             Domain.Geometry.Max = new Vertex(contextMeshMaxBounds.x, contextMeshMaxBounds.y, contextMeshMaxBounds.z);
 
@@ -548,7 +547,7 @@ namespace CORE.CFD.Kernel
                         double refhmin = combinedMesh.CachedBounds.Width;
                         double refhmax = combinedMesh.CachedBounds.Height;
                         double refhg = Math.Max(refhmin, refhmax);
-                        var refhzmin = combinedMesh.CachedBounds.Max.z;
+                        var refhzmax = combinedMesh.CachedBounds.Max.z;
 
                         minPoint = new g3.Vector3d(origin.X, origin.Y, origin.Z);
                         // The box base is set at z = 0, not at the ground level found above.
@@ -568,7 +567,7 @@ namespace CORE.CFD.Kernel
 
                         refHeight += refhg;
                         refLength += refhg;
-                        refWidth += refhzmin;
+                        refWidth += refhzmax;
 
                         // Boxes that include context geometry are capped at 1.5 times the search
                         // radius, so they stay within the included surroundings.

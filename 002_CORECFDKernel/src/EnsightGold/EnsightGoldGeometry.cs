@@ -63,7 +63,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                     bool read = true;
                     int count = 0;
                     // first Line is the description line: "description line"
-                    string geometryType = "off";
+                    string nodeIDs = "off";
                     string elementIDs = "off";
                     float[] xyzMinMax = new float[6];
                     int partNumber = 0;
@@ -73,7 +73,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                     float[] zrd;
                     int[] nids;
                     int n = 0;
-                    int partElementNrFor3D = 1;
+                    int nodesPerElement = 1;
                     string line = "";
                     int[] elementIDArr;
                     int[] combIDArr;
@@ -116,7 +116,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                             // The mode is the last space-separated word of the line, for example
                             // "off", "given", "ignore" or "assign". Only "given" and "ignore" mean
                             // that id blocks are present in the file.
-                            geometryType = lineParts[lineParts.Length - 1];
+                            nodeIDs = lineParts[lineParts.Length - 1];
                         }
                         if (count == 4)
                         {
@@ -168,14 +168,14 @@ namespace CORE.CFD.Kernel.EnsightGold
                             // before the arrays are allocated, so a corrupt count fails with
                             // InvalidDataException instead of a huge allocation. Each node takes
                             // 12 bytes, or 16 when ids are present.
-                            EnsureCountFits(reader, nn, 3L * sizeof(float) + ((geometryType.Equals("given") || geometryType.Equals("ignore")) ? sizeof(int) : 0));
+                            EnsureCountFits(reader, nn, 3L * sizeof(float) + ((nodeIDs.Equals("given") || nodeIDs.Equals("ignore")) ? sizeof(int) : 0));
                             xrd = new float[nn];
                             yrd = new float[nn];
                             zrd = new float[nn];
                             // Node ids come before all coordinates. After them the coordinates are
                             // stored as separate blocks: all x, then all y, then all z, not
                             // interleaved per node.
-                            if (geometryType.Equals("given") || geometryType.Equals("ignore"))
+                            if (nodeIDs.Equals("given") || nodeIDs.Equals("ignore"))
                             {
                                 nids = new int[nn];
                                 for (int i = 0; i < nn; i++)
@@ -225,15 +225,15 @@ namespace CORE.CFD.Kernel.EnsightGold
                             // The element type name in the record must parse as an ElementType,
                             // otherwise Enum.Parse throws and the read fails. Its numeric value is
                             // used as the number of nodes per element.
-                            partElementNrFor3D = (int)((Enums.ElementType)Enum.Parse(typeof(Enums.ElementType), line));
+                            nodesPerElement = (int)((Enums.ElementType)Enum.Parse(typeof(Enums.ElementType), line));
                             n = reader.ReadInt32();
                             // The check allows nodes-per-element times 4 bytes for each element,
                             // plus 4 bytes for the id when element ids are present. For example,
                             // 1000 hexa8 elements with ids need 1000 × 36 = 36000 bytes.
-                            EnsureCountFits(reader, n, (long)partElementNrFor3D * sizeof(int) + ((elementIDs.Equals("given") || elementIDs.Equals("ignore")) ? sizeof(int) : 0));
+                            EnsureCountFits(reader, n, (long)nodesPerElement * sizeof(int) + ((elementIDs.Equals("given") || elementIDs.Equals("ignore")) ? sizeof(int) : 0));
 
                             // read ids (if given)
-                            combIDArr = new int[n * partElementNrFor3D];
+                            combIDArr = new int[n * nodesPerElement];
                             if (elementIDs.Equals("given") || elementIDs.Equals("ignore"))
                             {
                                 elementIDArr = new int[n];
@@ -246,7 +246,7 @@ namespace CORE.CFD.Kernel.EnsightGold
                                 part.ElementIDs = part.ElementIDs ?? new Dictionary<string, List<int>>();
                                 part.ElementIDs[line] = elementIDArr.ToList();
                             }
-                            for (int i = 0; i < n * partElementNrFor3D; i++)
+                            for (int i = 0; i < n * nodesPerElement; i++)
                             {
                                 combIDArr[i] = reader.ReadInt32();
                             }
