@@ -184,13 +184,13 @@ namespace CORE.CFD.Kernel
             {
                 // Cylinder and sphere clone the centre, so moving the caller's vertex later does
                 // not move this region. A null centre throws here.
-                _centrePoint = centrePoint.CloneVertex(); ;
+                _centrePoint = centrePoint.CloneVertex();
                 _height = height;
                 _radius = radius;
             }
             else if (geometryType == Utilities.RefinementGeometryType.Sphere)
             {
-                _centrePoint = centrePoint.CloneVertex(); ;
+                _centrePoint = centrePoint.CloneVertex();
                 _radius = radius;
             }
             else if (geometryType == Utilities.RefinementGeometryType.SurfaceMesh)

@@ -104,7 +104,7 @@ namespace CORE.CFD.Kernel.EnsightGold
         {
             message = "";
             bool readValue = true;
-            string path = Path.Combine(Case.CaseFolder, this.FileName); ;
+            string path = Path.Combine(Case.CaseFolder, this.FileName);
             string currentPath = path;
             string replacePattern = "";
             string numberPattern = "D";
