@@ -376,7 +376,8 @@ namespace CORE.CFD.Tests
                 SynchronizationContext.SetSynchronizationContext(null);
             }
             Stopwatch watch = Stopwatch.StartNew();
-            while (main.IsLoading && watch.Elapsed < TimeSpan.FromSeconds(30))
+            // IsLoading drops before the results page is made, so wait for that page's error too.
+            while ((main.IsLoading || ui.Error == null) && watch.Elapsed < TimeSpan.FromSeconds(30))
             {
                 Thread.Sleep(50);
             }
