@@ -101,7 +101,6 @@ namespace CORE.CFD.Kernel.Colour
                 // different parameter can break the ordering that ColourAt depends on.
                 if (value == null)
                 {
-                    var item = m_grips[index].Selected;
                     m_grips.RemoveAt(index);
                 }
                 else
@@ -321,7 +320,6 @@ namespace CORE.CFD.Kernel.Colour
                 throw new IndexOutOfRangeException("index");
             if (index >= GripCount)
                 throw new IndexOutOfRangeException("index");
-            var wasSelected = m_grips[index].Selected;
             m_grips.RemoveAt(index);
         }
 
