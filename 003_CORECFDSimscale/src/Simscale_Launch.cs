@@ -18,7 +18,6 @@ using SimScale.Sdk.Api;
 using RestSharp;
 
 using SimScale.Sdk.Model;
-using System.Diagnostics;
 using static CORE.CFD.Kernel.Utilities;
 
 namespace CORE.CFD.Simscale
@@ -122,11 +121,6 @@ namespace CORE.CFD.Simscale
                 SimulationsApi simulationApi = new SimulationsApi(config);
                 SimulationRunsApi simulationRunApi = new SimulationRunsApi(config);
                 TableImportsApi tableImportsApi = new TableImportsApi(config);
-
-                // Simulation 
-                Stopwatch stopwatch = new Stopwatch();   
-                stopwatch.Restart();
-
 
                 // Project
                 ret = CreateProject(caseCompiled, projectsApi, logger, out message, out Project project);
@@ -629,9 +623,6 @@ namespace CORE.CFD.Simscale
                 TableImportsApi tableImportsApi = new TableImportsApi(config);
 
                 // Project
-                var stopwatch = new Stopwatch();
-                stopwatch.Restart();
-
                 ret = CreateProject(caseCompiled, projectsApi, logger, out message, out Project project);
                 if (!ret) { return false; }
                 string projectId = project.ProjectId;
